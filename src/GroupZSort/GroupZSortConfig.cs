@@ -1,0 +1,15 @@
+namespace Bedrock.GroupZSort;
+
+/// <summary>
+/// Persisted in Grasshopper settings under a prefixed key; defaults to true.
+/// </summary>
+public static class GroupZSortConfig
+{
+  private const string Prefix = "Bedrock.GroupZSort.";
+
+  public static bool Enabled
+  {
+    get => Grasshopper.Instances.Settings.GetValue(Prefix + "Enabled", true);
+    set => Grasshopper.Instances.Settings.SetValue(Prefix + "Enabled", value);
+  }
+}
