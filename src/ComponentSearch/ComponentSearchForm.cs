@@ -64,7 +64,6 @@ namespace Bedrock.ComponentSearch
             _searchBox = new TextBox
             {
                 Dock = DockStyle.Fill,
-                PlaceholderText = "Search components…",
                 Margin = new Padding(4, 6, 4, 2),
             };
             // Every keystroke rebuilds the whole tree from the cached groups; the document itself
@@ -429,7 +428,7 @@ namespace Bedrock.ComponentSearch
             var pluginMap = new Dictionary<string, PluginGroup>();
             // Plugins are keyed by display name, so two libraries that share a name merge into one
             // group.
-            foreach (var (_, (typeName, pluginName, objs)) in instanceByType)
+            foreach (var (typeName, pluginName, objs) in instanceByType.Values)
             {
                 if (!pluginMap.TryGetValue(pluginName, out var group))
                 {

@@ -1,8 +1,3 @@
-using Bedrock.Core.Types;
-using Bedrock.Integration;
-using Bedrock.Integration.Activities;
-using Bedrock.Integration.Database;
-using Bedrock.RecentFilesTab;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Attributes;

@@ -329,7 +329,7 @@ namespace Bedrock.McpServer
                 }
 
                 // Set the final property
-                var finalProp = current!.GetType().GetProperty(parts[^1],
+                var finalProp = current!.GetType().GetProperty(parts[parts.Length - 1],
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                 // Only a writeable property typed exactly as string is set. A path whose final
                 // property is some other type, or read-only, falls through to false even though

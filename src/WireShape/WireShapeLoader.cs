@@ -15,17 +15,19 @@ internal static class WireShapeLoader
     /// loads only when this runs.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static void ApplyPatches()
+    internal static bool ApplyPatches()
     {
         try
         {
             var harmony = new Harmony("bedrock.grasshopper");
             harmony.PatchAll(typeof(WireShapeLoader).Assembly);
+            return true;
         }
         catch (Exception ex)
         {
             // Logged, not rethrown, so the add-on keeps loading even if patching fails.
             BedrockLog.Error("Wire shape init failed", ex);
+            return false;
         }
     }
 }

@@ -7,9 +7,6 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Undo;
-using Bedrock.Models;
-using Bedrock.Operations;
-using Bedrock.Utilities;
 
 namespace Bedrock.McpServer.Tools;
 

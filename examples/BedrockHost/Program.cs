@@ -1,0 +1,83 @@
+// The example host: does Grasshopper's part so that Bedrock can run over the stand-in in stubs/.
+// It starts Eto's platform, loads Bedrock.gha as Grasshopper loads a plug-in (library info, objects,
+// priority classes, widgets), opens the editor on a new document (or the files given) and runs the UI loop.
+using System.Reflection;
+using Grasshopper;
+using Grasshopper.GUI;
+using Grasshopper.GUI.Widgets;
+using Grasshopper.Kernel;
+
+namespace BedrockHost
+{
+    public static class Host
+    {
+        private static readonly List<string> _libraries = new List<string>();
+        public static GH_DocumentEditor Editor { get; private set; }
+
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            Open(args);
+            Application.Run(Editor);
+        }
+
+        /// <summary>Starts Eto, loads the plug-ins beside the host and opens the editor (on the calling thread, which becomes the UI thread).</summary>
+        public static void Open(IEnumerable<string> files)
+        {
+            StartEto();
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            _libraries.AddRange(Directory.GetFiles(dir, "*.gha"));
+            RhinoApp_Register();
+            LoadLibraries();
+            Editor = new GH_DocumentEditor();
+            Rhino.RhinoApp.UiThreadControl = Editor;
+            var handle = Editor.Handle;
+            AddWidgets();
+            var paths = files.Where(File.Exists).ToList();
+            foreach (var path in paths) Instances.DocumentServer.AddDocument(path, true);
+            if (paths.Count == 0)
+            {
+                var doc = new GH_Document();
+                Instances.DocumentServer.AddDocument(doc);
+                Editor.Canvas.Document = doc;
+            }
+        }
+
+        private static void StartEto()
+        {
+            new Eto.Forms.Application(new Eto.GtkSharp.Platform());
+            var pump = new System.Windows.Forms.Timer { Interval = 20 };
+            pump.Tick += (s, e) => Eto.Forms.Application.Instance.RunIteration();
+            pump.Start();
+        }
+
+        private static void LoadLibraries()
+        {
+            foreach (var path in _libraries)
+                if (!Instances.ComponentServer.LoadLibrary(path))
+                    Console.Error.WriteLine("Loading aborted by " + path);
+        }
+
+        /// <summary>Every public widget type of a loaded plug-in goes onto the canvas.</summary>
+        private static void AddWidgets()
+        {
+            foreach (var lib in Instances.ComponentServer.Libraries)
+                foreach (var t in lib.Assembly.GetExportedTypes().Where(t => !t.IsAbstract && typeof(GH_Widget).IsAssignableFrom(t)))
+                    if (Editor.Canvas.Widgets.All(w => w.GetType() != t))
+                        Editor.Canvas.Widgets.Add((GH_Widget)Activator.CreateInstance(t));
+        }
+
+        /// <summary>Rhino's Grasshopper plug-in object: loads and shows the editor.</summary>
+        private static void RhinoApp_Register() => Rhino.RhinoApp.RegisterPlugInObject("Grasshopper", new GrasshopperPlugIn());
+
+        public class GrasshopperPlugIn
+        {
+            public void LoadEditor()
+            {
+                if (Instances.ComponentServer.Libraries.Count == 0) LoadLibraries();
+                AddWidgets();
+            }
+            public void ShowEditor() { Editor.Show(); Editor.Activate(); }
+        }
+    }
+}
