@@ -158,7 +158,7 @@ namespace Grasshopper.Kernel
         {
             foreach (var p in Params.Output) p.ClearData();
             var items = Params.Input.Where(p => p.Access == GH_ParamAccess.item).ToList();
-            int iterations = items.Count == 0 ? 1 : items.Max(p => p.VolatileDataCount);
+            int iterations = items.Count == 0 ? 1 : Math.Max(1, items.Max(p => p.VolatileDataCount));
             if (items.Any(p => p.VolatileDataCount == 0 && !p.Optional)) iterations = 0;
             foreach (var p in Params.Input.Where(p => !p.Optional && p.VolatileDataCount == 0))
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Input parameter {p.NickName} failed to collect data");
@@ -322,7 +322,10 @@ namespace Grasshopper.Kernel.Attributes
     /// <summary>Lays out a component with its inputs left and outputs right, 20 units a row.</summary>
     public partial class GH_ComponentAttributes : GH_Attributes<IGH_Component>
     {
-        public GH_ComponentAttributes(IGH_Component owner) : base(owner) { }
+        public GH_ComponentAttributes(IGH_Component owner) : base(owner)
+        {
+            foreach (var p in owner.Params.AllParams()) { if (p.Attributes == null) p.CreateAttributes(); p.Attributes.Parent = this; }
+        }
         public override bool HasInputGrip => false;
         public override bool HasOutputGrip => false;
         public override void ExpireLayout() { foreach (var p in Owner.Params.AllParams()) p.Attributes?.ExpireLayout(); }

@@ -30,7 +30,7 @@ namespace Bedrock.Testing.Assertions
 
         protected string ExtraInfo { get; set; }
 
-        protected override void RegisterAssertInputParams(GH_Component.GH_InputParamManager pManager)
+        protected override void RegisterAssertInputParams(GH_InputParamManager pManager)
         {
             RegisterExtraInputParams(pManager);
 
@@ -43,7 +43,7 @@ namespace Bedrock.Testing.Assertions
         }
 
         /// <summary>Extend to register leading inputs before the Component input.</summary>
-        protected virtual void RegisterExtraInputParams(GH_Component.GH_InputParamManager pManager) { }
+        protected virtual void RegisterExtraInputParams(GH_InputParamManager pManager) { }
 
         protected override TestResult EvaluateAssertion(IGH_DataAccess DA, string testName, System.Diagnostics.Stopwatch sw)
         {

@@ -1,0 +1,5 @@
+namespace Bedrock.Testing.Goo
+{
+    /// <summary>Outcome of an assertion.</summary>
+    public enum TestStatus { Pass, Fail }
+}
