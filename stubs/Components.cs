@@ -322,7 +322,7 @@ namespace Grasshopper.Kernel.Attributes
     /// <summary>Lays out a component with its inputs left and outputs right, 20 units a row.</summary>
     public partial class GH_ComponentAttributes : GH_Attributes<IGH_Component>
     {
-        public GH_ComponentAttributes(IGH_Component owner) : base(owner) { }
+        public GH_ComponentAttributes(IGH_Component owner) : base(owner) { foreach (var p in owner.Params.AllParams()) { if (p.Attributes == null) p.CreateAttributes(); p.Attributes.Parent = this; } }
         public override bool HasInputGrip => false;
         public override bool HasOutputGrip => false;
         public override void ExpireLayout() { foreach (var p in Owner.Params.AllParams()) p.Attributes?.ExpireLayout(); }

@@ -39,7 +39,7 @@ internal class BuildDefinitionPrompt : IMcpPrompt
   {""name"": ""Extrude"", ""x"": 700, ""y"": 100}
 ]}
 ```
-- The response includes `instanceGuid`, input/output param names, and indices — save these for wiring.
+- The response includes `componentId`, input/output param names, and indices — save these for wiring.
 
 ## Step 4: Connect Parameters (BATCH)
 - Wire ALL connections in a **single** `connect_parameters` call.
@@ -47,8 +47,8 @@ internal class BuildDefinitionPrompt : IMcpPrompt
 - Example:
 ```json
 {""connections"": [
-  {""fromComponent"": ""<slider-guid>"", ""fromParam"": ""Number"", ""toComponent"": ""<circle-guid>"", ""toParam"": ""Radius""},
-  {""fromComponent"": ""<circle-guid>"", ""fromParam"": ""Circle"", ""toComponent"": ""<extrude-guid>"", ""toParam"": ""Base""}
+  {""fromComponentId"": ""<slider-guid>"", ""fromParam"": ""Number"", ""toComponentId"": ""<circle-guid>"", ""toParam"": ""Radius""},
+  {""fromComponentId"": ""<circle-guid>"", ""fromParam"": ""Circle"", ""toComponentId"": ""<extrude-guid>"", ""toParam"": ""Base""}
 ]}
 ```
 
@@ -62,7 +62,7 @@ internal class BuildDefinitionPrompt : IMcpPrompt
 
 ## Step 6: Validate
 - Call `validate_graph` to check for cycles, orphans, type mismatches, and runtime errors.
-- If issues found, fix with `connect_parameters`, `disconnect_parameters`, or `set_value`.
+- If issues found, fix with `connect_parameters`, `disconnect_parameters`, or `set_values`.
 - For persistent errors, call `get_canvas_state` with `hasErrors=true` for details.
 
 ## Step 7: Layout
@@ -81,7 +81,7 @@ internal class BuildDefinitionPrompt : IMcpPrompt
 
 ## Error Recovery
 - If `edit_graph` fails for some components, the successful ones are still created. Fix failures and retry only the failed components.
-- If `edit_graph` cannot resolve a component name, use `find_component_type` to search by keyword or category, then retry with the exact componentGuid.
+- If `edit_graph` cannot resolve a component name, use `find_component_type` to search by keyword or category, then retry with the exact componentTypeId.
 - If `connect_parameters` reports fuzzy matches (warnings), verify the wiring with `get_canvas_state`.
 - If `validate_graph` finds issues, address them one category at a time (cycles first, then type mismatches, then orphans).
 - If a native component produces unexpected output, use `get_runtime_value` to inspect values and check `get_canvas_state` with `hasErrors=true`.

@@ -145,7 +145,7 @@ internal class ConnectParametersTool : McpToolBase<ConnectionsInput>
             connected,
             warnings = warnings.Count > 0 ? warnings : null,
             errors = errors.Count > 0 ? errors : null,
-            nextStep = connected > 0 ? "Use set_value to configure component values, then validate_graph to check for issues." : null,
+            nextStep = connected > 0 ? "Use set_values to configure component values, then validate_graph to check for issues." : null,
         });
     }
 

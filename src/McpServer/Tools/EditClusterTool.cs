@@ -75,6 +75,8 @@ internal class EditClusterTool : McpToolBase<EditClusterInput>
         var doc = Instances.ActiveCanvas?.Document;
         if (doc == null) return McpToolHelper.Error("No active Grasshopper document");
 
+        doc.UndoUtil.RecordEvent("MCP: Edit Cluster");
+
         GH_Cluster cluster;
         bool isNew;
         if (!string.IsNullOrEmpty(input.ComponentId))
@@ -102,10 +104,6 @@ internal class EditClusterTool : McpToolBase<EditClusterInput>
             cluster.NickName = input.Nickname;
         if (!string.IsNullOrEmpty(input.Description))
             cluster.Description = input.Description;
-
-        // The undo record is taken after the nickname and description are changed but before the
-        // content is rebuilt.
-        doc.UndoUtil.RecordEvent("MCP: Edit Cluster");
 
         var inner = new GH_Document();
         inner.Nested = true;

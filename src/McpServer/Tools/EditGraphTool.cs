@@ -17,8 +17,8 @@ internal class EditGraphTool : McpToolBase<EditGraphInput>
     public override string Description =>
         "Creates new Grasshopper components on the canvas. " +
         "**Batch all components in one call.** Each entry specifies a component by " +
-        "componentGuid OR by name (fuzzy-matched — no need to call find_component_type first for common components). " +
-        "Returns instance GUIDs, plus input/output parameter names needed for connect_parameters and set_value. " +
+        "componentTypeId OR by name (fuzzy-matched — no need to call find_component_type first for common components). " +
+        "Returns instance GUIDs, plus input/output parameter names needed for connect_parameters and set_values. " +
         "**Always prefer native components over C# or Python scripts.** " +
         "Grasshopper has 1000+ native components for math, geometry, lists, data trees, text, and more. " +
         "Use find_component_type to discover available components before considering create_script. " +
@@ -38,8 +38,8 @@ internal class EditGraphTool : McpToolBase<EditGraphInput>
                 Items = new McpPropertySchema
                 {
                     Type = "object",
-                    Description = "{ componentGuid?: string, name?: string, nickname?: string, x?: number, y?: number }. " +
-                                  "Supply componentGuid (exact) or name (fuzzy-matched). If both provided, componentGuid takes priority."
+                    Description = "{ componentTypeId?: string, name?: string, nickname?: string, x?: number, y?: number }. " +
+                                  "Supply componentTypeId (exact) or name (fuzzy-matched). If both provided, componentTypeId takes priority."
                 }
             }
         },
@@ -97,7 +97,7 @@ internal class EditGraphTool : McpToolBase<EditGraphInput>
                 resolvedVia = "guid";
             }
 
-            // Name lookup runs only when no GUID was taken, which gives componentGuid priority as
+            // Name lookup runs only when no GUID was taken, which gives componentTypeId priority as
             // the schema states.
             if (id == Guid.Empty && !string.IsNullOrEmpty(node.Name))
             {
@@ -175,7 +175,7 @@ internal class EditGraphTool : McpToolBase<EditGraphInput>
             if (obj is IGH_Component comp)
             {
                 // Indexes follow the parameter order, which is what connect_parameters and
-                // set_value refer to.
+                // set_values refer to.
                 entry["inputs"] = comp.Params.Input.Select((p, i) => new { index = i, name = p.Name, type = p.TypeName }).ToArray();
                 entry["outputs"] = comp.Params.Output.Select((p, i) => new { index = i, name = p.Name, type = p.TypeName }).ToArray();
             }
@@ -196,7 +196,7 @@ internal class EditGraphTool : McpToolBase<EditGraphInput>
             Components = createdComponents,
             Created = successCount,
             Errors = errors.Count > 0 ? errors : null,
-            NextStep = successCount > 0 ? "Use connect_parameters to wire components, set_value to configure sliders/panels/toggles, then validate_graph to verify." : null
+            NextStep = successCount > 0 ? "Use connect_parameters to wire components, set_values to configure sliders/panels/toggles, then validate_graph to verify." : null
         });
     }
 
@@ -208,22 +208,22 @@ internal class EditGraphTool : McpToolBase<EditGraphInput>
     {
         // Type-based hints (most reliable)
         if (obj is Grasshopper.Kernel.Special.GH_NumberSlider)
-            return "Use set_value to set numeric value, min, max, decimalPlaces.";
+            return "Use set_values to set numeric value, min, max, decimalPlaces.";
         if (obj is Grasshopper.Kernel.Special.GH_Panel)
-            return "Use set_value to set text content.";
+            return "Use set_values to set text content.";
         if (obj is Grasshopper.Kernel.Special.GH_BooleanToggle)
-            return "Use set_value with \"true\" or \"false\".";
+            return "Use set_values with \"true\" or \"false\".";
         if (obj is Grasshopper.Kernel.Special.GH_ColourSwatch)
-            return "Use set_value with hex colour e.g. \"#FF0000\".";
+            return "Use set_values with hex colour e.g. \"#FF0000\".";
         if (obj is Grasshopper.Kernel.Special.GH_GraphMapper)
-            return "Use set_value with graph type name e.g. \"Bezier\", \"Linear\", \"Sine\".";
+            return "Use set_values with graph type name e.g. \"Bezier\", \"Linear\", \"Sine\".";
 
         // Check if this is an Expression component — writable expression parameter
         var name = obj.Name ?? "";
         // Substring match on the display name, so any component whose name contains these words
         // gets the expression hint.
         if (name.Contains("Expression") || name.Contains("Evaluate"))
-            return "Use set_value with expression string e.g. \"x+y*2\".";
+            return "Use set_values with expression string e.g. \"x+y*2\".";
 
         // Script component detection via GUID (more reliable than Name, which can be e.g. "Python 3" instead of "Script")
         var guidStr = componentGuid.ToString().ToUpperInvariant();

@@ -487,7 +487,7 @@ namespace Bedrock.McpServer.Tools
             if (fieldFilter == null || fieldFilter.Contains("name")) dict["name"] = param.Name;
             if (isAll || fieldFilter.Contains("nickName")) dict["nickName"] = param.NickName;
             if (isAll || fieldFilter.Contains("typeName")) dict["typeName"] = param.TypeName;
-            if (isAll || fieldFilter.Contains("componentGuid")) dict["componentGuid"] = param?.GetType().GUID;
+            if (isAll || fieldFilter.Contains("componentGuid")) dict["componentGuid"] = param?.ComponentGuid;
             if (isAll || fieldFilter.Contains("isEnabled")) dict["isEnabled"] = param == null || !param.Locked;
 
             if (isAll || fieldFilter.Contains("position"))

@@ -351,10 +351,10 @@ namespace Bedrock.McpServer.Tools
             {
                 try
                 {
-                    // Data is added as volatile data at path {0}, index 0, after clearing; it is
-                    // not persistent, so the next solution may replace it.
-                    param.ClearData();
-                    param.AddVolatileData(new Grasshopper.Kernel.Data.GH_Path(0), 0, new GH_String(valueStr));
+                    // A generic param keeps the value as its persistent data, so the solution below
+                    // collects it; other params get it as volatile data at path {0}, index 0.
+                    if (param is GH_PersistentParam<IGH_Goo> generic) generic.SetPersistentData(new GH_String(valueStr));
+                    else { param.ClearData(); param.AddVolatileData(new Grasshopper.Kernel.Data.GH_Path(0), 0, new GH_String(valueStr)); }
                     param.Attributes?.ExpireLayout();
                     param.ExpireSolution(true);
                     return McpToolHelper.Json(new { success = true, type = "param", value = valueStr });
@@ -541,9 +541,9 @@ namespace Bedrock.McpServer.Tools
                     // would otherwise ignore persistent data.
                     inputParam.RemoveAllSources();
 
-                    // Inputs that are not persistent params of IGH_Goo are skipped silently but
-                    // still lose their wires, and success is still reported.
-                    if (inputParam is GH_PersistentParam<IGH_Goo> persistentParam)
+                    // Inputs that are not number params are skipped silently but still lose their
+                    // wires, and success is still reported.
+                    if (inputParam is GH_PersistentParam<GH_Number> persistentParam)
                     {
                         persistentParam.SetPersistentData(new GH_Number(values[i]));
                         persistentParam.OnObjectChanged(GH_ObjectEventType.PersistentData);

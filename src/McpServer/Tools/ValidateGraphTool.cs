@@ -32,7 +32,7 @@ namespace Bedrock.McpServer.Tools
                 ["checks"] = new McpPropertySchema
                 {
                     Type = "array",
-                    Description = "Optional list of checks to run. If omitted all checks run. Values: 'cycles', 'orphans', 'types', 'runtime'",
+                    Description = "Optional list of checks to run. If omitted all checks run. Values: 'cycles', 'orphans', 'types', 'runtime', 'dataAccess'",
                     Items = new McpPropertySchema { Type = "string" }
                 },
             }
@@ -147,7 +147,7 @@ namespace Bedrock.McpServer.Tools
             else if (totalErrors == 0)
                 results["nextSteps"] = "No errors found. Warnings are informational (e.g. auto-convertible type mismatches, orphaned components, data access concerns). Review if needed but the graph should function correctly.";
             else
-                results["nextSteps"] = "Fix reported errors: use disconnect_parameters to remove bad wires, connect_parameters to add correct ones, or set_value to fix component values. Then re-run validate_graph.";
+                results["nextSteps"] = "Fix reported errors: use disconnect_parameters to remove bad wires, connect_parameters to add correct ones, or set_values to fix component values. Then re-run validate_graph.";
 
             return McpToolHelper.Json(results);
         }
