@@ -44,7 +44,7 @@ namespace Grasshopper.Kernel.Components
         protected override void SolveInstance(IGH_DataAccess DA) { }
         public bool CanInsertParameter(GH_ParameterSide side, int index) => true;
         public bool CanRemoveParameter(GH_ParameterSide side, int index) => true;
-        public IGH_Param CreateParameter(GH_ParameterSide side, int index) => new Param_GenericObject { Optional = true };
+        public IGH_Param CreateParameter(GH_ParameterSide side, int index) => new ScriptVariableParam { Optional = true };
         public bool DestroyParameter(GH_ParameterSide side, int index) => true;
         public void VariableParameterMaintenance() { }
         public override bool Write(GH_IO.Serialization.GH_IWriter writer)
@@ -71,5 +71,19 @@ namespace Grasshopper.Kernel.Components
     {
         public PythonScriptComponent() : base("Python 3 Script", "Python") { }
         public override Guid ComponentGuid => new Guid("719467e6-7cf5-4848-99b0-c5dd57e5442c");
+    }
+
+    /// <summary>A script component's variable: generic data whose type hint names the type the script sees.</summary>
+    public partial class ScriptVariableParam : Param_GenericObject
+    {
+        internal ScriptVariableParam() { }
+        public ScriptTypeHints TypeHints { get; } = new ScriptTypeHints();
+        public override string TypeName => TypeHints.Selected ?? base.TypeName;
+    }
+
+    public partial class ScriptTypeHints
+    {
+        public string Selected { get; private set; }
+        public void Select(string name) => Selected = name;
     }
 }

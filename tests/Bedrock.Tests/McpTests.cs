@@ -208,11 +208,12 @@ namespace Bedrock.Tests
         [Fact]
         public void D16_CreateScriptMakesAScriptComponentThatKeepsCodeAndParams()
         {
-            var answer = Call("create_script", "{\"language\":\"python\",\"code\":\"a = x + 1\",\"nickname\":\"Inc\",\"outputs\":[{\"name\":\"out\"},{\"name\":\"a\"},{\"name\":\"b\"}]}");
+            var answer = Call("create_script", "{\"language\":\"python\",\"code\":\"a = x + 1\",\"nickname\":\"Inc\",\"inputs\":[{\"name\":\"n\",\"typeHint\":\"float\"}],\"outputs\":[{\"name\":\"out\"},{\"name\":\"a\"},{\"name\":\"b\"}]}");
             Assert.Contains("\"language\":\"Python\"", answer);
             var script = Obj<IGH_Component>(Ids(answer, "instanceGuid").Single());
             Assert.Equal(new Guid("719467e6-7cf5-4848-99b0-c5dd57e5442c"), script.ComponentGuid);
             Assert.Equal(new[] { "out", "a", "b" }, script.Params.Output.Select(p => p.NickName));
+            Assert.Equal(("n", "float"), (script.Params.Input[0].NickName, script.Params.Input[0].TypeName));
             Assert.Contains("\"code\":\"a = x + 1\"", Call("get_component_value", $"{{\"componentId\":\"{script.InstanceGuid}\"}}"));
 
             var cs = Call("create_script", "{\"language\":\"c#\",\"code\":\"A = 1;\"}");
