@@ -114,15 +114,17 @@ namespace Bedrock.Tests
             Assert.Equal(new IGH_Param[] { output }, placed.Params.Input[0].Sources);
         }
 
-        [Fact]
-        public void OpeningADocumentWithAMissingComponentReplacesItPerTheRule()
+        private static readonly Guid MissingGuid = new Guid("1f236b21-abc9-4888-b622-98afdf08d15f");
+
+        /// <summary>Saves a document holding a component of a missing plug-in, wired in and out, and opens it as the user does.</summary>
+        private GH_Document OpenWithMissingComponent()
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".gh");
             var doc = _host.Ui(() =>
             {
                 var saved = new GH_Document();
                 var n = Add(saved, new Param_Number(), 0, 0);
-                var proxy = Add(saved, new GH_PlaceholderComponent(new Guid("1f236b21-abc9-4888-b622-98afdf08d15f"), "AutoGraph Data Description", 1, 1), 100, 50);
+                var proxy = Add(saved, new GH_PlaceholderComponent(MissingGuid, "AutoGraph Data Description", 1, 1), 100, 50);
                 proxy.NickName = "Desc";
                 var t = Add(saved, new Param_String(), 300, 0);
                 proxy.Params.Input[0].AddSource(n);
@@ -131,13 +133,33 @@ namespace Bedrock.Tests
                 return Instances.DocumentServer.AddDocument(path, true);
             });
             File.Delete(path);
+            return doc;
+        }
 
+        [Fact]
+        public void OpeningADocumentWithAMissingComponentReplacesItPerTheRule()
+        {
+            var doc = OpenWithMissingComponent();
             var generic = _host.Ui(() => doc.Objects.OfType<Param_GenericObject>().Single());
             Assert.Equal(3, doc.ObjectCount);
             Assert.Equal(("Desc", new PointF(100, 50)), (generic.NickName, generic.Attributes.Pivot));
             Assert.IsType<Param_Number>(Assert.Single(generic.Sources));
             Assert.Same(generic, Assert.Single(doc.Objects.OfType<Param_String>().Single().Sources));
             Assert.Equal(new[] { "Replace missing components" }, doc.UndoServer.UndoNames);
+        }
+
+        [Fact]
+        public void ADisabledRuleLeavesTheMissingComponentInPlace()
+        {
+            var key = "Bedrock.ProxyReplacement.Rule." + MissingGuid.ToString("N");
+            Instances.Settings.SetValue(key, false);
+            try
+            {
+                var doc = OpenWithMissingComponent();
+                Assert.Single(doc.Objects, o => o.ComponentGuid == MissingGuid);
+                Assert.Empty(doc.UndoServer.UndoNames);
+            }
+            finally { Instances.Settings.DeleteValue(key); }
         }
 
         [Fact]
