@@ -142,11 +142,7 @@ namespace Grasshopper.Kernel
         protected virtual void AfterSolveInstance() { }
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
-        public override void CreateAttributes()
-        {
-            m_attributes = new Attributes.GH_ComponentAttributes(this);
-            foreach (var p in Params.AllParams()) { if (p.Attributes == null) p.CreateAttributes(); p.Attributes.Parent = m_attributes; }
-        }
+        public override void CreateAttributes() { m_attributes = new Attributes.GH_ComponentAttributes(this); }
 
         public override void ClearData()
         {
