@@ -55,6 +55,7 @@ namespace Grasshopper.Kernel
             obj.Attributes.PerformLayout();
             Attach(obj, this);
             m_objects.Insert(Math.Max(0, Math.Min(index, m_objects.Count)), obj);
+            ReviveWires(new[] { obj });
             if (obj is GH_Component c) c.AddedToDocument(this);
             IsModified = true;
             ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { obj }));
@@ -70,6 +71,7 @@ namespace Grasshopper.Kernel
         public bool RemoveObjects(IEnumerable<IGH_DocumentObject> objs, bool update)
         {
             var removed = objs.Where(o => m_objects.Remove(o)).ToList();
+            KeepWires(removed);
             foreach (var obj in removed)
             {
                 foreach (var p in ParamsOf(obj))
@@ -139,12 +141,12 @@ namespace Grasshopper.Kernel
                 g.ObjectIDs.Clear(); g.ObjectIDs.AddRange(ids);
             }
         }
-        /// <summary>Moves every object of another document into this one.</summary>
+        /// <summary>Adds every object of another document to this one (the other keeps its list, so it can be merged again).</summary>
         public void MergeDocument(GH_Document other)
         {
-            var objs = other.m_objects.ToList();
-            other.m_objects.Clear();
+            var objs = other.m_objects.Where(o => !m_objects.Contains(o)).ToList();
             foreach (var o in objs) { Attach(o, this); m_objects.Add(o); }
+            ReviveWires(objs);
             IsModified = true;
             ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, objs));
         }

@@ -141,6 +141,7 @@ namespace Grasshopper.Kernel.Special
             base.Read(reader);
             Colour = Color.FromArgb(reader.GetInt32("Colour"));
             int n = reader.GetInt32("ID_Count");
+            ObjectIDs.Clear();
             for (int i = 0; i < n; i++) ObjectIDs.Add(reader.GetGuid("ID", i));
             return true;
         }

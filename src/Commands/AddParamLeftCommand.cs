@@ -106,7 +106,7 @@ namespace Bedrock.Commands
 
             // The hidden state is copied from the owning object when there is one, else from the
             // param itself.
-            var hideable = (target.Attributes.DocObject as IGH_PreviewObject) ?? (target as IGH_PreviewObject);
+            var hideable = (target.Attributes.GetTopLevel.DocObject as IGH_PreviewObject) ?? (target as IGH_PreviewObject);
             if (hideable != null && newParam is IGH_PreviewObject newHideable)
                 newHideable.Hidden = hideable.Hidden;
 

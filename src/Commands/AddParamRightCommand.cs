@@ -85,7 +85,7 @@ namespace Bedrock.Commands
             }
 
             newParam.NickName = navBarName;
-            var hideable = (target.Attributes.DocObject as IGH_PreviewObject) ?? (target as IGH_PreviewObject);
+            var hideable = (target.Attributes.GetTopLevel.DocObject as IGH_PreviewObject) ?? (target as IGH_PreviewObject);
             if (hideable != null && newParam is IGH_PreviewObject newHideable)
                 newHideable.Hidden = hideable.Hidden;
 

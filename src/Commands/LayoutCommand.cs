@@ -55,7 +55,7 @@ namespace Bedrock.Commands
                 o => (double)(o.Attributes.Bounds.Top + o.Attributes.Bounds.Height / 2));
 
             var layerMap = TopologicalSort(selected, undoRecord);
-            MedianCrossingMinimization(selected, layerMap);
+            MedianCrossingMinimization(selected, layerMap, undoRecord);
             BrandesKopfPosition(selected, layerMap, undoRecord, originalCenterY);
             EnforceVerticalSpacing(selected, layerMap, undoRecord);
             AlignConnectionParams(selected, undoRecord);
@@ -207,7 +207,8 @@ namespace Bedrock.Commands
 
         static void MedianCrossingMinimization(
             List<IGH_DocumentObject> selected,
-            Dictionary<IGH_DocumentObject, int> layerMap)
+            Dictionary<IGH_DocumentObject, int> layerMap,
+            GH_UndoRecord undoRecord)
         {
             if (selected.Count == 0) return;
 
@@ -243,12 +244,14 @@ namespace Bedrock.Commands
             }
 
             // The chosen order is stored in Pivot.Y, spaced 1000 apart, only so the next phase can
-            // recover it by sorting on Y. These interim values are not meant as final positions.
+            // recover it by sorting on Y. These interim values are not meant as final positions;
+            // the move is recorded so that undo goes back past it.
             for (int layer = 0; layer <= maxLayer; layer++)
             {
                 for (int pos = 0; pos < layers[layer].Count; pos++)
                 {
                     var obj = layers[layer][pos];
+                    undoRecord.AddAction(new GH_PivotAction(obj));
                     var pivot = obj.Attributes.Pivot;
                     obj.Attributes.Pivot = new System.Drawing.PointF(pivot.X, pos * 1000f);
                     obj.Attributes.ExpireLayout();

@@ -63,16 +63,16 @@ namespace Bedrock.Commands
                 // Capture index before removing so we can keep the original ordering.
                 int insertIndex = recipient.Sources.IndexOf(param);
 
-                // Wire each of the param's sources directly into the recipient.
+                // Wire each of the param's sources directly into the recipient, in their order.
                 foreach (var source in sources)
-                    recipient.AddSource(source, insertIndex);
+                    recipient.AddSource(source, insertIndex++);
 
                 // Remove the param from this recipient's source list.
                 recipient.RemoveSource(param);
             }
 
             undoRecord.AddAction(new GH_RemoveObjectAction(param));
-            // With several sources, all are inserted at the param's old index; e.g. sources A,B at
+            // With several sources, all take the param's old place in order; e.g. sources A,B at
             // index 1 give X,A,B instead of X,P.
             doc.RemoveObject(param, false);
         }

@@ -15,6 +15,8 @@ internal static class RefresherCommand
 
         // Paths are kept before unloading, so documents can be reopened afterwards.
         var filePaths = CloseAllDocuments();
+        if (filePaths == null)
+            return;
         
         Instances.ComponentServer.Clear();
         Instances.UnloadAllObjects(); 
@@ -36,15 +38,15 @@ internal static class RefresherCommand
         return result == DialogResult.OK;
     }
 
-    private static List<string> CloseAllDocuments()
+    private static List<string>? CloseAllDocuments()
     {
         var filePaths = new List<string>();
         while (Instances.DocumentServer.DocumentCount > 0)
         {
             var doc = Instances.DocumentServer[0];
-            // Stops if a document refuses to close, so the loop cannot spin forever.
+            // Stops if a document refuses to close (the user cancelled): nothing is reloaded.
             if (!Instances.DocumentServer.SafeRemoveDocument(doc))
-                break;
+                return null;
             // Unsaved documents without a path are closed but not reopened.
             if (!string.IsNullOrEmpty(doc.FilePath))
                 filePaths.Add(doc.FilePath);
