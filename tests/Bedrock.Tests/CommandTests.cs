@@ -142,7 +142,7 @@ namespace Bedrock.Tests
         public void B04_LayoutSelectionPutsAChainInColumnsAndUndoRestoresEveryPosition() => _host.Ui(() =>
         {
             var doc = NewDoc();
-            var a = Num(doc, "A", 500, 37); var b = Num(doc, "B", 20, 300); var c = Num(doc, "C", 260, -80);
+            var a = Num(doc, "A", 0, 37); var b = Num(doc, "B", 100, 300); var c = Num(doc, "C", 250, -80);
             b.AddSource(a); c.AddSource(b);
             var before = new[] { a, b, c }.Select(o => o.Attributes.Pivot).ToList();
             Select(a, b, c);
@@ -272,11 +272,16 @@ namespace Bedrock.Tests
                 Click("Param Display");
                 Assert.Equal(GH_IconDisplayMode.name, a.IconDisplayMode);
                 UndoRedo(doc, () => Assert.Equal(GH_IconDisplayMode.application, a.IconDisplayMode), () => Assert.Equal(GH_IconDisplayMode.name, a.IconDisplayMode));
-                var later = Num(doc, "later");
+                var m = Merge(doc);
+                Select(m);
+                Click("Component Display");
+                Assert.Equal(GH_IconDisplayMode.name, m.IconDisplayMode);
+                var later = Num(doc, "later"); var laterComponent = Merge(doc);
                 Application.DoEvents();
                 Assert.Equal(GH_IconDisplayMode.name, later.IconDisplayMode);
+                Assert.Equal(GH_IconDisplayMode.name, laterComponent.IconDisplayMode);
             }
-            finally { Instances.Settings.DeleteValue("Bedrock.IconDisplay.ParamMode"); }
+            finally { Instances.Settings.DeleteValue("Bedrock.IconDisplay.ParamMode"); Instances.Settings.DeleteValue("Bedrock.IconDisplay.ComponentMode"); }
         });
 
         [Fact]
@@ -503,21 +508,26 @@ namespace Bedrock.Tests
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".gh");
             GH_DocumentIO.SaveQuiet(saved, path);
             var doc = Instances.DocumentServer.AddDocument(path, true);
+            var missing = doc.Objects.OfType<GH_PlaceholderComponent>().Single();
             int listed = -1;
+            bool jumped = false;
             WithDialogs(f =>
             {
                 var list = All(f).OfType<ListView>().Single();
                 listed = list.Items.Count;
                 list.Items[0].Selected = true;
+                Press(f, "Jump To");
+                jumped = missing.Attributes.Selected;
                 Press(f, "Remove");
                 f.Close();
             }, () => Click("Unloaded Components"));
             Assert.Equal(1, listed);
+            Assert.True(jumped);
             Assert.Equal(2, doc.ObjectCount);
             var readGroup = doc.Objects.OfType<GH_Group>().Single();
             Assert.Single(readGroup.ObjectIDs);
             UndoRedo(doc,
-                () => { var g = doc.Objects.OfType<GH_PlaceholderComponent>().Single(); Assert.Single(g.Params.Input[0].Sources); Assert.Equal(2, readGroup.ObjectIDs.Count); },
+                () => { Assert.Single(missing.Params.Input[0].Sources); Assert.Equal(2, readGroup.ObjectIDs.Count); },
                 () => { Assert.Empty(doc.Objects.OfType<GH_PlaceholderComponent>()); Assert.Single(readGroup.ObjectIDs); });
         });
 
