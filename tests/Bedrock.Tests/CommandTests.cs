@@ -191,18 +191,27 @@ namespace Bedrock.Tests
         });
 
         [Fact]
-        public void B07_B08_RenameFromSourceAndFromRecipient() => _host.Ui(() =>
+        public void B07_RenameFromSourceTakesTheFirstSourcesName() => _host.Ui(() =>
         {
             var doc = NewDoc();
-            var a = Num(doc, "alpha"); var p = Num(doc, "p", 100); var q = Num(doc, "beta", 200);
-            p.AddSource(a); q.AddSource(p);
+            var a = Num(doc, "alpha"); var p = Num(doc, "p", 100);
+            p.AddSource(a);
             Select(p);
             Click("Rename From Source");
             Assert.Equal("alpha", p.NickName);
             UndoRedo(doc, () => Assert.Equal("p", p.NickName), () => Assert.Equal("alpha", p.NickName));
+        });
+
+        [Fact]
+        public void B08_RenameFromRecipientTakesTheFirstRecipientsName() => _host.Ui(() =>
+        {
+            var doc = NewDoc();
+            var p = Num(doc, "p"); var q = Num(doc, "beta", 100);
+            q.AddSource(p);
+            Select(p);
             Click("Rename From Recipient");
             Assert.Equal("beta", p.NickName);
-            UndoRedo(doc, () => Assert.Equal("alpha", p.NickName), () => Assert.Equal("beta", p.NickName));
+            UndoRedo(doc, () => Assert.Equal("p", p.NickName), () => Assert.Equal("beta", p.NickName));
         });
 
         [Fact]
@@ -243,7 +252,7 @@ namespace Bedrock.Tests
         });
 
         [Fact]
-        public void B11_B12_ToggleWireDisplayAndCycleDataMappingOnASelectedComponent() => _host.Ui(() =>
+        public void B11_ToggleWireDisplayFadesTheParamsOfASelectedComponent() => _host.Ui(() =>
         {
             var doc = NewDoc();
             var m = Merge(doc);
@@ -252,6 +261,14 @@ namespace Bedrock.Tests
             Assert.All(m.Params, p => Assert.Equal(GH_ParamWireDisplay.faint, p.WireDisplay));
             Assert.Equal("Wire Display: Faint", Banner);
             UndoRedo(doc, () => Assert.Equal(GH_ParamWireDisplay.@default, m.Params.Output[0].WireDisplay), () => Assert.Equal(GH_ParamWireDisplay.faint, m.Params.Output[0].WireDisplay));
+        });
+
+        [Fact]
+        public void B12_CycleDataMappingFlattensTheInputsOfASelectedComponent() => _host.Ui(() =>
+        {
+            var doc = NewDoc();
+            var m = Merge(doc);
+            Select(m);
             Click("Cycle Data Mapping");
             Assert.All(m.Params.Input, p => Assert.Equal(GH_DataMapping.Flatten, p.DataMapping));
             Assert.Contains("Flatten", Banner);
