@@ -68,9 +68,9 @@ namespace Bedrock.Commands
                 foreach (var src in recipients)
                 {
                     // The recipient's wires are captured before the relay link is swapped for the
-                    // new param.
+                    // new param, which takes the relay's place among the recipient's sources.
                     undoRecord.AddAction(new GH_WireAction(src));
-                    src.AddSource(newParam);
+                    src.AddSource(newParam, src.Sources.IndexOf(relay));
                     src.RemoveSource(relay);
                 }
 

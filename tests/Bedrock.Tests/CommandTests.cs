@@ -239,16 +239,17 @@ namespace Bedrock.Tests
         public void B10_ReplaceRelayPutsATypedParamInItsPlace() => _host.Ui(() =>
         {
             var doc = NewDoc();
-            var a = Num(doc, "A"); var relay = Add(doc, new GH_Relay(), 100, 0); var m = Merge(doc);
-            relay.AddSource(a); m.Params.Input[0].AddSource(relay);
+            var a = Num(doc, "A"); var b = Num(doc, "B", 0, 50); var relay = Add(doc, new GH_Relay(), 100, 0); var m = Merge(doc);
+            relay.AddSource(a); m.Params.Input[0].AddSource(relay); m.Params.Input[0].AddSource(b);
             Select(relay);
             Click("Replace Relay");
-            var param = m.Params.Input[0].Sources.Single();
+            var param = m.Params.Input[0].Sources.First();
+            Assert.Same(b, m.Params.Input[0].Sources[1]);
             Assert.IsType<Param_Number>(param);
             Assert.Equal("A", param.NickName);
             Assert.Same(a, param.Sources.Single());
             Assert.DoesNotContain(relay, doc.Objects);
-            UndoRedo(doc, () => Assert.Same(relay, m.Params.Input[0].Sources.Single()), () => Assert.Same(param, m.Params.Input[0].Sources.Single()));
+            UndoRedo(doc, () => Assert.Same(relay, m.Params.Input[0].Sources[0]), () => Assert.Same(param, m.Params.Input[0].Sources[0]));
         });
 
         [Fact]
