@@ -142,7 +142,7 @@ namespace Grasshopper.Kernel
         protected virtual void AfterSolveInstance() { }
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
-        public override void CreateAttributes() { m_attributes = new Attributes.GH_ComponentAttributes(this); }
+        public override void CreateAttributes() { m_attributes = new Attributes.GH_ComponentAttributes(this); Params.OnParametersChanged(); }
 
         public override void ClearData()
         {
@@ -158,7 +158,7 @@ namespace Grasshopper.Kernel
         {
             foreach (var p in Params.Output) p.ClearData();
             var items = Params.Input.Where(p => p.Access == GH_ParamAccess.item).ToList();
-            int iterations = items.Count == 0 ? 1 : items.Max(p => p.VolatileDataCount);
+            int iterations = items.Count == 0 ? 1 : Math.Max(1, items.Max(p => p.VolatileDataCount));
             if (items.Any(p => p.VolatileDataCount == 0 && !p.Optional)) iterations = 0;
             foreach (var p in Params.Input.Where(p => !p.Optional && p.VolatileDataCount == 0))
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Input parameter {p.NickName} failed to collect data");

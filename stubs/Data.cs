@@ -59,6 +59,11 @@ namespace Grasshopper.Kernel.Data
         public void Clear() => _branches.Clear();
         public override string ToString() => $"Tree (PathCount = {PathCount}, DataCount = {DataCount})";
     }
+}
+
+namespace Grasshopper
+{
+    using Grasshopper.Kernel.Data;
 
     public partial class DataTree<T>
     {

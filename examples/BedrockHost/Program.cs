@@ -46,6 +46,9 @@ namespace BedrockHost
         private static void StartEto()
         {
             new Eto.Forms.Application(new Eto.GtkSharp.Platform());
+            // Application.Run is not called (the WinForms loop pumps Eto), so this thread is named
+            // Eto's UI thread here: Invoke from it then runs at once instead of waiting on the loop.
+            Eto.GtkSharp.Forms.ApplicationHandler.MainThreadID = Thread.CurrentThread.ManagedThreadId;
             var pump = new System.Windows.Forms.Timer { Interval = 20 };
             pump.Tick += (s, e) => Eto.Forms.Application.Instance.RunIteration();
             pump.Start();

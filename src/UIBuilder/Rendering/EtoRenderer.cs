@@ -7,11 +7,13 @@ using Bedrock.UIBuilder.Elements.Visuals;
 using Bedrock.UIBuilder.Styles;
 using Bedrock.UIBuilder.Utils;
 using System_Drawing = System.Drawing;
-using Eto.Drawing;
-using Eto.Forms;
 using Rhino.Geometry;
 
 namespace Bedrock.UIBuilder.Rendering;
+
+// Inside the namespace, so that Eto's names win over the WinForms ones in the global usings.
+using Eto.Drawing;
+using Eto.Forms;
 
 /// <summary>
 /// Renders elements into Eto.Forms controls.
@@ -23,6 +25,9 @@ public class EtoRenderer
 
     /// <summary>Mapping of element Id to rendered Eto control.</summary>
     public IReadOnlyDictionary<Guid, Control> ControlMap => _controlMap;
+
+    /// <summary>Value access for inputs shown inside a wrapper layout (label + slider and the like).</summary>
+    private readonly Dictionary<Guid, (Func<object> Get, Action<object> Set)> _inputs = new();
 
     /// <summary>Event raised when an input control value changes. Tuple: (elementId, newValue).</summary>
     public event Action<Guid, object> ValueChanged;
@@ -146,7 +151,7 @@ public class EtoRenderer
     {
         return new Splitter
         {
-            Orientation = el.Orientation == StackOrientation.Horizontal
+            Orientation = el.Orientation == SplitOrientation.Horizontal
                 ? Orientation.Horizontal
                 : Orientation.Vertical,
             Panel1 = el.First is not null ? Render(el.First) : new Panel(),
@@ -199,20 +204,22 @@ public class EtoRenderer
         // is larger than the span.
         range = Math.Max(1, range);
 
+        double min = el.Min, step = el.Step;
+        int Position(double value) => step > 0 ? (int)Math.Round((value - min) / step) : range / 2;
         var slider = new Slider
         {
             MinValue = 0,
             MaxValue = range,
-            Value = el.Step > 0 ? (int)((el.Value - el.Min) / el.Step) : range / 2
+            Value = Position(el.Value)
         };
+        _inputs[el.Id] = (() => min + slider.Value * step,
+            v => slider.Value = Position(Convert.ToDouble(v, System.Globalization.CultureInfo.InvariantCulture)));
 
-        if (el.Orientation == StackOrientation.Vertical)
+        if (el.Orientation == Elements.Inputs.SliderOrientation.Vertical)
             slider.Orientation = Orientation.Vertical;
 
         var label = new Label { Text = $"{el.Label}: {el.Value:F2}" };
 
-        var id = el.Id;
-        double min = el.Min, step = el.Step;
         // The lambda captures min and step, copied from the element when it was rendered. Each
         // event therefore reports min + position * step. With Min 2, Step 0.5 and the slider at 6,
         // that gives 2 + 6 * 0.5 = 5.0.
@@ -220,7 +227,7 @@ public class EtoRenderer
         {
             double actual = min + slider.Value * step;
             label.Text = $"{el.Label}: {actual:F2}";
-            ValueChanged?.Invoke(id, actual);
+            Report(el, actual);
         };
 
         return new StackLayout
@@ -244,7 +251,7 @@ public class EtoRenderer
             button.Click += (s, e) =>
             {
                 state = !state;
-                ValueChanged?.Invoke(id, state);
+                Report(el, state);
             };
         }
         else
@@ -264,15 +271,15 @@ public class EtoRenderer
         {
             var area = new TextArea { Text = el.Value };
             var id = el.Id;
-            // WhenChanged reports on every keystroke. Any other commit mode reports only when
+            // Live reports on every keystroke. Any other commit mode reports only when
             // Enter is pressed.
-            if (el.CommitMode == TextCommitMode.WhenChanged)
-                area.TextChanged += (s, e) => ValueChanged?.Invoke(id, area.Text);
+            if (el.CommitMode == CommitMode.Live)
+                area.TextChanged += (s, e) => Report(el, area.Text);
             else
                 area.KeyDown += (s, e) =>
                 {
                     if (e.Key == Keys.Enter)
-                        ValueChanged?.Invoke(id, area.Text);
+                        Report(el, area.Text);
                 };
             return area;
         }
@@ -280,13 +287,13 @@ public class EtoRenderer
         {
             var tb = new TextBox { Text = el.Value, PlaceholderText = el.Placeholder };
             var id = el.Id;
-            if (el.CommitMode == TextCommitMode.WhenChanged)
-                tb.TextChanged += (s, e) => ValueChanged?.Invoke(id, tb.Text);
+            if (el.CommitMode == CommitMode.Live)
+                tb.TextChanged += (s, e) => Report(el, tb.Text);
             else
                 tb.KeyDown += (s, e) =>
                 {
                     if (e.Key == Keys.Enter)
-                        ValueChanged?.Invoke(id, tb.Text);
+                        Report(el, tb.Text);
                 };
             return tb;
         }
@@ -297,7 +304,7 @@ public class EtoRenderer
         var cb = new CheckBox { Text = el.Label, Checked = el.Checked };
         var id = el.Id;
         // Eto's Checked is a nullable bool. An indeterminate state is reported as false.
-        cb.CheckedChanged += (s, e) => ValueChanged?.Invoke(id, cb.Checked ?? false);
+        cb.CheckedChanged += (s, e) => Report(el, cb.Checked ?? false);
         return cb;
     }
 
@@ -311,7 +318,7 @@ public class EtoRenderer
             dd.SelectedIndex = el.SelectedIndex;
 
         var id = el.Id;
-        dd.SelectedIndexChanged += (s, e) => ValueChanged?.Invoke(id, dd.SelectedIndex);
+        dd.SelectedIndexChanged += (s, e) => Report(el, dd.SelectedIndex);
         return dd;
     }
 
@@ -319,7 +326,8 @@ public class EtoRenderer
     {
         var layout = new StackLayout { Orientation = Orientation.Vertical, Spacing = 4 };
         RadioButton first = null;
-        var id = el.Id;
+        var buttons = new List<RadioButton>();
+        _inputs[el.Id] = (() => buttons.FindIndex(b => b.Checked), v => buttons[Convert.ToInt32(v)].Checked = true);
 
         for (int i = 0; i < el.Items.Count; i++)
         {
@@ -339,10 +347,11 @@ public class EtoRenderer
             {
                 // CheckedChanged also fires on the button being unchecked. Only the newly checked
                 // one reports, so a single index is sent for each change.
-                if (rb.Checked) ValueChanged?.Invoke(id, idx);
+                if (rb.Checked) Report(el, idx);
             };
 
             layout.Items.Add(rb);
+            buttons.Add(rb);
         }
 
         return layout;
@@ -360,7 +369,7 @@ public class EtoRenderer
         };
 
         var id = el.Id;
-        ns.ValueChanged += (s, e) => ValueChanged?.Invoke(id, ns.Value);
+        ns.ValueChanged += (s, e) => Report(el, ns.Value);
         return ns;
     }
 
@@ -378,7 +387,7 @@ public class EtoRenderer
             // System.Drawing's FromArgb takes alpha first and then red, green and blue. Eto's
             // FromArgb, used above and in ToEtoColor, takes alpha last. Each call has to keep its
             // own library's order.
-            ValueChanged?.Invoke(id, System_Drawing.Color.FromArgb(c.Ab, c.Rb, c.Gb, c.Bb));
+            Report(el, System_Drawing.Color.FromArgb(c.Ab, c.Rb, c.Gb, c.Bb));
         };
         return cp;
     }
@@ -387,7 +396,7 @@ public class EtoRenderer
     {
         var fp = new FilePicker { FilePath = el.Value };
         var id = el.Id;
-        fp.FilePathChanged += (s, e) => ValueChanged?.Invoke(id, fp.FilePath);
+        fp.FilePathChanged += (s, e) => Report(el, fp.FilePath);
         return fp;
     }
 
@@ -395,7 +404,7 @@ public class EtoRenderer
     {
         var cb = new CheckBox { Text = el.Label, Checked = el.IsOn };
         var id = el.Id;
-        cb.CheckedChanged += (s, e) => ValueChanged?.Invoke(id, cb.Checked ?? false);
+        cb.CheckedChanged += (s, e) => Report(el, cb.Checked ?? false);
         return cb;
     }
 
@@ -410,7 +419,14 @@ public class EtoRenderer
         var ySlider = new Slider { MinValue = 0, MaxValue = 100 };
         ySlider.Value = (int)((el.Value.Y - el.YRange.T0) / (el.YRange.T1 - el.YRange.T0) * 100);
 
-        var id = el.Id;
+        _inputs[el.Id] = (() => new Point2d(el.XRange.T0 + xSlider.Value / 100.0 * (el.XRange.T1 - el.XRange.T0),
+                el.YRange.T0 + ySlider.Value / 100.0 * (el.YRange.T1 - el.YRange.T0)),
+            v =>
+            {
+                var p = v is Point3d p3 ? new Point2d(p3.X, p3.Y) : (Point2d)v;
+                xSlider.Value = (int)((p.X - el.XRange.T0) / (el.XRange.T1 - el.XRange.T0) * 100);
+                ySlider.Value = (int)((p.Y - el.YRange.T0) / (el.YRange.T1 - el.YRange.T0) * 100);
+            });
         xSlider.ValueChanged += (s, e) =>
         {
             // The value is rebuilt from both sliders, so moving either one reports the full point.
@@ -418,13 +434,13 @@ public class EtoRenderer
             // 10..30 gives 15.
             double x = el.XRange.T0 + xSlider.Value / 100.0 * (el.XRange.T1 - el.XRange.T0);
             double y = el.YRange.T0 + ySlider.Value / 100.0 * (el.YRange.T1 - el.YRange.T0);
-            ValueChanged?.Invoke(id, new Point2d(x, y));
+            Report(el, new Point2d(x, y));
         };
         ySlider.ValueChanged += (s, e) =>
         {
             double x = el.XRange.T0 + xSlider.Value / 100.0 * (el.XRange.T1 - el.XRange.T0);
             double y = el.YRange.T0 + ySlider.Value / 100.0 * (el.YRange.T1 - el.YRange.T0);
-            ValueChanged?.Invoke(id, new Point2d(x, y));
+            Report(el, new Point2d(x, y));
         };
 
         return new StackLayout
@@ -689,7 +705,7 @@ public class EtoRenderer
     private Control RenderDivider(DividerElement el)
     {
         var drawable = new Drawable();
-        if (el.Orientation == StackOrientation.Horizontal)
+        if (el.Orientation == DividerOrientation.Horizontal)
             drawable.Size = new Size(0, (int)el.Thickness + 4);
         else
             drawable.Size = new Size((int)el.Thickness + 4, 0);
@@ -698,7 +714,7 @@ public class EtoRenderer
         {
             var g = pe.Graphics;
             var c = ToEtoColor(_theme.Curve.Color);
-            if (el.Orientation == StackOrientation.Horizontal)
+            if (el.Orientation == DividerOrientation.Horizontal)
                 g.DrawLine(new Pen(c, (float)el.Thickness), 0, drawable.Height / 2, drawable.Width, drawable.Height / 2);
             else
                 g.DrawLine(new Pen(c, (float)el.Thickness), drawable.Width / 2, 0, drawable.Width / 2, drawable.Height);
@@ -717,6 +733,7 @@ public class EtoRenderer
 
         if (!string.IsNullOrEmpty(el.Label))
         {
+            _inputs[el.Id] = (() => bar.Value / 100.0, v => SetValue(bar, v));
             var layout = new StackLayout { Orientation = Orientation.Vertical, Spacing = 2 };
             layout.Items.Add(new Label { Text = el.Label });
             layout.Items.Add(bar);
@@ -728,6 +745,29 @@ public class EtoRenderer
 
     // ========== Helpers ==========
 
+    /// <summary>
+    /// Writes a control's new value into its element (elements are mutated live, so a re-render
+    /// shows what the user set), then raises ValueChanged.
+    /// </summary>
+    private void Report(IElement el, object value)
+    {
+        switch (el)
+        {
+            case SliderElement e: e.Value = (double)value; break;
+            case ButtonElement e: e.Value = (bool)value; break;
+            case TextBoxElement e: e.Value = (string)value; break;
+            case CheckBoxElement e: e.Checked = (bool)value; break;
+            case DropDownElement e: e.SelectedIndex = (int)value; break;
+            case RadioGroupElement e: e.SelectedIndex = (int)value; break;
+            case NumericStepperElement e: e.Value = (double)value; break;
+            case ColorPickerElement e: e.Color = (System_Drawing.Color)value; break;
+            case FilePickerElement e: e.Value = (string)value; break;
+            case ToggleElement e: e.IsOn = (bool)value; break;
+            case Range2DElement e: e.Value = (Point2d)value; break;
+        }
+        ValueChanged?.Invoke(el.Id, value);
+    }
+
     private static Eto.Drawing.Color ToEtoColor(System_Drawing.Color c)
     {
         return Eto.Drawing.Color.FromArgb(c.R, c.G, c.B, c.A);
@@ -738,12 +778,15 @@ public class EtoRenderer
     {
         // Ids that were never rendered are ignored. A value of the wrong type for the control also
         // matches no case and is ignored.
+        if (_inputs.TryGetValue(elementId, out var input)) { input.Set(value); return; }
         if (!_controlMap.TryGetValue(elementId, out var control)) return;
+        SetValue(control, value);
+    }
 
+    private static void SetValue(Control control, object value)
+    {
         switch (control)
         {
-            // The slider takes the raw integer position here, not a value in the element's units.
-            case Slider slider when value is double d: slider.Value = (int)d; break;
             case TextBox tb when value is string s: tb.Text = s; break;
             case TextArea ta when value is string s2: ta.Text = s2; break;
             case CheckBox cb when value is bool b: cb.Checked = b; break;
@@ -753,6 +796,7 @@ public class EtoRenderer
             // types.
             case ColorPicker cp when value is System_Drawing.Color c: cp.Value = ToEtoColor(c); break;
             case ProgressBar pb when value is double p: pb.Value = (int)(Math.Max(0, Math.Min(1, p)) * 100); break;
+            case FilePicker fp when value is string f: fp.FilePath = f; break;
         }
     }
 
@@ -760,12 +804,12 @@ public class EtoRenderer
     public object GetValue(Guid elementId)
     {
         // Returns null for unknown Ids and for controls that hold no input value. Sliders report
-        // their raw integer position as a double.
+        // their value in the element's units.
+        if (_inputs.TryGetValue(elementId, out var input)) return input.Get();
         if (!_controlMap.TryGetValue(elementId, out var control)) return null;
 
         return control switch
         {
-            Slider slider => (double)slider.Value,
             TextBox tb => tb.Text,
             TextArea ta => ta.Text,
             CheckBox cb => cb.Checked ?? false,

@@ -79,6 +79,8 @@ namespace Bedrock.UIBuilder.Components.Hosts
                     elements.Add(e);
             }
 
+            HudLayout.Arrange(elements, boundary, theme);
+
             // Create or update conduit
             if (_conduit == null)
                 _conduit = new GroveDisplayConduit();

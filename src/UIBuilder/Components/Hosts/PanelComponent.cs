@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Grasshopper.Kernel;
-using Eto.Forms;
 using Bedrock.UIBuilder.Elements;
 using Bedrock.UIBuilder.Rendering;
 using Bedrock.UIBuilder.Styles;
@@ -9,6 +8,8 @@ using Bedrock.UIBuilder.Utils;
 
 namespace Bedrock.UIBuilder.Components.Hosts
 {
+    using Eto.Forms;
+
     /// <summary>
     /// Host component — receives elements and theme, renders them
     /// in a dockable Rhino/Grasshopper panel.
@@ -101,9 +102,12 @@ namespace Bedrock.UIBuilder.Components.Hosts
                 ClusterSafeExpire.Expire(this);
             };
 
-            // All panels share one content, read by GrovePanelHost when it is created.
+            // All panels share one content; an open panel shows it at once.
             GrovePanelHost.CurrentContent = content;
+            if (!_panelRegistered)
+                Rhino.UI.Panels.RegisterPanel(null, typeof(GrovePanelHost), "Grove", null);
             _panelRegistered = true;
+            Rhino.UI.Panels.OpenPanel(PanelId);
 
             // The component itself is output as the host reference, so downstream components reach
             // it through Renderer.
@@ -119,18 +123,25 @@ namespace Bedrock.UIBuilder.Components.Hosts
     /// Eto.Forms panel that shows the shared Grove content.
     /// Content is stored outside the panel itself.
     /// </summary>
+    [System.Runtime.InteropServices.Guid("A1B2C3D4-1006-4000-9999-000000000002")]
     internal class GrovePanelHost : Eto.Forms.Panel
     {
+        private static GrovePanelHost _shown;
+        private static Eto.Forms.Control _content;
+
         /// <summary>
         /// Static content that is shared by every panel instance; the last PanelComponent to solve
-        /// decides what new panels show.
+        /// decides what the panel shows.
         /// </summary>
-        internal static Eto.Forms.Control CurrentContent { get; set; }
+        internal static Eto.Forms.Control CurrentContent
+        {
+            get => _content;
+            set { _content = value; if (_shown != null) _shown.Content = value; }
+        }
 
         public GrovePanelHost()
         {
-            // Content is read only at construction, so an already open panel keeps whatever it
-            // showed before.
+            _shown = this;
             if (CurrentContent != null)
                 Content = CurrentContent;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using Bedrock.UIBuilder.Styles;
+using LayoutSettings = Bedrock.UIBuilder.Styles.LayoutSettings;
 using Grasshopper.Kernel;
 
 namespace Bedrock.UIBuilder.Components.Style;

@@ -3,6 +3,7 @@ using System.Drawing;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Bedrock.UIBuilder.Styles;
+using LayoutSettings = Bedrock.UIBuilder.Styles.LayoutSettings;
 
 namespace Bedrock.UIBuilder.Components.Style
 {

@@ -88,10 +88,11 @@ public class SetComponent : GH_Component
 
         // Unwrap the value if provided via Grasshopper external input
         var actualValue = value;
-        // Only GH_ObjectWrapper is unwrapped. Any other type reaches the renderer as received.
-        if (value is Grasshopper.Kernel.Types.GH_ObjectWrapper wrapper3)
+        // Any Grasshopper value (a wrapper, a number, a text, a colour...) is unwrapped to the
+        // plain value the renderer takes.
+        if (value is Grasshopper.Kernel.Types.IGH_Goo goo)
         {
-            actualValue = wrapper3.Value;
+            actualValue = goo.ScriptVariable();
         }
 
         // Marshal to UI thread and set the value directly without rebuilding the window

@@ -41,7 +41,7 @@ public class LabelComponent : GH_Component
         var element = new LabelElement
         {
             Text = text,
-            Direction = direction == 1 ? TextDirection.TopToBottom : TextDirection.LeftToRight,
+            Direction = direction == 1 ? TextDirection.TTB : TextDirection.LTR,
             Distribution = distribution == 0 ? TextDistribution.Even : TextDistribution.Packed,
         };
 

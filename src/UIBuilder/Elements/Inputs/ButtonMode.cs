@@ -1,9 +1,5 @@
 using Rhino;
 using Rhino.Geometry;
-using Bedrock.UIBuilder.Core;
-using Bedrock.UIBuilder.Drawing;
-using Bedrock.UIBuilder.Events;
-using Bedrock.UIBuilder.Geometry;
 using Bedrock.UIBuilder.Styles;
 
 namespace Bedrock.UIBuilder.Elements.Inputs

@@ -1,4 +1,3 @@
-using Bedrock.UIBuilder.Crates.Charts;
 
 namespace Bedrock.UIBuilder.Elements.Visuals
 {

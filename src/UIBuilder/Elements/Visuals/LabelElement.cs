@@ -17,7 +17,7 @@ public class LabelElement : ElementBase
     public List<string> Text { get; set; } = [];
 
     /// <summary>Direction in which the text items are laid out.</summary>
-    public TextDirection Direction { get; set; } = TextDirection.LeftToRight;
+    public TextDirection Direction { get; set; } = TextDirection.LTR;
 
     /// <summary>
     /// Even = equal space per item; Packed = spacing derived from font height.

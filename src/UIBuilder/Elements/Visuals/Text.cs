@@ -1,11 +1,6 @@
 using System.Drawing.Text;
 using Rhino;
 using Rhino.Geometry;
-using Bedrock.UIBuilder.Core;
-using Bedrock.UIBuilder.Crates;
-using Bedrock.UIBuilder.Crates.Fonts;
-using Bedrock.UIBuilder.Drawing;
-using Bedrock.UIBuilder.Geometry;
 using Bedrock.UIBuilder.Styles;
 
 namespace Bedrock.UIBuilder.Elements.Visuals
