@@ -270,7 +270,6 @@ public class EtoRenderer
         if (el.IsMultiLine)
         {
             var area = new TextArea { Text = el.Value };
-            var id = el.Id;
             // Live reports on every keystroke. Any other commit mode reports only when
             // Enter is pressed.
             if (el.CommitMode == CommitMode.Live)
@@ -286,7 +285,6 @@ public class EtoRenderer
         else
         {
             var tb = new TextBox { Text = el.Value, PlaceholderText = el.Placeholder };
-            var id = el.Id;
             if (el.CommitMode == CommitMode.Live)
                 tb.TextChanged += (s, e) => Report(el, tb.Text);
             else
@@ -302,7 +300,6 @@ public class EtoRenderer
     private Control RenderCheckBox(CheckBoxElement el)
     {
         var cb = new CheckBox { Text = el.Label, Checked = el.Checked };
-        var id = el.Id;
         // Eto's Checked is a nullable bool. An indeterminate state is reported as false.
         cb.CheckedChanged += (s, e) => Report(el, cb.Checked ?? false);
         return cb;
@@ -317,7 +314,6 @@ public class EtoRenderer
         if (el.SelectedIndex >= 0 && el.SelectedIndex < el.Items.Count)
             dd.SelectedIndex = el.SelectedIndex;
 
-        var id = el.Id;
         dd.SelectedIndexChanged += (s, e) => Report(el, dd.SelectedIndex);
         return dd;
     }
@@ -368,7 +364,6 @@ public class EtoRenderer
             DecimalPlaces = el.DecimalPlaces
         };
 
-        var id = el.Id;
         ns.ValueChanged += (s, e) => Report(el, ns.Value);
         return ns;
     }
@@ -380,7 +375,6 @@ public class EtoRenderer
             Value = Eto.Drawing.Color.FromArgb(el.Color.R, el.Color.G, el.Color.B, el.Color.A)
         };
 
-        var id = el.Id;
         cp.ValueChanged += (s, e) =>
         {
             var c = cp.Value;
@@ -395,7 +389,6 @@ public class EtoRenderer
     private Control RenderFilePicker(FilePickerElement el)
     {
         var fp = new FilePicker { FilePath = el.Value };
-        var id = el.Id;
         fp.FilePathChanged += (s, e) => Report(el, fp.FilePath);
         return fp;
     }
@@ -403,7 +396,6 @@ public class EtoRenderer
     private Control RenderToggle(ToggleElement el)
     {
         var cb = new CheckBox { Text = el.Label, Checked = el.IsOn };
-        var id = el.Id;
         cb.CheckedChanged += (s, e) => Report(el, cb.Checked ?? false);
         return cb;
     }
