@@ -259,5 +259,27 @@ namespace Bedrock.Tests
             Assert.Equal(2, shown);
             Assert.Equal(2, element);
         }
+
+        [Fact]
+        public void QueryReachesInputsShownInsideAWrapperLayout()
+        {
+            var (range, radio) = _host.Ui(() =>
+            {
+                var doc = NewDoc();
+                var r2 = Place(doc, 1001, 11);
+                var rg = Place(doc, 1001, 6);
+                Feed(doc, rg, 0, "A", "B", "C"); Feed(doc, rg, 1, 1);
+                var p = Place(doc, 1006, 2);
+                Wire(r2, p, 0); Wire(rg, p, 0);
+                var q1 = Place(doc, 1007, 1);
+                Wire(r2, q1, 0); Wire(p, q1, 1);
+                var q2 = Place(doc, 1007, 1);
+                Wire(rg, q2, 0); Wire(p, q2, 1);
+                doc.NewSolution(false);
+                return (Assert.Single(Out(q1)), Assert.Single(Out(q2)));
+            });
+            Assert.Equal(new Point2d(0.5, 0.5), range);
+            Assert.Equal(1, radio);
+        }
     }
 }
