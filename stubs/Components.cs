@@ -99,8 +99,6 @@ namespace Grasshopper.Kernel
         public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => AddP<Param_Mesh, GH_Mesh>(name, nickname, description, access, null);
         public void HideParameter(int index) { }
     }
-    public partial class GH_InputParamManager : GH_ParamManager { public GH_InputParamManager(GH_Component owner) : base(owner, owner.Params.Input) { } }
-    public partial class GH_OutputParamManager : GH_ParamManager { public GH_OutputParamManager(GH_Component owner) : base(owner, owner.Params.Output) { } }
 
     public interface IGH_DataAccess
     {
@@ -120,6 +118,8 @@ namespace Grasshopper.Kernel
     /// <summary>A component: registers its params and solves once per iteration of its item-access inputs.</summary>
     public abstract partial class GH_Component : GH_ActiveObject, IGH_Component
     {
+        public partial class GH_InputParamManager : GH_ParamManager { public GH_InputParamManager(GH_Component owner) : base(owner, owner.Params.Input) { } }
+        public partial class GH_OutputParamManager : GH_ParamManager { public GH_OutputParamManager(GH_Component owner) : base(owner, owner.Params.Output) { } }
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory)
         {
@@ -142,7 +142,7 @@ namespace Grasshopper.Kernel
         protected virtual void AfterSolveInstance() { }
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
-        public override void CreateAttributes() { m_attributes = new Attributes.GH_ComponentAttributes(this); }
+        public override void CreateAttributes() { m_attributes = new Attributes.GH_ComponentAttributes(this); Params.OnParametersChanged(); }
 
         public override void ClearData()
         {
