@@ -142,7 +142,7 @@ namespace Grasshopper.Kernel
         protected virtual void AfterSolveInstance() { }
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
-        public override void CreateAttributes() { m_attributes = new Attributes.GH_ComponentAttributes(this); Params.OnParametersChanged(); }
+        public override void CreateAttributes() { m_attributes = new Attributes.GH_ComponentAttributes(this); }
 
         public override void ClearData()
         {
