@@ -185,7 +185,7 @@ namespace Bedrock.Tests
                 var p = Place(doc, 1006, 2);
                 Wire(s, p, 0); Wire(t, p, 0);
                 var w = Place(doc, 1006, 1);
-                Wire(s, w, 0); Feed(doc, w, 2, "Grove Window");
+                Wire(s, w, 0);
                 doc.NewSolution(false);
                 Assert.Same(p, Assert.Single(Out(p)));
                 string Controls(Eto.Forms.Window win) => string.Join(",", ((Eto.Forms.Container)win.Content).Children.Select(c => c.GetType().Name).Where(n => n == "Slider" || n == "TextBox"));

@@ -31,7 +31,6 @@ namespace Bedrock.UIBuilder.Components.Hosts
         {
             pManager.AddGenericParameter("Elements", "E", "Element tree (IElement or list)", GH_ParamAccess.list);
             pManager.AddGenericParameter("Theme", "T", "Grove theme (optional)", GH_ParamAccess.item);
-            pManager.AddTextParameter("Title", "Ti", "Window title", GH_ParamAccess.item, "Grove");
             pManager[1].Optional = true;
         }
 
@@ -44,10 +43,8 @@ namespace Bedrock.UIBuilder.Components.Hosts
         {
             var rawElements = new List<object>();
             object themeInput = null;
-            string title = "Grove";
             DA.GetDataList(0, rawElements);
             DA.GetData(1, ref themeInput);
-            DA.GetData(2, ref title);
 
             var theme = (themeInput as Grasshopper.Kernel.Types.GH_ObjectWrapper)?.Value as GroveTheme ?? themeInput as GroveTheme ?? GroveTheme.Default;
             var elements = rawElements.Select(r => (r as Grasshopper.Kernel.Types.GH_ObjectWrapper)?.Value as IElement ?? r as IElement)
@@ -69,7 +66,7 @@ namespace Bedrock.UIBuilder.Components.Hosts
                 _window = new Form { ClientSize = new Eto.Drawing.Size(360, 480) };
                 _window.Closed += (s, e) => _window = null;
             }
-            _window.Title = title;
+            _window.Title = "Grove Window";
             _window.Content = stack;
             if (!_window.Visible) _window.Show();
 
