@@ -16,6 +16,7 @@ namespace Bedrock.Tests
         {
             var settings = Path.Combine(Path.GetTempPath(), "bedrock-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("GRASSHOPPER_SETTINGS", settings);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", settings);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
