@@ -33,6 +33,7 @@ namespace BedrockHost
             Rhino.RhinoApp.UiThreadControl = Editor;
             var handle = Editor.Handle;
             AddWidgets();
+            AddFileMenu();
             var paths = files.Where(File.Exists).ToList();
             foreach (var path in paths) Instances.DocumentServer.AddDocument(path, true);
             if (paths.Count == 0)
@@ -41,6 +42,23 @@ namespace BedrockHost
                 Instances.DocumentServer.AddDocument(doc);
                 Editor.Canvas.Document = doc;
             }
+        }
+
+        /// <summary>File ▸ Open… and Save As…: documents are read from and written to files.</summary>
+        private static void AddFileMenu()
+        {
+            var file = (ToolStripMenuItem)Editor.MainMenuStrip.Items[0];
+            file.DropDownItems.Add("Open…", null, (s, e) =>
+            {
+                using var dialog = new OpenFileDialog { Filter = "Grasshopper files (*.gh)|*.gh|All files|*.*" };
+                if (dialog.ShowDialog(Editor) == DialogResult.OK) Instances.DocumentServer.AddDocument(dialog.FileName, true);
+            });
+            file.DropDownItems.Add("Save As…", null, (s, e) =>
+            {
+                var doc = Editor.Canvas.Document;
+                using var dialog = new SaveFileDialog { Filter = "Grasshopper files (*.gh)|*.gh", FileName = doc?.DisplayName };
+                if (doc != null && dialog.ShowDialog(Editor) == DialogResult.OK) GH_DocumentIO.SaveQuiet(doc, dialog.FileName);
+            });
         }
 
         private static void StartEto()
