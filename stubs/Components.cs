@@ -50,14 +50,10 @@ namespace Grasshopper.Kernel
             }
             return Input.Remove(p) | Output.Remove(p);
         }
-        public bool UnregisterInputParameter(IGH_Param p) => UnregisterParameter(p, true);
-        public bool UnregisterOutputParameter(IGH_Param p) => UnregisterParameter(p, true);
-        public event EventHandler ParameterChanged;
         public void OnParametersChanged()
         {
             foreach (var p in AllParams()) Attach(p);
             _owner.Attributes?.ExpireLayout();
-            ParameterChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -66,7 +62,6 @@ namespace Grasshopper.Kernel
         protected readonly List<IGH_Param> m_list;
         protected readonly GH_Component m_owner;
         protected GH_ParamManager(GH_Component owner, List<IGH_Param> list) { m_owner = owner; m_list = list; }
-        public int ParamCount => m_list.Count;
         public IGH_Param this[int index] => m_list[index];
         protected int Add(IGH_Param p, string name, string nickname, string description, GH_ParamAccess access)
         {
@@ -97,7 +92,6 @@ namespace Grasshopper.Kernel
         public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => AddP<Param_Interval, GH_Interval>(name, nickname, description, access, null);
         public int AddRectangleParameter(string name, string nickname, string description, GH_ParamAccess access) => AddP<Param_Rectangle, GH_Rectangle>(name, nickname, description, access, null);
         public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => AddP<Param_Mesh, GH_Mesh>(name, nickname, description, access, null);
-        public void HideParameter(int index) { }
     }
 
     public interface IGH_DataAccess

@@ -29,7 +29,6 @@ namespace Grasshopper.Kernel
         private bool _solving;
 
         public GH_Document() { UndoServer = new GH_UndoServer(this); UndoUtil = new GH_UndoUtil(this); }
-        public Guid DocumentID { get; } = Guid.NewGuid();
         public IList<IGH_DocumentObject> Objects => m_objects;
         public int ObjectCount => m_objects.Count;
         public string FilePath { get; set; }
@@ -102,7 +101,6 @@ namespace Grasshopper.Kernel
             return null;
         }
         public T FindObject<T>(Guid id, bool topLevelOnly) where T : class, IGH_DocumentObject => FindObject(id, topLevelOnly) as T;
-        public IGH_Param FindParameter(Guid id) => FindObject(id, false) as IGH_Param;
         public IGH_Attributes FindAttribute(PointF point, bool topLevelOnly)
         {
             for (int i = m_objects.Count - 1; i >= 0; i--)
@@ -186,7 +184,6 @@ namespace Grasshopper.Kernel
         }
 
         public void RequestAbortSolution() => _abort = true;
-        public bool AbortRequested => _abort;
 
         /// <summary>Solves every expired active object in wire order (sources first).</summary>
         public void NewSolution(bool expireAllObjects)

@@ -96,7 +96,6 @@ namespace GH_IO.Serialization
     public partial class GH_Archive
     {
         public GH_Chunk Root { get; private set; } = new GH_Chunk("Definition");
-        public GH_IWriter GetRootNode => Root;
         public bool WriteToFile(string path) { new XDocument(Root.ToXml()).Save(path); return true; }
         public bool ReadFromFile(string path) { Root = GH_Chunk.FromXml(XDocument.Load(path).Root); return true; }
     }

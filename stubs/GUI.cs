@@ -34,13 +34,6 @@ namespace Grasshopper.GUI
         }
         public GH_Canvas Canvas { get; }
         public static event EventHandler<GH_MenuShortcutEventArgs> AggregateShortcutMenuItems;
-        /// <summary>Collects the menu items that plug-ins offer for keyboard shortcuts.</summary>
-        public static List<ToolStripMenuItem> CollectShortcutMenuItems()
-        {
-            var e = new GH_MenuShortcutEventArgs();
-            AggregateShortcutMenuItems?.Invoke(null, e);
-            return e.Items;
-        }
     }
 
     public partial class GH_CursorServer { public void ResetCursor(GH_Canvas canvas) { if (canvas != null) canvas.Cursor = Cursors.Default; } }
@@ -85,7 +78,6 @@ namespace Grasshopper.Kernel
     {
         public static Font Standard { get; } = new Font(FontFamily.GenericSansSerif, 8f);
         public static Font StandardItalic { get; } = new Font(FontFamily.GenericSansSerif, 8f, FontStyle.Italic);
-        public static Font Small { get; } = new Font(FontFamily.GenericSansSerif, 6f);
         public static Size MeasureString(string text, Font font)
         {
             using (var bmp = new Bitmap(1, 1))
@@ -172,15 +164,12 @@ namespace Grasshopper.GUI.Canvas
         public GH_Document Document
         {
             get => _document;
-            set { var old = _document; _document = value; DocumentChanged?.Invoke(this, new GH_CanvasDocumentChangedEventArgs(old, value)); Refresh(); }
+            set { _document = value; Refresh(); }
         }
-        public event EventHandler<GH_CanvasDocumentChangedEventArgs> DocumentChanged;
         public Graphics Graphics { get; private set; }
         public List<GH_Widget> Widgets { get; } = new List<GH_Widget>();
         public IGH_MouseInteraction ActiveInteraction { get; set; }
         public IGH_ResponsiveObject ActiveObject { get; set; }
-        public bool IsAutoPanning => _autoPan != null;
-        public event CanvasPaintEventHandler CanvasPrePaintObjects;
         public event CanvasPaintEventHandler CanvasPostPaintObjects;
         public event CanvasPaintEventHandler CanvasPostPaintOverlay;
 
@@ -252,7 +241,6 @@ namespace Grasshopper.GUI.Canvas
             try
             {
                 g.Transform = Viewport.XFormMatrix(GH_Viewport.GH_DisplayMatrix.CanvasToControl);
-                CanvasPrePaintObjects?.Invoke(this);
                 if (Document != null)
                 {
                     foreach (var grp in Document.Objects.OfType<Kernel.Special.GH_Group>())
@@ -282,12 +270,6 @@ namespace Grasshopper.GUI.Canvas
         }
     }
 
-    public partial class GH_CanvasDocumentChangedEventArgs : EventArgs
-    {
-        public GH_CanvasDocumentChangedEventArgs(GH_Document oldDoc, GH_Document newDoc) { OldDocument = oldDoc; NewDocument = newDoc; }
-        public GH_Document OldDocument { get; }
-        public GH_Document NewDocument { get; }
-    }
 }
 
 namespace Grasshopper.GUI.Canvas.Interaction
@@ -313,7 +295,6 @@ namespace Grasshopper.GUI.Canvas.Interaction
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Release;
-        public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToKeyUp(GH_Canvas sender, KeyEventArgs e) => GH_ObjectResponse.Ignore;
         public virtual void Destroy() { if (Canvas.ActiveInteraction == this) Canvas.ActiveInteraction = null; }
@@ -352,7 +333,6 @@ namespace Grasshopper.GUI.Widgets
         public abstract string Name { get; }
         public abstract string Description { get; }
         public abstract Bitmap Icon_24x24 { get; }
-        public virtual bool TooltipEnabled => false;
         public abstract bool Contains(Point pt_control, PointF pt_canvas);
         public abstract void Render(GH_Canvas canvas);
     }

@@ -21,7 +21,6 @@ namespace Grasshopper.Kernel
     public enum GH_ProcessStep { PreProcess, Process, PostProcess }
     public enum GH_ParamData { @void, local, remote }
     public enum GH_ObjectResponse { Ignore, Capture, Release, Handled }
-    public enum GH_SolutionMode { Default, Silent }
 
     public delegate void GH_ScheduleDelegate(GH_Document doc);
 
@@ -59,7 +58,6 @@ namespace Grasshopper.Kernel
     public interface IGH_ActiveObject : IGH_DocumentObject
     {
         bool Locked { get; set; }
-        GH_RuntimeMessageLevel RuntimeMessageLevel { get; }
         IList<string> RuntimeMessages(GH_RuntimeMessageLevel level);
         void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text);
         void ClearRuntimeMessages();
@@ -88,7 +86,6 @@ namespace Grasshopper.Kernel
         GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e);
-        GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e);
         GH_ObjectResponse RespondToKeyUp(GH_Canvas sender, KeyEventArgs e);
     }
@@ -111,7 +108,6 @@ namespace Grasshopper.Kernel
         void PerformLayout();
         bool IsPickRegion(PointF point);
         void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
-        bool TooltipEnabled { get; }
     }
 
     /// <summary>Attributes: hold the pivot, the bounds and the selection of one object.</summary>
@@ -136,7 +132,6 @@ namespace Grasshopper.Kernel
         public virtual PointF InputGrip => new PointF(Bounds.Left, (Bounds.Top + Bounds.Bottom) / 2);
         public virtual PointF OutputGrip => new PointF(Bounds.Right, (Bounds.Top + Bounds.Bottom) / 2);
         public Guid InstanceGuid => Owner.InstanceGuid;
-        public virtual bool TooltipEnabled => true;
         public virtual void ExpireLayout() { }
         public virtual void PerformLayout() { Layout(); }
         protected virtual void Layout()
@@ -149,7 +144,6 @@ namespace Grasshopper.Kernel
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
-        public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToKeyUp(GH_Canvas sender, KeyEventArgs e) => GH_ObjectResponse.Ignore;
     }
@@ -196,7 +190,6 @@ namespace Grasshopper.Kernel
         public event IGH_DocumentObject.ObjectChangedEventHandler ObjectChanged;
         public void OnObjectChanged(GH_ObjectEventType type) => ObjectChanged?.Invoke(this, new GH_ObjectChangedEventArgs(type));
         public void OnObjectChanged(GH_ObjectChangedEventArgs e) => ObjectChanged?.Invoke(this, e);
-        public void OnDisplayExpired(bool redraw) => Instances.ActiveCanvas?.Refresh();
         public GH_UndoRecord RecordUndoEvent(string name)
         {
             var doc = OnPingDocument();
@@ -254,7 +247,6 @@ namespace Grasshopper.Kernel
         public bool Locked { get; set; }
         public GH_SolutionPhase Phase { get; set; } = GH_SolutionPhase.Blank;
         public bool Expired => Phase == GH_SolutionPhase.Blank;
-        public GH_RuntimeMessageLevel RuntimeMessageLevel => _messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : _messages.Max(m => m.Item1);
         public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) => _messages.Where(m => m.Item1 == level).Select(m => m.Item2).ToList();
         public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text) => _messages.Add((level, text));
         public void ClearRuntimeMessages() => _messages.Clear();

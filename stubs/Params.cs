@@ -83,13 +83,6 @@ namespace Grasshopper.Kernel
         }
         public void RemoveSource(Guid source) { var s = m_sources.FirstOrDefault(p => p.InstanceGuid == source); if (s != null) RemoveSource(s); }
         public void RemoveAllSources() { foreach (var s in m_sources.ToList()) RemoveSource(s); }
-        public void ReplaceSource(IGH_Param old, IGH_Param replacement)
-        {
-            int i = m_sources.IndexOf(old);
-            if (i < 0) return;
-            RemoveSource(old);
-            AddSource(replacement, i);
-        }
 
         public override void ClearData() { base.ClearData(); m_data.Clear(); }
 

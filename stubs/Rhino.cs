@@ -60,7 +60,6 @@ namespace Rhino.Display
             foreach (var c in conduits) c.DrawForegroundInternal(new DrawEventArgs(pipeline, ActiveViewport));
             LastPipeline = pipeline;
         }
-        public void Redraw_() => Redraw();
     }
 
     public partial class RhinoViewport
@@ -112,20 +111,14 @@ namespace Rhino.Display
         public RhinoViewport Viewport { get; }
         public List<string> Drawn { get; } = new List<string>();
         private void Record(string kind, string detail) => Drawn.Add(kind + ": " + detail);
-        public void Draw2dRectangle(Rectangle rectangle, Color strokeColor, int thickness, Color fillColor) => Record("Rectangle2d", $"{rectangle} fill {fillColor.ToArgb():X8}");
         public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified) => Record("Text2d", text);
         public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified, int height) => Record("Text2d", text);
         public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified, int height, string fontface) => Record("Text2d", text);
-        public void Draw2dLine(PointF from, PointF to, Color color, float thickness) => Record("Line2d", $"{from}-{to}");
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) => Record("MeshShaded", $"{mesh.Vertices.Count} vertices");
-        public void DrawMeshWires(Mesh mesh, Color color) => Record("MeshWires", $"{mesh.Vertices.Count} vertices");
         public void DrawPoint(Point3d point, Color color) => Record("Point", point.ToString());
         public void DrawLine(Line line, Color color, int thickness) => Record("Line", line.ToString());
         public void DrawCurve(Curve curve, Color color, int thickness) => Record("Curve", curve.GetType().Name);
         public void DrawBrepShaded(Brep brep, DisplayMaterial material) => Record("BrepShaded", brep.GetType().Name);
-        public void DrawBrepWires(Brep brep, Color color) => Record("BrepWires", brep.GetType().Name);
-        public void DrawBitmap(DisplayBitmap bitmap, int left, int top) => Record("Bitmap", $"{left},{top}");
-        public void DrawSprite(DisplayBitmap bitmap, Point2d screenLocation, float size) => Record("Sprite", screenLocation.ToString());
     }
 
     public partial class DisplayMaterial
@@ -137,12 +130,6 @@ namespace Rhino.Display
         public double Transparency { get; set; }
     }
 
-    public partial class DisplayBitmap : IDisposable
-    {
-        public DisplayBitmap(Bitmap bitmap) { Bitmap = bitmap; }
-        public Bitmap Bitmap { get; }
-        public void Dispose() { }
-    }
 }
 
 namespace Rhino.Geometry

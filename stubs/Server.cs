@@ -158,7 +158,6 @@ namespace Grasshopper
         /// <summary>The host's settings folder (GRASSHOPPER_SETTINGS overrides it).</summary>
         public static string SettingsFolder => Environment.GetEnvironmentVariable("GRASSHOPPER_SETTINGS")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Grasshopper");
-        public static string DefaultAssemblyFolder => Path.Combine(SettingsFolder, "Libraries");
     }
 
     public static partial class Instances

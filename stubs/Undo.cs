@@ -51,10 +51,7 @@ namespace Grasshopper.Kernel.Undo
         private readonly List<GH_UndoRecord> _undo = new List<GH_UndoRecord>();
         private readonly List<GH_UndoRecord> _redo = new List<GH_UndoRecord>();
         public GH_UndoServer(GH_Document doc) { _doc = doc; }
-        public int UndoCount => _undo.Count;
-        public int RedoCount => _redo.Count;
         public IList<string> UndoNames => _undo.Select(r => r.Name).Reverse().ToList();
-        public IList<string> RedoNames => _redo.Select(r => r.Name).Reverse().ToList();
         public GH_UndoRecord FirstUndoRecord => _undo.LastOrDefault();
         public void PushUndoRecord(GH_UndoRecord record)
         {
@@ -96,11 +93,6 @@ namespace Grasshopper.Kernel.Undo
             _doc.UndoServer.PushUndoRecord(record);
             return record.Guid;
         }
-        public Guid RecordAddObjectEvent(string name, IGH_DocumentObject obj) { var r = new GH_UndoRecord(name, new Actions.GH_AddObjectAction(obj)); RecordEvent(r); return r.Guid; }
-        public Guid RecordRemoveObjectEvent(string name, IGH_DocumentObject obj) { var r = new GH_UndoRecord(name, new Actions.GH_RemoveObjectAction(obj)); RecordEvent(r); return r.Guid; }
-        public Guid RecordWireEvent(string name, IGH_Param param) { var r = new GH_UndoRecord(name, new Actions.GH_WireAction(param)); RecordEvent(r); return r.Guid; }
-        public Guid RecordPivotEvent(string name, IGH_DocumentObject obj) { var r = new GH_UndoRecord(name, new Actions.GH_PivotAction(obj)); RecordEvent(r); return r.Guid; }
-        public Guid RecordGenericObjectEvent(string name, IGH_DocumentObject obj) { var r = new GH_UndoRecord(name, new Actions.GH_GenericObjectAction(obj)); RecordEvent(r); return r.Guid; }
     }
 }
 
