@@ -5,3 +5,4 @@ mkdir -p "$_ci_dir/lib"
 ln -sf "/usr/lib/$(uname -m)-linux-gnu/libdl.so.2" "$_ci_dir/lib/libdl.so"
 export LD_LIBRARY_PATH="$_ci_dir/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 export DESKTOP_SESSION=kde
+export FONTCONFIG_FILE="$_ci_dir/fonts.conf"

@@ -31,6 +31,7 @@ namespace Grasshopper.GUI
             Controls.Add(MainMenuStrip);
             Instances.DocumentEditor = this;
             Instances.OnCanvasCreated(Canvas);
+            FormClosing += (s, e) => Instances.Settings.WritePersistentSettings();
         }
         public GH_Canvas Canvas { get; }
         public static event EventHandler<GH_MenuShortcutEventArgs> AggregateShortcutMenuItems;

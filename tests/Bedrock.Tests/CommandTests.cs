@@ -466,6 +466,11 @@ namespace Bedrock.Tests
                 WithDialogs(f => Type(f, "12345"), () => Click("MCP Server", "Port"));
                 Assert.Equal(12345, Instances.Settings.GetValue("Bedrock.McpServer.Port", 0));
                 Assert.Equal("Port: 12345", Item("MCP Server", "Port").Text);
+                FormClosingEventHandler keepOpen = (s, e) => e.Cancel = true;
+                Host.Editor.FormClosing += keepOpen;
+                Host.Editor.Close();
+                Host.Editor.FormClosing -= keepOpen;
+                Assert.Contains("Bedrock.McpServer.Port=12345", File.ReadAllLines(Path.Combine(Folders.SettingsFolder, "grasshopper_kernel.settings")));
                 WithDialogs(f => Type(f, _host.Port.ToString()), () => Click("MCP Server", "Port"));
                 Click("MCP Server", "Enabled");
             });
