@@ -168,7 +168,7 @@ namespace Grasshopper.Kernel
         }
 
         public void ScheduleSolution(int delay) => ScheduleSolution(delay, null);
-        /// <summary>Runs the callback and then a solution, on the UI thread once the delay has passed.</summary>
+        /// <summary>Runs the callback and then a solution, on the UI thread once the delay has passed (and a running solution has ended).</summary>
         public void ScheduleSolution(int delay, GH_ScheduleDelegate callback)
         {
             lock (_scheduled) _scheduled.Add((delay, callback));
@@ -176,6 +176,7 @@ namespace Grasshopper.Kernel
         }
         private void RunScheduled()
         {
+            if (_solving) return;
             List<(int delay, GH_ScheduleDelegate callback)> list;
             lock (_scheduled) { list = _scheduled.ToList(); _scheduled.Clear(); }
             if (list.Count == 0) return;
@@ -185,10 +186,11 @@ namespace Grasshopper.Kernel
 
         public void RequestAbortSolution() => _abort = true;
 
-        /// <summary>Solves every expired active object in wire order (sources first).</summary>
+        /// <summary>Solves every expired active object in wire order (sources first); asked for during a solution, runs once it ends.</summary>
         public void NewSolution(bool expireAllObjects)
         {
-            if (_solving || !Enabled) return;
+            if (_solving) { lock (_scheduled) _scheduled.Add((0, null)); return; }
+            if (!Enabled) return;
             _solving = true;
             _abort = false;
             var sw = System.Diagnostics.Stopwatch.StartNew();
@@ -216,6 +218,7 @@ namespace Grasshopper.Kernel
             }
             SolutionEnd?.Invoke(this, new GH_SolutionEventArgs(this, sw.ElapsedMilliseconds));
             Instances.ActiveCanvas?.Refresh();
+            RunScheduled();
         }
         private void Solve(IGH_DocumentObject obj, HashSet<IGH_DocumentObject> done, HashSet<IGH_DocumentObject> path)
         {

@@ -127,9 +127,9 @@ namespace Grasshopper.Kernel
             {
                 var items = m_data.Paths.Select(p => (p, m_data.get_Branch(p).ToList())).ToList();
                 m_data.Clear();
-                int n = 0;
                 foreach (var (path, list) in items)
                 {
+                    int n = 0;
                     if (Reverse) list.Reverse();
                     foreach (var item in list)
                     {

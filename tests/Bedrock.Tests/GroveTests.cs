@@ -243,21 +243,24 @@ namespace Bedrock.Tests
         [Fact]
         public void E10_SetChangesTheShownControl()
         {
-            var (shown, element) = _host.Ui(() =>
+            var (shown, element, queried) = _host.Ui(() =>
             {
                 var doc = NewDoc();
                 var c = Place(doc, 1001, 6);
                 Feed(doc, c, 0, "A", "B", "C");
                 var p = Place(doc, 1006, 2);
                 Wire(c, p, 0);
+                var q = Place(doc, 1007, 1);
+                Wire(c, q, 0); Wire(p, q, 1);
                 var set = Place(doc, 1007, 2);
                 Wire(c, set, 0); Wire(p, set, 1); Feed(doc, set, 2, 2);
                 doc.NewSolution(false);
                 var buttons = ((Eto.Forms.Container)Shown("Grove").Content).Children.OfType<Eto.Forms.RadioButton>().ToList();
-                return (buttons.FindIndex(b => b.Checked), P(Single(c, "RadioGroupElement"), "SelectedIndex"));
+                return (buttons.FindIndex(b => b.Checked), P(Single(c, "RadioGroupElement"), "SelectedIndex"), Assert.Single(Out(q)));
             });
             Assert.Equal(2, shown);
             Assert.Equal(2, element);
+            Assert.Equal(2, queried);
         }
 
         [Fact]
