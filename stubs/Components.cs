@@ -128,7 +128,7 @@ namespace Grasshopper.Kernel
         public GH_ComponentParamServer Params { get; }
         public string Message { get; set; }
         public bool Hidden { get; set; }
-        public virtual bool IsPreviewCapable => false;
+        public virtual bool IsPreviewCapable => Params.Output.Any(p => p is IGH_PreviewObject { IsPreviewCapable: true });
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);
         protected abstract void SolveInstance(IGH_DataAccess DA);
@@ -313,7 +313,7 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.Kernel.Attributes
 {
-    /// <summary>Lays out a component with its inputs left and outputs right, 20 units a row.</summary>
+    /// <summary>Lays out a component with its inputs left and outputs right, 20 units a row, each port's pivot in its box's centre.</summary>
     public partial class GH_ComponentAttributes : GH_Attributes<IGH_Component>
     {
         public GH_ComponentAttributes(IGH_Component owner) : base(owner)
@@ -330,11 +330,13 @@ namespace Grasshopper.Kernel.Attributes
             for (int i = 0; i < Owner.Params.Input.Count; i++)
             {
                 var a = Owner.Params.Input[i].Attributes;
+                a.Pivot = new PointF(box.Left + 15, box.Top + i * 20 + 10);
                 a.Bounds = new RectangleF(box.Left, box.Top + i * 20, 30, 20);
             }
             for (int i = 0; i < Owner.Params.Output.Count; i++)
             {
                 var a = Owner.Params.Output[i].Attributes;
+                a.Pivot = new PointF(box.Right - 15, box.Top + i * 20 + 10);
                 a.Bounds = new RectangleF(box.Right - 30, box.Top + i * 20, 30, 20);
             }
             Bounds = box;

@@ -216,6 +216,7 @@ namespace Grasshopper.Kernel
             }
             SolutionEnd?.Invoke(this, new GH_SolutionEventArgs(this, sw.ElapsedMilliseconds));
             Instances.ActiveCanvas?.Refresh();
+            Rhino.RhinoDoc.ActiveDoc?.Views.Redraw();
         }
         private void Solve(IGH_DocumentObject obj, HashSet<IGH_DocumentObject> done, HashSet<IGH_DocumentObject> path)
         {

@@ -181,6 +181,7 @@ namespace Grasshopper.GUI.Canvas
             var me = new GH_CanvasMouseEvent(Viewport, e);
             if (ActiveInteraction == null && Document != null && e.Button == MouseButtons.Left)
             {
+                var selected = Document.SelectedObjects();
                 var att = Document.FindAttribute(me.CanvasLocation, true);
                 if (att == null) Document.DeselectAll();
                 else if (att.RespondToMouseDown(this, me) == GH_ObjectResponse.Capture) ActiveObject = att;
@@ -190,6 +191,7 @@ namespace Grasshopper.GUI.Canvas
                     att.Selected = true;
                     ActiveInteraction = new GH_DragInteraction(this, me);
                 }
+                if (!selected.SequenceEqual(Document.SelectedObjects())) Rhino.RhinoDoc.ActiveDoc?.Views.Redraw();
             }
             else if (ActiveInteraction != null && ActiveInteraction.RespondToMouseDown(this, me) == GH_ObjectResponse.Release) ActiveInteraction = null;
             base.OnMouseDown(e);

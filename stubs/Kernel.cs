@@ -186,7 +186,7 @@ namespace Grasshopper.Kernel
             m_document?.ExpireObject(this);
             if (recompute) m_document?.NewSolution(false);
         }
-        public virtual void ExpirePreview(bool redraw) { }
+        public virtual void ExpirePreview(bool redraw) { if (redraw) Rhino.RhinoDoc.ActiveDoc?.Views.Redraw(); }
         public event IGH_DocumentObject.ObjectChangedEventHandler ObjectChanged;
         public void OnObjectChanged(GH_ObjectEventType type) => ObjectChanged?.Invoke(this, new GH_ObjectChangedEventArgs(type));
         public void OnObjectChanged(GH_ObjectChangedEventArgs e) => ObjectChanged?.Invoke(this, e);
@@ -198,9 +198,20 @@ namespace Grasshopper.Kernel
             doc.UndoUtil.RecordEvent(record);
             return record;
         }
+        /// <summary>The context menu: a name box (Enter accepts the name), Preview on/off for a previewable object, then the object's own items.</summary>
         public virtual bool AppendMenuItems(ToolStripDropDown menu)
         {
-            Menu_AppendItem(menu, NickName);
+            var name = new ToolStripTextBox { Text = NickName };
+            name.KeyDown += (s, e) =>
+            {
+                if (e.KeyCode != Keys.Enter) return;
+                NickName = name.Text;
+                OnObjectChanged(GH_ObjectEventType.NickNameAccepted);
+                menu.Close();
+                Instances.ActiveCanvas?.Refresh();
+            };
+            menu.Items.Add(name);
+            if (this is IGH_PreviewObject pv && pv.IsPreviewCapable) Menu_AppendItem(menu, "Preview", (s, e) => { pv.Hidden = !pv.Hidden; ExpirePreview(true); }, true, !pv.Hidden);
             AppendAdditionalMenuItems(menu);
             return true;
         }

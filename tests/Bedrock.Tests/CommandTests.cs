@@ -7,7 +7,6 @@ using Grasshopper.GUI;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
-using Rhino.Geometry;
 using Xunit;
 using Timer = System.Windows.Forms.Timer;
 
@@ -53,6 +52,24 @@ namespace Bedrock.Tests
         private static string Banner => (string)Plugin("Bedrock.CanvasBanner").GetProperty("Message").GetValue(null);
         private static Type Plugin(string type) => Instances.ComponentServer.Libraries.First(l => l.Name == "Bedrock").Assembly.GetType(type);
         private static void Select(params IGH_DocumentObject[] objs) { foreach (var o in objs) o.Attributes.Selected = true; }
+        /// <summary>Raises a left-button mouse event on the canvas at a control point (the viewport is reset to canvas = control).</summary>
+        private static void Mouse(string name, int x, int y)
+        {
+            var canvas = Host.Editor.Canvas;
+            canvas.Viewport.Zoom = 1; canvas.Viewport.Tx = 0; canvas.Viewport.Ty = 0;
+            typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(canvas, new object[] { new MouseEventArgs(MouseButtons.Left, name == "OnMouseMove" ? 0 : 1, x, y, 0) });
+        }
+        private static void ClickCanvas(int x, int y) { Mouse("OnMouseDown", x, y); Mouse("OnMouseUp", x, y); }
+        /// <summary>An item of the context menu the host shows for an object (right-click).</summary>
+        private static ToolStripItem MenuItem(IGH_DocumentObject obj, Func<ToolStripItem, bool> which) => Host.Editor.Canvas.BuildContextMenu(obj).Items.Cast<ToolStripItem>().First(which);
+        /// <summary>Types a name into the context menu's name box and presses Enter.</summary>
+        private static void Rename(IGH_DocumentObject obj, string name)
+        {
+            var box = (ToolStripTextBox)MenuItem(obj, i => i is ToolStripTextBox);
+            box.Text = name;
+            typeof(ToolStripTextBox).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+        }
 
         /// <summary>Checks the document after undo and again after redo of the last record.</summary>
         private static void UndoRedo(GH_Document doc, Action undone, Action redone)
@@ -84,13 +101,15 @@ namespace Bedrock.Tests
         {
             var doc = NewDoc();
             var a = Add(doc, new Param_Point(), 0, 0, "A");
-            var m = Merge(doc);
+            var m = Merge(doc, 300, 200);
             m.Params.Input[0].AddSource(a);
             m.Hidden = true;
             Select(m);
             Click("Add Param Left");
             var inserted = (Param_Point)m.Params.Input[0].Sources.Single();
             Assert.Equal("A", inserted.NickName);
+            var port = m.Params.Input[0].Attributes.Bounds; // the new param sits left of the port it feeds, level with it
+            Assert.True(inserted.Attributes.Bounds.Right < port.Left && inserted.Attributes.Pivot.Y == port.Top + port.Height / 2);
             Assert.Same(a, inserted.Sources.Single());
             Assert.True(inserted.Hidden); // copied from the owning component
             Assert.Single(m.Params.Input[1].Sources);
@@ -142,16 +161,19 @@ namespace Bedrock.Tests
         public void B04_LayoutSelectionPutsAChainInColumnsAndUndoRestoresEveryPosition() => _host.Ui(() =>
         {
             var doc = NewDoc();
-            var a = Num(doc, "A", 0, 37); var b = Num(doc, "B", 100, 300); var c = Num(doc, "C", 250, -80);
-            b.AddSource(a); c.AddSource(b);
-            var before = new[] { a, b, c }.Select(o => o.Attributes.Pivot).ToList();
-            Select(a, b, c);
+            var a = Num(doc, "A", 0, 37); var b = Num(doc, "B", 100, 300); var c = Num(doc, "C", 250, -80); var m = Merge(doc, 400, 150);
+            b.AddSource(a); c.AddSource(b); m.Params.Input[1].AddSource(c);
+            var all = new IGH_DocumentObject[] { a, b, c, m };
+            var before = all.Select(o => o.Attributes.Pivot).ToList();
+            Select(all);
             Click("Layout Selection");
-            var after = new[] { a, b, c }.Select(o => o.Attributes.Pivot).ToList();
-            Assert.True(after[0].X < after[1].X && after[1].X < after[2].X);
+            var after = all.Select(o => o.Attributes.Pivot).ToList();
+            Assert.True(after[0].X < after[1].X && after[1].X < after[2].X && after[2].X < after[3].X);
+            var port = m.Params.Input[1].Attributes.Bounds; // the source sits level with the port it feeds
+            Assert.Equal(port.Top + port.Height / 2, c.Attributes.Pivot.Y);
             UndoRedo(doc,
-                () => Assert.Equal(before, new[] { a, b, c }.Select(o => o.Attributes.Pivot)),
-                () => Assert.Equal(after, new[] { a, b, c }.Select(o => o.Attributes.Pivot)));
+                () => Assert.Equal(before, all.Select(o => o.Attributes.Pivot)),
+                () => Assert.Equal(after, all.Select(o => o.Attributes.Pivot)));
         });
 
         [Fact]
@@ -221,15 +243,13 @@ namespace Bedrock.Tests
             var a = Num(doc, "a"); var b = Num(doc, "b"); var c = Num(doc, "c");
             b.AddSource(a); c.AddSource(b);
             Assert.True(Item("Propagate Rename").Checked);
-            b.NickName = "len";
-            b.OnObjectChanged(GH_ObjectEventType.NickNameAccepted);
+            Rename(b, "len");
             Assert.Equal(new[] { "len", "len", "len" }, new[] { a, b, c }.Select(o => o.NickName));
             UndoRedo(doc, () => Assert.Equal("a", a.NickName), () => Assert.Equal("len", c.NickName));
             Click("Propagate Rename");
             try
             {
-                b.NickName = "width";
-                b.OnObjectChanged(GH_ObjectEventType.NickNameAccepted);
+                Rename(b, "width");
                 Assert.Equal("len", a.NickName);
             }
             finally { Click("Propagate Rename"); }
@@ -318,11 +338,7 @@ namespace Bedrock.Tests
         public void B15_SnappingLinesADraggedObjectUpWithAnotherCentre() => _host.Ui(() =>
         {
             var doc = NewDoc();
-            var canvas = Host.Editor.Canvas;
-            canvas.Viewport.Zoom = 1; canvas.Viewport.Tx = 0; canvas.Viewport.Ty = 0;
             var a = Num(doc, "A", 100, 100); var b = Num(doc, "B", 300, 160);
-            void Mouse(string name, int x, int y) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(canvas, new object[] { new MouseEventArgs(MouseButtons.Left, name == "OnMouseMove" ? 0 : 1, x, y, 0) });
             Click("Enable Snapping");
             try
             {
@@ -478,22 +494,18 @@ namespace Bedrock.Tests
         public void B22_PreviewSelectedDrawsTheSelectedHiddenObjects() => _host.Ui(() =>
         {
             var doc = NewDoc();
-            var p = Add(doc, new Param_Point(), 0, 0);
-            p.SetPersistentData(new Point3d(1, 2, 3));
-            var m = Merge(doc);
-            m.Params.Input[0].AddSource(p);
-            m.Hidden = true;
+            var pt = Add(doc, new Grasshopper.Kernel.Components.ConstructPointComponent(), 200, 200);
             doc.NewSolution(false);
-            Select(m);
-            var view = Rhino.RhinoDoc.ActiveDoc.Views;
+            ((ToolStripMenuItem)MenuItem(pt, i => i.Text == "Preview")).PerformClick();
+            Assert.True(pt.Hidden);
+            var view = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView;
             Click("Preview Selected");
             try
             {
-                view.Redraw();
-                Assert.Contains(view.ActiveView.LastPipeline.Drawn, d => d.StartsWith("Point:"));
-                m.Attributes.Selected = false;
-                view.Redraw();
-                Assert.DoesNotContain(view.ActiveView.LastPipeline.Drawn, d => d.StartsWith("Point:"));
+                ClickCanvas(200, 200);
+                Assert.Contains(view.LastPipeline.Drawn, d => d.StartsWith("Point:"));
+                ClickCanvas(600, 500);
+                Assert.DoesNotContain(view.LastPipeline.Drawn, d => d.StartsWith("Point:"));
             }
             finally { Click("Preview Selected"); }
         });
