@@ -640,16 +640,7 @@ namespace Bedrock
             };
             // Unlike the other toggles, no config flag is written here; the Checked state comes
             // from PreviewSelectedManager.Enabled.
-            previewSelectedToggle.Click += (s, ev) =>
-            {
-                if (s is ToolStripMenuItem item)
-                {
-                    if (item.Checked)
-                        PreviewSelectedManager.Enable();
-                    else
-                        PreviewSelectedManager.Disable();
-                }
-            };
+            previewSelectedToggle.Click += (s, ev) => PreviewSelectedManager.Toggle();
             menuItems.Add(previewSelectedToggle);
             bedrockMenu.DropDownItems.Add(previewSelectedToggle);
 

@@ -504,10 +504,10 @@ namespace Bedrock.Tests
             ((ToolStripMenuItem)MenuItem(pt, i => i.Text == "Preview")).PerformClick();
             Assert.True(pt.Hidden);
             var view = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView;
+            ClickCanvas(200, 200);
             Click("Preview Selected");
             try
             {
-                ClickCanvas(200, 200);
                 Assert.Contains(view.LastPipeline.Drawn, d => d.StartsWith("Point:"));
                 ClickCanvas(600, 500);
                 Assert.DoesNotContain(view.LastPipeline.Drawn, d => d.StartsWith("Point:"));
