@@ -96,17 +96,12 @@ namespace Grasshopper.Kernel
 
     public interface IGH_DataAccess
     {
-        int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
-        bool GetData<T>(string name, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
-        bool GetDataList<T>(string name, List<T> list);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
         bool SetData(int index, object data);
-        bool SetData(string name, object data);
         bool SetDataList(int index, IEnumerable data);
         bool SetDataTree(int index, IGH_Structure tree);
-        void AbortComponentSolution();
     }
 
     /// <summary>A component: registers its params and solves once per iteration of its item-access inputs.</summary>
@@ -163,7 +158,6 @@ namespace Grasshopper.Kernel
                 da.Iteration = i;
                 try { SolveInstance(da); }
                 catch (Exception ex) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception:" + (ex.InnerException ?? ex).Message); }
-                if (da.Aborted) break;
             }
             AfterSolveInstance();
             foreach (var p in Params.Output) if (p is GH_ActiveObject a) a.Phase = GH_SolutionPhase.Computed;
@@ -192,8 +186,6 @@ namespace Grasshopper.Kernel
         private readonly int _iterations;
         public GH_DataAccess(GH_Component owner, int iterations) { _owner = owner; _iterations = iterations; }
         public int Iteration { get; set; }
-        public bool Aborted { get; private set; }
-        private int IndexOf(string name) => _owner.Params.Input.FindIndex(p => p.Name == name || p.NickName == name);
 
         public static bool Cast<T>(object item, out T value)
         {
@@ -226,7 +218,6 @@ namespace Grasshopper.Kernel
             destination = value;
             return true;
         }
-        public bool GetData<T>(string name, ref T destination) => GetData(IndexOf(name), ref destination);
         public bool GetDataList<T>(int index, List<T> list)
         {
             if (index < 0 || index >= _owner.Params.Input.Count) return false;
@@ -235,7 +226,6 @@ namespace Grasshopper.Kernel
                 if (Cast(item, out T value)) list.Add(value);
             return data.Count > 0;
         }
-        public bool GetDataList<T>(string name, List<T> list) => GetDataList(IndexOf(name), list);
         public bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo
         {
             tree = new GH_Structure<T>();
@@ -256,7 +246,6 @@ namespace Grasshopper.Kernel
             var list = p.VolatileData.get_Branch(path);
             return p.AddVolatileData(path, list?.Count ?? 0, data);
         }
-        public bool SetData(string name, object data) => SetData(_owner.Params.Output.FindIndex(p => p.Name == name || p.NickName == name), data);
         public bool SetDataList(int index, IEnumerable data)
         {
             var p = Out(index);
@@ -277,7 +266,6 @@ namespace Grasshopper.Kernel
             }
             return true;
         }
-        public void AbortComponentSolution() => Aborted = true;
     }
 
     public static partial class GH_Convert

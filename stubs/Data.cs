@@ -80,7 +80,6 @@ namespace Grasshopper.Kernel.Types
     {
         bool IsValid { get; }
         string TypeName { get; }
-        string TypeDescription { get; }
         IGH_Goo Duplicate();
         object ScriptVariable();
         bool CastFrom(object source);
@@ -95,7 +94,6 @@ namespace Grasshopper.Kernel.Types
         public virtual T Value { get => m_value; set => m_value = value; }
         public virtual bool IsValid => m_value != null;
         public virtual string TypeName => GetType().Name.Replace("GH_", "");
-        public virtual string TypeDescription => TypeName;
         public virtual IGH_Goo Duplicate() { var g = (GH_Goo<T>)MemberwiseClone(); return g; }
         public virtual object ScriptVariable() => m_value;
         public virtual bool CastFrom(object source)

@@ -15,9 +15,8 @@ namespace Grasshopper.Kernel
 
     public partial class GH_SolutionEventArgs : EventArgs
     {
-        public GH_SolutionEventArgs(GH_Document doc, long ms) { Document = doc; Duration = ms; }
+        public GH_SolutionEventArgs(GH_Document doc) { Document = doc; }
         public GH_Document Document { get; }
-        public long Duration { get; }
     }
 
     /// <summary>A document: holds objects, runs solutions in wire order and keeps undo records.</summary>
@@ -100,7 +99,6 @@ namespace Grasshopper.Kernel
             }
             return null;
         }
-        public T FindObject<T>(Guid id, bool topLevelOnly) where T : class, IGH_DocumentObject => FindObject(id, topLevelOnly) as T;
         public IGH_Attributes FindAttribute(PointF point, bool topLevelOnly)
         {
             for (int i = m_objects.Count - 1; i >= 0; i--)
@@ -167,7 +165,6 @@ namespace Grasshopper.Kernel
             }
         }
 
-        public void ScheduleSolution(int delay) => ScheduleSolution(delay, null);
         /// <summary>Runs the callback and then a solution, on the UI thread once the delay has passed (and a running solution has ended).</summary>
         public void ScheduleSolution(int delay, GH_ScheduleDelegate callback)
         {
@@ -193,11 +190,10 @@ namespace Grasshopper.Kernel
             if (!Enabled) return;
             _solving = true;
             _abort = false;
-            var sw = System.Diagnostics.Stopwatch.StartNew();
             try
             {
                 SolutionState = GH_ProcessStep.PreProcess;
-                SolutionStart?.Invoke(this, new GH_SolutionEventArgs(this, 0));
+                SolutionStart?.Invoke(this, new GH_SolutionEventArgs(this));
                 if (expireAllObjects)
                     foreach (var o in m_objects.OfType<IGH_ActiveObject>()) o.ClearData();
                 SolutionState = GH_ProcessStep.Process;
@@ -216,7 +212,7 @@ namespace Grasshopper.Kernel
                 SolutionState = GH_ProcessStep.PostProcess;
                 _solving = false;
             }
-            SolutionEnd?.Invoke(this, new GH_SolutionEventArgs(this, sw.ElapsedMilliseconds));
+            SolutionEnd?.Invoke(this, new GH_SolutionEventArgs(this));
             Instances.ActiveCanvas?.Refresh();
             Rhino.RhinoDoc.ActiveDoc?.Views.Redraw();
             RunScheduled();
@@ -373,10 +369,8 @@ namespace Grasshopper.Kernel
     public partial class GH_DocumentIO
     {
         private static readonly Dictionary<GH_ClipboardType, GH_Chunk> _clipboards = new Dictionary<GH_ClipboardType, GH_Chunk>();
-        public GH_DocumentIO() { }
         public GH_DocumentIO(GH_Document doc) { Document = doc; }
         public GH_Document Document { get; private set; }
-        public bool Copy(GH_ClipboardType type) => Copy(type, Document.SelectedObjects().Select(o => o.InstanceGuid));
         public bool Copy(GH_ClipboardType type, IEnumerable<Guid> ids)
         {
             var set = new HashSet<Guid>(ids);
@@ -394,7 +388,6 @@ namespace Grasshopper.Kernel
             Document.Read(chunk);
             return true;
         }
-        public bool SaveQuiet(string path) => SaveQuiet(Document, path);
         public static bool SaveQuiet(GH_Document doc, string path)
         {
             var archive = new GH_Archive();
@@ -402,14 +395,6 @@ namespace Grasshopper.Kernel
             archive.WriteToFile(path);
             doc.FilePath = path;
             doc.IsModified = false;
-            return true;
-        }
-        public bool Open(string path)
-        {
-            var archive = new GH_Archive();
-            archive.ReadFromFile(path);
-            Document = new GH_Document { FilePath = path };
-            Document.Read(archive.Root);
             return true;
         }
     }

@@ -290,11 +290,9 @@ namespace Grasshopper.GUI.Canvas.Interaction
         {
             Canvas = canvas;
             CanvasPointDown = mouseEvent.CanvasLocation;
-            ControlPointDown = mouseEvent.ControlLocation;
         }
         public GH_Canvas Canvas { get; }
         public PointF CanvasPointDown { get; }
-        public Point ControlPointDown { get; }
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Release;

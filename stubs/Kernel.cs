@@ -69,11 +69,7 @@ namespace Grasshopper.Kernel
 
     public interface IGH_PreviewObject { bool Hidden { get; set; } bool IsPreviewCapable { get; } }
 
-    public interface IGH_DocumentOwner
-    {
-        void DocumentModified(GH_Document document);
-        GH_Document OwnerDocument();
-    }
+    public interface IGH_DocumentOwner { }
 
     public partial class GH_ObjectChangedEventArgs : EventArgs
     {

@@ -46,7 +46,6 @@ namespace Rhino.Display
     public partial class RhinoView
     {
         public RhinoViewport ActiveViewport { get; } = new RhinoViewport();
-        public string Name => ActiveViewport.Name;
         /// <summary>The pipeline of the last redraw: what the conduits drew.</summary>
         public DisplayPipeline LastPipeline { get; private set; }
         public void Redraw()
@@ -66,7 +65,6 @@ namespace Rhino.Display
     {
         public string Name { get; set; } = "Perspective";
         public Size Size { get; set; } = new Size(800, 600);
-        public Rectangle Bounds => new Rectangle(System.Drawing.Point.Empty, Size);
     }
 
     public partial class DrawEventArgs : EventArgs
@@ -97,11 +95,10 @@ namespace Rhino.Display
         protected virtual void PreDrawObjects(DrawEventArgs e) { }
         protected virtual void PostDrawObjects(DrawEventArgs e) { }
         protected virtual void DrawForeground(DrawEventArgs e) { }
-        protected virtual void DrawOverlay(DrawEventArgs e) { }
         internal void CalculateBoundingBoxInternal(CalculateBoundingBoxEventArgs e) => CalculateBoundingBox(e);
         internal void PreDrawObjectsInternal(DrawEventArgs e) => PreDrawObjects(e);
         internal void PostDrawObjectsInternal(DrawEventArgs e) { PostDrawObjects(e); }
-        internal void DrawForegroundInternal(DrawEventArgs e) { DrawForeground(e); DrawOverlay(e); }
+        internal void DrawForegroundInternal(DrawEventArgs e) => DrawForeground(e);
     }
 
     /// <summary>Records every draw call as a line of text ("Kind: details") so that what was drawn can be read back.</summary>
@@ -111,9 +108,7 @@ namespace Rhino.Display
         public RhinoViewport Viewport { get; }
         public List<string> Drawn { get; } = new List<string>();
         private void Record(string kind, string detail) => Drawn.Add(kind + ": " + detail);
-        public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified) => Record("Text2d", text);
         public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified, int height) => Record("Text2d", text);
-        public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified, int height, string fontface) => Record("Text2d", text);
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) => Record("MeshShaded", $"{mesh.Vertices.Count} vertices");
         public void DrawPoint(Point3d point, Color color) => Record("Point", point.ToString());
         public void DrawLine(Line line, Color color, int thickness) => Record("Line", line.ToString());
@@ -123,11 +118,7 @@ namespace Rhino.Display
 
     public partial class DisplayMaterial
     {
-        public DisplayMaterial() { }
-        public DisplayMaterial(Color diffuse) { Diffuse = diffuse; }
-        public DisplayMaterial(Color diffuse, double transparency) { Diffuse = diffuse; Transparency = transparency; }
-        public Color Diffuse { get; set; }
-        public double Transparency { get; set; }
+        public DisplayMaterial(Color diffuse, double transparency) { }
     }
 
 }

@@ -199,8 +199,6 @@ namespace Grasshopper.Kernel.Special
             var outputs = Document.Objects.OfType<GH_ClusterOutputHook>().OrderBy(h => h.Attributes?.Pivot.Y ?? 0).ToList();
             for (int i = 0; i < outputs.Count && i < Params.Output.Count; i++) DA.SetDataTree(i, outputs[i].VolatileData);
         }
-        public void DocumentModified(GH_Document document) => ExpireSolution(true);
-        public GH_Document OwnerDocument() => OnPingDocument();
     }
 
     /// <summary>Merge: joins the streams of its (variable) inputs into one.</summary>
