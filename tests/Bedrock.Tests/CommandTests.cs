@@ -568,7 +568,7 @@ namespace Bedrock.Tests
             Assert.Equal(new[] { "A" }, reopened.Objects.Select(o => o.NickName));
             Assert.DoesNotContain(doc, Instances.DocumentServer);
             Assert.Contains(Instances.ComponentServer.Libraries, l => l.Name == "Bedrock");
-            Assert.NotNull(Item("Reload Grasshopper"));
+            Assert.Single(Host.Editor.MainMenuStrip.Items.OfType<ToolStripMenuItem>(), i => i.Text == "Bedrock");
         });
     }
 }

@@ -140,14 +140,14 @@ namespace Bedrock.Tests
                 var p = Place(doc, 1005, 2);
                 Feed(doc, p, 0, 7); Feed(doc, p, 4, Color.Red, Color.Blue);
                 var t = Place(doc, 1005, 7);
-                Wire(f, t, 0); Wire(p, t, 4);
+                Wire(f, t, 0); Wire(f, t, 1); Wire(p, t, 4);
                 doc.NewSolution(false);
                 return Single(t, "GroveTheme");
             });
             Assert.Equal((20.0, true), ((double)P(theme, "Font.Size"), (bool)P(theme, "Font.Bold")));
             Assert.Equal(7, P(theme, "Palette.Seed"));
             Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() }, ((List<Color>)P(theme, "Palette.BaseColors")).Select(c => c.ToArgb()));
-            Assert.Equal(12.0, P(theme, "ChartFont.Size"));
+            Assert.Equal(20.0, P(theme, "ChartFont.Size"));
         }
 
         [Fact]
@@ -182,39 +182,45 @@ namespace Bedrock.Tests
                 var doc = NewDoc();
                 var s = Place(doc, 1001, 1);
                 var t = Place(doc, 1001, 3);
+                var d = Place(doc, 1002, 9);
                 var p = Place(doc, 1006, 2);
-                Wire(s, p, 0); Wire(t, p, 0);
+                Wire(s, p, 0); Wire(t, p, 0); Wire(d, p, 0);
+                var stack = Place(doc, 1003, 1);
+                Wire(s, stack, 0); Wire(d, stack, 0);
                 var w = Place(doc, 1006, 1);
-                Wire(s, w, 0);
+                Wire(stack, w, 0);
                 doc.NewSolution(false);
                 Assert.Same(p, Assert.Single(Out(p)));
-                string Controls(Eto.Forms.Window win) => string.Join(",", ((Eto.Forms.Container)win.Content).Children.Select(c => c.GetType().Name).Where(n => n == "Slider" || n == "TextBox"));
+                for (int i = 0; i < 20; i++) Eto.Forms.Application.Instance.RunIteration();
+                // The divider and the slider span the window (less the padding), as laid out on screen.
+                string Controls(Eto.Forms.Window win) => string.Join(",", ((Eto.Forms.Container)win.Content).Children
+                    .Where(c => c is Eto.Forms.Slider || c is Eto.Forms.TextBox || c is Eto.Forms.Drawable).Select(c => c.GetType().Name + (c is Eto.Forms.TextBox ? "" : ":" + (win.Width - c.Width))));
                 return (Controls(Shown("Grove")), Controls(Shown("Grove Window")));
             });
-            Assert.Equal("Slider,TextBox", panel);
-            Assert.Equal("Slider", window);
+            Assert.Equal("Slider:16,TextBox,Drawable:16", panel);
+            Assert.Equal("Slider:32,Drawable:32", window);
         }
 
         [Fact]
         public void E8_HudDrawsTheElementsInTheViewport()
         {
-            var (drawn, labelBounds) = _host.Ui(() =>
+            var drawn = _host.Ui(() =>
             {
                 var doc = NewDoc();
                 var l = Place(doc, 1002, 1);
                 Feed(doc, l, 0, "Hello");
                 var b = Place(doc, 1002, 10);
                 Feed(doc, b, 0, 0.5);
+                var d = Place(doc, 1002, 9);
                 var hud = Place(doc, 1006, 3);
-                Wire(l, hud, 0); Wire(b, hud, 0); Feed(doc, hud, 2, new Rectangle3d(Plane.WorldXY, 200, 100));
+                Wire(l, hud, 0); Wire(b, hud, 0); Wire(d, hud, 0); Feed(doc, hud, 2, new Rectangle3d(Plane.WorldXY, 200, 102));
                 doc.NewSolution(false);
                 var drawnNow = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.LastPipeline.Drawn.ToList();
                 doc.RemoveObject(hud, false);
-                return (drawnNow, (Rectangle3d)P(Single(l, "LabelElement"), "Bounds"));
+                return drawnNow;
             });
-            Assert.Contains("Text2d: Hello", drawn);
-            Assert.Equal(2, drawn.Count(d => d.StartsWith("MeshFalseColors")));
-            Assert.Equal((200.0, 53.0), (labelBounds.Width + 12, labelBounds.Corner(0).Y));
+            // The divider's line spans the Boundary input (less the spacing) in the bottom of three tiles.
+            Assert.Equal(new[] { "Text2d: Hello", "MeshFalseColors: 4 vertices, colour FFD3D3D3", "MeshFalseColors: 4 vertices, colour FF0078D4", "Line: 6,19,0,194,19,0" }, drawn);
         }
 
         [Fact]

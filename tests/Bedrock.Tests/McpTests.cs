@@ -182,17 +182,18 @@ namespace Bedrock.Tests
         }
 
         [Fact]
-        public void D14_SetValuesWritesSlidersPointsAndGenericParams()
+        public void D14_SetValuesWritesSlidersPointsAndParams()
         {
-            var ids = Add("Number Slider", "Construct Point", "Data");
+            var ids = Add("Number Slider", "Construct Point", "Data", "Number");
             var answer = Call("set_values", "{\"operations\":[" +
                 $"{{\"componentId\":\"{ids[0]}\",\"value\":7,\"min\":0,\"max\":20}}," +
-                $"{{\"componentId\":\"{ids[1]}\",\"value\":\"{{1,2,3}}\"}},{{\"componentId\":\"{ids[2]}\",\"value\":\"abc\"}}]}}");
-            Assert.Contains("\"succeeded\":3", answer);
+                $"{{\"componentId\":\"{ids[1]}\",\"value\":\"{{1,2,3}}\"}},{{\"componentId\":\"{ids[2]}\",\"value\":\"abc\"}},{{\"componentId\":\"{ids[3]}\",\"value\":7.5}}]}}");
+            Assert.Contains("\"succeeded\":4", answer);
             Assert.Equal(7m, Obj<GH_NumberSlider>(ids[0]).CurrentValue);
             var pt = Obj<IGH_Component>(ids[1]);
             Assert.Equal(new Rhino.Geometry.Point3d(1, 2, 3), ((GH_Point)pt.Params.Output[0].VolatileData.AllData(true).Single()).Value);
             Assert.Equal("abc", Obj<Param_GenericObject>(ids[2]).VolatileData.AllData(true).Single().ToString());
+            Assert.Contains("\"data\":[\"7.5\"]", Call("get_component_value", $"{{\"componentId\":\"{ids[3]}\"}}"));
         }
 
         [Fact]
@@ -208,7 +209,7 @@ namespace Bedrock.Tests
         [Fact]
         public void D16_CreateScriptMakesAScriptComponentThatKeepsCodeAndParams()
         {
-            var answer = Call("create_script", "{\"language\":\"python\",\"code\":\"a = x + 1\",\"nickname\":\"Inc\",\"inputs\":[{\"name\":\"n\",\"typeHint\":\"float\"}],\"outputs\":[{\"name\":\"out\"},{\"name\":\"a\"},{\"name\":\"b\"}]}");
+            var answer = Call("create_script", "{\"language\":\"Python\",\"code\":\"a = x + 1\",\"nickname\":\"Inc\",\"inputs\":[{\"name\":\"n\",\"typeHint\":\"float\"}],\"outputs\":[{\"name\":\"out\"},{\"name\":\"a\"},{\"name\":\"b\"}]}");
             Assert.Contains("\"language\":\"Python\"", answer);
             var script = Obj<IGH_Component>(Ids(answer, "instanceGuid").Single());
             Assert.Equal(new Guid("719467e6-7cf5-4848-99b0-c5dd57e5442c"), script.ComponentGuid);
@@ -216,7 +217,7 @@ namespace Bedrock.Tests
             Assert.Equal(("n", "float"), (script.Params.Input[0].NickName, script.Params.Input[0].TypeName));
             Assert.Contains("\"code\":\"a = x + 1\"", Call("get_component_value", $"{{\"componentId\":\"{script.InstanceGuid}\"}}"));
 
-            var cs = Call("create_script", "{\"language\":\"c#\",\"code\":\"A = 1;\"}");
+            var cs = Call("create_script", "{\"language\":\"C#\",\"code\":\"A = 1;\"}");
             Assert.Contains("C# Script Variable Guide", cs);
             Assert.Equal("C# Script", Obj<IGH_Component>(Ids(cs, "instanceGuid").Single()).Name);
         }
@@ -235,10 +236,13 @@ namespace Bedrock.Tests
         [Fact]
         public void D18_EditClusterBuildsAClusterThatSolves()
         {
-            var answer = Call("edit_cluster", "{\"nickname\":\"ToPoint\",\"inputs\":[{\"name\":\"In\"}],\"outputs\":[{\"name\":\"Out\"}],\"components\":[{\"id\":1,\"name\":\"Construct Point\"}]," +
-                "\"connections\":[{\"fromId\":0,\"fromParam\":\"In\",\"toId\":1,\"toParam\":\"X\"},{\"fromId\":1,\"fromParam\":\"Point\",\"toId\":0,\"toParam\":\"Out\"}]}");
-            Assert.Contains("\"wiresCreated\":2", answer);
-            var cluster = Obj<GH_Cluster>(Ids(answer)[0]);
+            const string Body = "\"nickname\":\"ToPoint\",\"inputs\":[{\"name\":\"In\"}],\"outputs\":[{\"name\":\"Out\"}],\"components\":[{\"id\":1,\"name\":\"Construct Point\"}]," +
+                "\"connections\":[{\"fromId\":0,\"fromParam\":\"In\",\"toId\":1,\"toParam\":\"X\"},{\"fromId\":1,\"fromParam\":\"Point\",\"toId\":0,\"toParam\":\"Out\"}]}";
+            var cluster = Obj<GH_Cluster>(Ids(Call("edit_cluster", "{\"x\":700,\"y\":250," + Body))[0]);
+            Assert.Equal(new PointF(700, 250), cluster.Attributes.Pivot);
+            // Rebuilt without x/y, the cluster stays where it is.
+            Assert.Contains("\"wiresCreated\":2", Call("edit_cluster", $"{{\"componentId\":\"{cluster.InstanceGuid}\"," + Body));
+            Assert.Equal(new PointF(700, 250), cluster.Attributes.Pivot);
             var slider = Add("Number Slider")[0];
             Call("connect_parameters", Wire(slider, 0, cluster.InstanceGuid.ToString(), "In"));
             Assert.Equal("ToPoint", cluster.NickName);
@@ -259,6 +263,7 @@ namespace Bedrock.Tests
         public void D20_UndoRedoUndoesTheLastToolsChanges()
         {
             var cluster = Ids(Call("edit_cluster", "{\"components\":[{\"id\":1,\"name\":\"Construct Point\"}]}"))[0];
+            Call("edit_cluster", "{\"componentId\":\"nope\",\"components\":[{\"id\":1,\"name\":\"Construct Point\"}]}");
             Assert.Contains("\"success\":true", Call("undo_redo", "{\"action\":\"undo\"}"));
             Assert.Null(Obj<IGH_DocumentObject>(cluster));
             Call("undo_redo", "{\"action\":\"redo\"}");

@@ -101,8 +101,6 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
         IGH_DocumentObject? targetObj;
         bool isNew = false;
         string language = input.Language ?? "C#";
-        if (language.Equals("python", StringComparison.OrdinalIgnoreCase)) language = "Python";
-        else if (language.Equals("c#", StringComparison.OrdinalIgnoreCase)) language = "C#";
 
         // ── Resolve or create the script component ────────────────
 

@@ -75,8 +75,6 @@ internal class EditClusterTool : McpToolBase<EditClusterInput>
         var doc = Instances.ActiveCanvas?.Document;
         if (doc == null) return McpToolHelper.Error("No active Grasshopper document");
 
-        doc.UndoUtil.RecordEvent("MCP: Edit Cluster");
-
         GH_Cluster cluster;
         bool isNew;
         if (!string.IsNullOrEmpty(input.ComponentId))
@@ -86,10 +84,12 @@ internal class EditClusterTool : McpToolBase<EditClusterInput>
             cluster = doc.FindObject(existingId, true) as GH_Cluster;
             if (cluster == null)
                 return McpToolHelper.Error($"Object '{input.ComponentId}' is not a cluster");
+            doc.UndoUtil.RecordEvent("MCP: Edit Cluster");
             isNew = false;
         }
         else
         {
+            doc.UndoUtil.RecordEvent("MCP: Edit Cluster");
             cluster = new GH_Cluster();
             // A new cluster is added to the canvas document before it has any content; if a later
             // step fails, the empty cluster remains in the document.
@@ -283,12 +283,12 @@ internal class EditClusterTool : McpToolBase<EditClusterInput>
         {
             // Attributes are dropped and recreated because CreateFromDocument changes the
             // cluster's ports, and the old attributes would still lay out the former inputs and
-            // outputs. Recreation resets the pivot, so an existing cluster is moved only when both
-            // X and Y are given.
+            // outputs. The pivot is kept across the recreation, so an existing cluster is moved only
+            // when both X and Y are given.
+            var pivot = !isNew && input.X != null && input.Y != null ? new PointF(input.X.Value, input.Y.Value) : cluster.Attributes.Pivot;
             cluster.Attributes = null;
             cluster.CreateAttributes();
-            if (!isNew && input.X != null && input.Y != null)
-                cluster.Attributes.Pivot = new PointF(input.X.Value, input.Y.Value);
+            cluster.Attributes.Pivot = pivot;
             cluster.Attributes?.ExpireLayout();
         }
         catch (Exception ex) { BedrockLog.Debug("EditClusterTool: attribute refresh failed: " + ex.Message); }

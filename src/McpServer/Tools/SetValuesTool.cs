@@ -351,9 +351,14 @@ namespace Bedrock.McpServer.Tools
             {
                 try
                 {
-                    // A generic param keeps the value as its persistent data, so the solution below
-                    // collects it; other params get it as volatile data at path {0}, index 0.
+                    // A generic, Number, Integer, Text or Boolean param keeps the value as its
+                    // persistent data, so the solution below collects it; other params get it as
+                    // volatile data at path {0}, index 0.
                     if (param is GH_PersistentParam<IGH_Goo> generic) generic.SetPersistentData(new GH_String(valueStr));
+                    else if (param is GH_PersistentParam<GH_Number> number) number.SetPersistentData(valueStr);
+                    else if (param is GH_PersistentParam<GH_Integer> integer) integer.SetPersistentData(valueStr);
+                    else if (param is GH_PersistentParam<GH_String> text) text.SetPersistentData(valueStr);
+                    else if (param is GH_PersistentParam<GH_Boolean> boolean) boolean.SetPersistentData(valueStr);
                     else { param.ClearData(); param.AddVolatileData(new Grasshopper.Kernel.Data.GH_Path(0), 0, new GH_String(valueStr)); }
                     param.Attributes?.ExpireLayout();
                     param.ExpireSolution(true);

@@ -104,6 +104,7 @@ public class EtoRenderer
             Orientation = el.Orientation == StackOrientation.Horizontal
                 ? Orientation.Horizontal
                 : Orientation.Vertical,
+            HorizontalContentAlignment = HorizontalAlignment.Stretch,
             Spacing = (int)el.Spacing,
             Padding = new Padding((int)_theme.Layout.Padding)
         };
@@ -233,6 +234,7 @@ public class EtoRenderer
         return new StackLayout
         {
             Orientation = Orientation.Vertical,
+            HorizontalContentAlignment = HorizontalAlignment.Stretch,
             Spacing = 2,
             Items = { label, slider }
         };

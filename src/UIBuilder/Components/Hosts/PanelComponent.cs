@@ -86,6 +86,7 @@ namespace Bedrock.UIBuilder.Components.Hosts
                 var stack = new StackLayout
                 {
                     Orientation = Orientation.Vertical,
+                    HorizontalContentAlignment = HorizontalAlignment.Stretch,
                     Spacing = (int)theme.Layout.Spacing,
                     Padding = new Eto.Drawing.Padding((int)theme.Layout.Padding)
                 };
