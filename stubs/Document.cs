@@ -165,7 +165,7 @@ namespace Grasshopper.Kernel
             }
         }
 
-        /// <summary>Runs the callback and then a solution, on the UI thread once the delay has passed (and a running solution has ended).</summary>
+        /// <summary>Runs the callback and then a solution, on the UI thread next (once a running solution has ended); the delay is not waited.</summary>
         public void ScheduleSolution(int delay, GH_ScheduleDelegate callback)
         {
             lock (_scheduled) _scheduled.Add((delay, callback));
