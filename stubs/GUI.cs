@@ -221,6 +221,7 @@ namespace Grasshopper.GUI.Canvas
         public ToolStripDropDown BuildContextMenu(IGH_DocumentObject obj)
         {
             var menu = new ContextMenuStrip();
+            menu.Closed += (s, e) => Focus();
             obj.AppendMenuItems(menu);
             return menu;
         }

@@ -246,6 +246,13 @@ namespace Bedrock.Tests
             Rename(b, "len");
             Assert.Equal(new[] { "len", "len", "len" }, new[] { a, b, c }.Select(o => o.NickName));
             UndoRedo(doc, () => Assert.Equal("a", a.NickName), () => Assert.Equal("len", c.NickName));
+            // The menu shown and left with the name box focused gives the keyboard back to the canvas, for the shortcuts.
+            var menu = Host.Editor.Canvas.BuildContextMenu(b);
+            menu.Show(Host.Editor.Canvas, Point.Empty);
+            menu.Items.OfType<ToolStripTextBox>().Single().Focus();
+            menu.Close();
+            Application.DoEvents();
+            Assert.True(Host.Editor.Canvas.Focused);
             Click("Propagate Rename");
             try
             {

@@ -187,18 +187,19 @@ namespace Bedrock.Tests
                 Wire(s, p, 0); Wire(t, p, 0); Wire(d, p, 0);
                 var stack = Place(doc, 1003, 1);
                 Wire(s, stack, 0); Wire(d, stack, 0);
+                var r = Place(doc, 1001, 11);
                 var w = Place(doc, 1006, 1);
-                Wire(stack, w, 0);
+                Wire(stack, w, 0); Wire(r, w, 0);
                 doc.NewSolution(false);
                 Assert.Same(p, Assert.Single(Out(p)));
                 for (int i = 0; i < 20; i++) Eto.Forms.Application.Instance.RunIteration();
-                // The divider and the slider span the window (less the padding), as laid out on screen.
+                // The divider and the sliders (Range2D's too) span the window (less the padding), as laid out on screen.
                 string Controls(Eto.Forms.Window win) => string.Join(",", ((Eto.Forms.Container)win.Content).Children
                     .Where(c => c is Eto.Forms.Slider || c is Eto.Forms.TextBox || c is Eto.Forms.Drawable).Select(c => c.GetType().Name + (c is Eto.Forms.TextBox ? "" : ":" + (win.Width - c.Width))));
                 return (Controls(Shown("Grove")), Controls(Shown("Grove Window")));
             });
             Assert.Equal("Slider:16,TextBox,Drawable:16", panel);
-            Assert.Equal("Slider:32,Drawable:32", window);
+            Assert.Equal("Slider:32,Drawable:32,Slider:16,Slider:16", window);
         }
 
         [Fact]

@@ -440,6 +440,7 @@ public class EtoRenderer
         return new StackLayout
         {
             Orientation = Orientation.Vertical,
+            HorizontalContentAlignment = HorizontalAlignment.Stretch,
             Spacing = 4,
             Items = { new Label { Text = "X" }, xSlider, new Label { Text = "Y" }, ySlider }
         };
