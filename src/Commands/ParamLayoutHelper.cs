@@ -39,11 +39,11 @@ namespace Bedrock.Commands
             var pp = widest.Attributes.Pivot;
 
             var cb = comp.Attributes.Bounds;
-            // Gives the distance from the component's pivot to the chosen edge of its bounds; on
-            // the left side this is usually negative.
+            // Gives the distance from the widest param's pivot to the chosen edge of the
+            // component's bounds, since the column is placed from that pivot.
             var cOff = left
-                ? cb.Left - comp.Attributes.Pivot.X
-                : cb.Right - comp.Attributes.Pivot.X;
+                ? cb.Left - pp.X
+                : cb.Right - pp.X;
 
             foreach (var p in added)
             {

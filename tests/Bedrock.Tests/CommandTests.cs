@@ -108,8 +108,9 @@ namespace Bedrock.Tests
             Click("Add Param Left");
             var inserted = (Param_Point)m.Params.Input[0].Sources.Single();
             Assert.Equal("A", inserted.NickName);
-            var port = m.Params.Input[0].Attributes.Bounds; // the new param sits left of the port it feeds, level with it
-            Assert.True(inserted.Attributes.Bounds.Right < port.Left && inserted.Attributes.Pivot.Y == port.Top + port.Height / 2);
+            var port = m.Params.Input[0].Attributes.Bounds; // the new param sits 40 left of the component, level with the port it feeds
+            Assert.Equal(m.Attributes.Bounds.Left - 40, inserted.Attributes.Bounds.Right, 3);
+            Assert.Equal(port.Top + port.Height / 2, inserted.Attributes.Pivot.Y);
             Assert.Same(a, inserted.Sources.Single());
             Assert.True(inserted.Hidden); // copied from the owning component
             Assert.Single(m.Params.Input[1].Sources);
