@@ -115,6 +115,9 @@ namespace Bedrock.Commands
                 variable.VariableParameterMaintenance();
             }
 
+            // A component with fixed inputs found by the name lookup cannot take every wire.
+            if (comp.Params.Input.Count < inputCount) return null;
+
             comp.ExpireSolution(false);
             return comp;
         }

@@ -193,7 +193,27 @@ namespace Bedrock.Tests
             UndoRedo(doc,
                 () => { Assert.Equal(new IGH_Param[] { a, b }, m.Params.Input[0].Sources); Assert.Equal(3, doc.ObjectCount); },
                 () => { Assert.Same(merge.Params.Output[0], m.Params.Input[0].Sources.Single()); Assert.Equal(a, merge.Params.Input[0].Sources.Single()); });
+            // A plug-in's component also named Merge, with two fixed inputs, is found first: an input with three wires keeps them.
+            Instances.ComponentServer.ObjectProxies.Insert(0, new GH_ObjectProxy(typeof(FixedMerge), Guid.Empty, ""));
+            try
+            {
+                var c = Num(doc, "C");
+                foreach (var s in new[] { a, b, c }) m.Params.Input[1].AddSource(s);
+                Click("Merge Inputs");
+                Assert.Equal(new IGH_Param[] { a, b, c }, m.Params.Input[1].Sources);
+                Assert.Equal(5, doc.ObjectCount);
+            }
+            finally { Instances.ComponentServer.ObjectProxies.RemoveAt(0); }
         });
+        /// <summary>A component named Merge with two fixed inputs.</summary>
+        private class FixedMerge : GH_Component
+        {
+            public FixedMerge() : base("Merge", "Merge", "", "Test", "Test") { }
+            public override Guid ComponentGuid => new Guid("5a1e0000-0000-4000-8000-000000000002");
+            protected override void RegisterInputParams(GH_InputParamManager pManager) { pManager.AddNumberParameter("A", "A", "", GH_ParamAccess.item); pManager.AddNumberParameter("B", "B", "", GH_ParamAccess.item); }
+            protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddNumberParameter("R", "R", "", GH_ParamAccess.item);
+            protected override void SolveInstance(IGH_DataAccess DA) { }
+        }
 
         [Fact]
         public void B06_DuplicateCopiesTheSelectionBelowWithInnerWiresOnly() => _host.Ui(() =>
