@@ -142,8 +142,8 @@ namespace Bedrock.Commands
             record.AddAction(new RemoveObjectsUndoAction(newIds, docIO));
             doc.UndoUtil.RecordEvent(record);
 
-            // The merged copy is only recomputed here; the undo record itself reports that it does
-            // not expire the solution.
+            // The merged copy is recomputed here (and by the action's Redo); the undo record itself
+            // reports that it does not expire the solution.
             doc.NewSolution(false);
             Instances.ActiveCanvas?.Refresh();
         }
@@ -182,6 +182,7 @@ namespace Bedrock.Commands
             {
                 doc.DeselectAll();
                 doc.MergeDocument(_docIO.Document);
+                doc.NewSolution(false);
             }
 
             public bool Write(GH_IO.Serialization.GH_IWriter writer)
