@@ -70,7 +70,8 @@ namespace Bedrock.Commands
             {
                 ToolStripItem up = null;
                 ToolStripItem down = null;
-                foreach (ToolStripItem item in Items)
+                // The scroll buttons are among the displayed items, not in Items.
+                foreach (ToolStripItem item in DisplayedItems)
                 {
                     // The scroll button type is matched by name because it is not public. The
                     // topmost one is taken as "up" and the bottommost as "down".
