@@ -1,6 +1,8 @@
 using System.Linq;
 using Grasshopper;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 using System.Windows.Forms;
 
 namespace Bedrock.Commands
@@ -149,13 +151,16 @@ namespace Bedrock.Commands
             var newMode = currentMode == GH_IconDisplayMode.name ? GH_IconDisplayMode.icon : GH_IconDisplayMode.name;
             string action = isParamToggle ? "Toggle Param Display" : "Toggle Component Display";
 
+            var record = new GH_UndoRecord(action);
             foreach (var obj in targets)
             {
-                // Each object records its own undo event before its mode changes.
-                obj.RecordUndoEvent(action);
+                // Each object's state goes into the one undo record before its mode changes.
+                record.AddAction(new GH_GenericObjectAction(obj));
                 obj.IconDisplayMode = newMode;
                 obj.Attributes.ExpireLayout();
             }
+            if (record.ActionCount > 0)
+                doc.UndoUtil.RecordEvent(record);
 
             // The new mode is remembered even with no targets, so it applies to objects added
             // later.
