@@ -175,6 +175,15 @@ namespace Bedrock.Tests
             UndoRedo(doc,
                 () => Assert.Equal(before, all.Select(o => o.Attributes.Pivot)),
                 () => Assert.Equal(after, all.Select(o => o.Attributes.Pivot)));
+            // Q already stands in its column (P's left edge + P's width + 50), so only its Y moves; undo puts it back too.
+            doc.DeselectAll();
+            var p = Num(doc, "P", 0, 500); var q = Num(doc, "Q", 75, 700);
+            q.AddSource(p);
+            Select(p, q);
+            Click("Layout Selection");
+            Assert.Equal(75f, q.Attributes.Pivot.X);
+            doc.Undo();
+            Assert.Equal(new PointF(75, 700), q.Attributes.Pivot);
         });
 
         [Fact]
