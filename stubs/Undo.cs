@@ -86,10 +86,10 @@ namespace Grasshopper.Kernel.Undo
         private readonly GH_Document _doc;
         public GH_UndoUtil(GH_Document doc) { _doc = doc; }
         public void RecordEvent(GH_UndoRecord record) => _doc.UndoServer.PushUndoRecord(record);
-        /// <summary>Opens an undo record that captures the whole document: undoing it puts the document back as it was.</summary>
+        /// <summary>Opens an undo record by name alone: it holds no actions, so undoing it changes nothing.</summary>
         public Guid RecordEvent(string name)
         {
-            var record = new GH_UndoRecord(name, new Actions.GH_DocumentStateAction(_doc));
+            var record = new GH_UndoRecord(name);
             _doc.UndoServer.PushUndoRecord(record);
             return record.Guid;
         }

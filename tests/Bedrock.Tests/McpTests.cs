@@ -269,6 +269,28 @@ namespace Bedrock.Tests
             Call("undo_redo", "{\"action\":\"redo\"}");
             Assert.NotNull(Obj<GH_Cluster>(cluster));
             Assert.Equal("Unknown action: 'sideways'. Use 'undo' or 'redo'.", Call("undo_redo", "{\"action\":\"sideways\"}"));
+
+            // Each write tool's record undoes what it did; a batch that changes nothing leaves no step.
+            void Step(string action) => Call("undo_redo", $"{{\"action\":\"{action}\"}}");
+            var ids = Add("Number Slider", "Construct Point");
+            var slider = Obj<IGH_Param>(ids[0]);
+            var (x, pivot) = (Obj<IGH_Component>(ids[1]).Params.Input[0], slider.Attributes.Pivot);
+            Call("connect_parameters", Wire(ids[0], 0, ids[1], "X"));
+            Call("connect_parameters", Wire(ids[0], 0, ids[1], "X"));
+            Call("layout_graph", $"{{\"componentIds\":[\"{ids[0]}\",\"{ids[1]}\"]}}");
+            Call("delete_components", $"{{\"componentIds\":[\"{ids[0]}\"]}}");
+            Step("undo");
+            Assert.Same(slider, x.Sources.Single());
+            Step("undo");
+            Assert.Equal(pivot, slider.Attributes.Pivot);
+            Step("undo");
+            Assert.Empty(x.Sources);
+            Step("undo");
+            Assert.Null(Obj<IGH_DocumentObject>(ids[1]));
+            Step("redo"); Step("redo");
+            Call("disconnect_parameters", Wire(ids[0], 0, ids[1], "X"));
+            Step("undo");
+            Assert.Same(slider, x.Sources.Single());
         }
 
         [Fact]

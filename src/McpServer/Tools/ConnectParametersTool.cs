@@ -7,6 +7,7 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 
 namespace Bedrock.McpServer.Tools;
 
@@ -44,9 +45,9 @@ internal class ConnectParametersTool : McpToolBase<ConnectionsInput>
         var connected = 0;
         var errors = new List<string>();
         var warnings = new List<string>();
-        // Recorded once before the loop so the whole batch is a single undo step, even when some
-        // entries fail.
-        doc.UndoUtil.RecordEvent("MCP: Connect Parameters");
+        // One record for the whole batch, holding each target param's wires from before its new
+        // wire; it is recorded only when something connected.
+        var undo = new GH_UndoRecord("MCP: Connect Parameters");
 
         foreach (var conn in input.Connections)
         {
@@ -124,6 +125,7 @@ internal class ConnectParametersTool : McpToolBase<ConnectionsInput>
 
                 // The wire is only added after every check passes; warnings from guessing or type
                 // mismatch never block it.
+                undo.AddAction(new GH_WireAction(targetResult.Param));
                 targetResult.Param.AddSource(sourceResult.Param);
                 connected++;
             }
@@ -137,6 +139,7 @@ internal class ConnectParametersTool : McpToolBase<ConnectionsInput>
         {
             // Recalculates once for the whole batch and only if something changed, so a batch of
             // pure failures leaves the solution untouched.
+            doc.UndoUtil.RecordEvent(undo);
             doc.NewSolution(true);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 
 namespace Bedrock.McpServer.Tools;
 
@@ -58,18 +59,22 @@ internal class DeleteComponentsTool : McpToolBase<DeleteComponentsInput>
                 continue;
             }
 
-            // A repeated id adds the same object twice, so it is removed twice and counted twice
-            // in 'deleted'.
-            deleted.Add(obj);
+            // A repeated id is taken once, so each object is removed and counted once.
+            if (!deleted.Contains(obj))
+                deleted.Add(obj);
         }
 
         if (deleted.Count > 0)
         {
-            // The undo event is recorded only when something will be removed, and before the
-            // removals so they are grouped under it.
-            doc.UndoUtil.RecordEvent("MCP: Delete Components");
+            // The undo event is recorded only when something is removed; each removal's action is
+            // taken before it, so undo puts the object back with its wires.
+            var undo = new GH_UndoRecord("MCP: Delete Components");
             foreach (var obj in deleted)
+            {
+                undo.AddAction(new GH_RemoveObjectAction(obj));
                 doc.RemoveObject(obj, false);
+            }
+            doc.UndoUtil.RecordEvent(undo);
             doc.NewSolution(true);
         }
 

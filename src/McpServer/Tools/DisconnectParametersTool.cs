@@ -6,6 +6,7 @@ using Bedrock.McpServer.Tools;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 
 namespace Bedrock.McpServer.Tools;
 
@@ -40,8 +41,9 @@ internal class DisconnectParametersTool : McpToolBase<ConnectionsInput>
 
         var disconnected = 0;
         var errors = new List<string>();
-        // One undo record for the whole batch, made before any wire is removed.
-        doc.UndoUtil.RecordEvent("MCP: Disconnect Parameters");
+        // One undo record for the whole batch, holding each target param's wires from before the
+        // removal; it is recorded only when a wire was removed.
+        var undo = new GH_UndoRecord("MCP: Disconnect Parameters");
 
         foreach (var conn in input.Connections)
         {
@@ -81,6 +83,7 @@ internal class DisconnectParametersTool : McpToolBase<ConnectionsInput>
 
                 if (hasConnection)
                 {
+                    undo.AddAction(new GH_WireAction(targetResult.Param));
                     targetResult.Param.RemoveSource(sourceResult.Param);
                     disconnected++;
                 }
@@ -98,6 +101,7 @@ internal class DisconnectParametersTool : McpToolBase<ConnectionsInput>
         if (disconnected > 0)
         {
             // Recalculates only when at least one wire was actually removed.
+            doc.UndoUtil.RecordEvent(undo);
             doc.NewSolution(true);
         }
 

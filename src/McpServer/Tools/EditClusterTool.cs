@@ -8,6 +8,8 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 using Rhino;
 
 namespace Bedrock.McpServer.Tools;
@@ -84,16 +86,16 @@ internal class EditClusterTool : McpToolBase<EditClusterInput>
             cluster = doc.FindObject(existingId, true) as GH_Cluster;
             if (cluster == null)
                 return McpToolHelper.Error($"Object '{input.ComponentId}' is not a cluster");
-            doc.UndoUtil.RecordEvent("MCP: Edit Cluster");
+            cluster.RecordUndoEvent("MCP: Edit Cluster");
             isNew = false;
         }
         else
         {
-            doc.UndoUtil.RecordEvent("MCP: Edit Cluster");
             cluster = new GH_Cluster();
             // A new cluster is added to the canvas document before it has any content; if a later
             // step fails, the empty cluster remains in the document.
             doc.AddObject(cluster, false);
+            doc.UndoUtil.RecordEvent(new GH_UndoRecord("MCP: Edit Cluster", new GH_AddObjectAction(cluster)));
             cluster.CreateAttributes();
             cluster.Attributes.Pivot = new PointF(input.X ?? 200f, input.Y ?? 200f);
             cluster.Attributes.ExpireLayout();

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 
 namespace Bedrock.McpServer.Tools;
 
@@ -83,7 +85,7 @@ internal class EditGraphTool : McpToolBase<EditGraphInput>
         }
 
         // One undo record covers every component added in this call.
-        doc.UndoUtil.RecordEvent("MCP: Edit Graph");
+        var undo = new GH_UndoRecord("MCP: Edit Graph");
 
         foreach (var node in input.Components)
         {
@@ -154,6 +156,7 @@ internal class EditGraphTool : McpToolBase<EditGraphInput>
             // Added before the pivot is set. int.MaxValue as the index appends the object to the
             // end of the document order.
             doc.AddObject(obj, false, int.MaxValue);
+            undo.AddAction(new GH_AddObjectAction(obj));
             obj.Attributes.Pivot = new System.Drawing.PointF(posX, posY);
             obj.Attributes.ExpireLayout();
 
@@ -188,6 +191,8 @@ internal class EditGraphTool : McpToolBase<EditGraphInput>
             startY += (obj.Attributes.Bounds.Height > 0 ? obj.Attributes.Bounds.Height : 60f) + 30f;
         }
 
+        if (successCount > 0)
+            doc.UndoUtil.RecordEvent(undo);
         // A single solve after the whole batch, rather than one per component.
         doc.NewSolution(true);
 

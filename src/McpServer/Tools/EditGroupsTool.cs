@@ -4,6 +4,8 @@ using System.Drawing;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 
 namespace Bedrock.McpServer.Tools;
 
@@ -51,7 +53,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
         var errors = new List<string>();
         var results = new List<object>();
 
-        doc.UndoUtil.RecordEvent("MCP: Edit Groups");
+        var undo = new GH_UndoRecord("MCP: Edit Groups");
 
         foreach (var op in input.Operations)
         {
@@ -90,6 +92,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                 // The group is filled before it is added, then ExpireCaches runs so its outline is
                 // recomputed around the members.
                 doc.AddObject(group, false, int.MaxValue);
+                undo.AddAction(new GH_AddObjectAction(group));
                 group.ExpireCaches();
                 changeCount++;
                 results.Add(new { action = "created", groupId = group.InstanceGuid.ToString(), nickname = group.NickName });
@@ -106,6 +109,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                     continue;
                 }
 
+                undo.AddAction(new GH_GenericObjectAction(group));
                 // Null leaves a field unchanged, while an empty string clears it. This differs
                 // from create, which ignores empty values.
                 if (op.Nickname != null)
@@ -137,6 +141,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                 // but a result entry is still returned.
                 if (op.ComponentIds != null)
                 {
+                    undo.AddAction(new GH_GenericObjectAction(group));
                     foreach (var idStr in op.ComponentIds)
                     {
                         if (Guid.TryParse(idStr, out var cid))
@@ -160,6 +165,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
 
                 if (op.ComponentIds != null)
                 {
+                    undo.AddAction(new GH_GenericObjectAction(group));
                     foreach (var idStr in op.ComponentIds)
                     {
                         if (Guid.TryParse(idStr, out var cid))
@@ -182,6 +188,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                 }
 
                 // Removes only the group object; its member components stay on the canvas.
+                undo.AddAction(new GH_RemoveObjectAction(group));
                 doc.RemoveObject(group, false);
                 changeCount++;
                 results.Add(new { action = "deleted", groupId = group.InstanceGuid.ToString() });
@@ -194,6 +201,8 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
             }
         }
 
+        if (changeCount > 0)
+            doc.UndoUtil.RecordEvent(undo);
         // Group edits trigger no new solution, only a redraw.
         Instances.ActiveCanvas?.Refresh();
 

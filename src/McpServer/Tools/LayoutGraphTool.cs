@@ -2,6 +2,8 @@ using System.Drawing;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 
 namespace Bedrock.McpServer.Tools;
 
@@ -94,10 +96,12 @@ internal class LayoutGraphTool : McpToolBase<LayoutGraphInput>
         }
 
         int movedCount = 0;
-        // The undo event is recorded before any pivot changes so that one undo restores the whole
-        // layout.
-        doc.UndoUtil.RecordEvent("MCP: Layout Graph");
-        movedCount = ApplyPositions(layers, columnX);
+        // One undo record holds the old pivot of every moved object, so that one undo restores the
+        // whole layout.
+        var undo = new GH_UndoRecord("MCP: Layout Graph");
+        movedCount = ApplyPositions(layers, columnX, undo);
+        if (movedCount > 0)
+            doc.UndoUtil.RecordEvent(undo);
 
         Instances.ActiveCanvas?.Refresh();
         return McpToolHelper.Json(new
@@ -366,7 +370,7 @@ internal class LayoutGraphTool : McpToolBase<LayoutGraphInput>
         }
     }
 
-    private static int ApplyPositions(List<List<LayoutNode>> layers, float[] columnX)
+    private static int ApplyPositions(List<List<LayoutNode>> layers, float[] columnX, GH_UndoRecord undo)
     {
         int moved = 0;
         for (int layerIdx = 0; layerIdx < layers.Count; layerIdx++)
@@ -384,6 +388,7 @@ internal class LayoutGraphTool : McpToolBase<LayoutGraphInput>
                 // twice in a row reports zero.
                 if (obj.Attributes.Pivot != newPivot)
                 {
+                    undo.AddAction(new GH_PivotAction(obj));
                     obj.Attributes.Pivot = newPivot;
                     obj.Attributes.ExpireLayout();
                     moved++;
