@@ -209,7 +209,7 @@ namespace Bedrock.Tests
         [Fact]
         public void D16_CreateScriptMakesAScriptComponentThatKeepsCodeAndParams()
         {
-            var answer = Call("create_script", "{\"language\":\"Python\",\"code\":\"a = x + 1\",\"nickname\":\"Inc\",\"inputs\":[{\"name\":\"n\",\"typeHint\":\"float\"}],\"outputs\":[{\"name\":\"out\"},{\"name\":\"a\"},{\"name\":\"b\"}]}");
+            var answer = Call("create_script", "{\"language\":\"Python\",\"code\":\"a = x + 1\",\"nickname\":\"Inc\",\"inputs\":[{\"name\":\"n\",\"typeHint\":\"float\"}],\"outputs\":[{\"name\":\"a\"},{\"name\":\"b\"}]}");
             Assert.Contains("\"language\":\"Python\"", answer);
             var script = Obj<IGH_Component>(Ids(answer, "instanceGuid").Single());
             Assert.Equal(new Guid("719467e6-7cf5-4848-99b0-c5dd57e5442c"), script.ComponentGuid);

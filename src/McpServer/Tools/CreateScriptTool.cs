@@ -7,6 +7,7 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 
 namespace Bedrock.McpServer.Tools;
 
@@ -135,7 +136,9 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
 
         // ── Record undo ───────────────────────────────────────────
 
-        doc.UndoUtil.RecordEvent("MCP: Create/Update Script");
+        // A new component's record removes it again; an updated one's puts back its former state.
+        doc.UndoUtil.RecordEvent(new GH_UndoRecord("MCP: Create/Update Script",
+            isNew ? new GH_AddObjectAction(targetObj) : (IGH_UndoAction)new GH_GenericObjectAction(targetObj)));
 
         // ── Apply properties ──────────────────────────────────────
 
@@ -443,9 +446,12 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
         List<string> typeHintWarnings)
     {
         // Definitions are matched to existing parameters by position, not by name; entries beyond
-        // the current count become new parameters.
+        // the current count become new parameters. Output definitions start after a reserved 'out'
+        // sink at index 0, as the tool's description says.
         var pm = comp.Params;
         var existingParams = isInput ? pm.Input : pm.Output;
+        var first = !isInput && existingParams.Count > 0 &&
+            string.Equals(existingParams[0].NickName ?? existingParams[0].Name, "out", StringComparison.OrdinalIgnoreCase) ? 1 : 0;
 
         for (int i = 0; i < paramDefs.Count; i++)
         {
@@ -455,10 +461,10 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
             if (string.IsNullOrEmpty(def.Name))
                 continue;
 
-            if (i < existingParams.Count)
+            if (first + i < existingParams.Count)
             {
                 // ── Update existing parameter ──────────────
-                var param = existingParams[i];
+                var param = existingParams[first + i];
                 param.NickName = def.Name;
                 param.Name = def.Name;
 
