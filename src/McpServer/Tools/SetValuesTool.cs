@@ -11,6 +11,8 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
+using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 using Rhino.Geometry;
 
 namespace Bedrock.McpServer.Tools
@@ -207,8 +209,13 @@ namespace Bedrock.McpServer.Tools
             }
 
             // The undo event is recorded before the component type is known, so an operation that
-            // later fails on parsing still leaves an undo entry.
-            doc.UndoUtil.RecordEvent("MCP: Set Value");
+            // later fails on parsing still leaves an undo entry. It holds the object's state and the
+            // wires of its inputs, which the point setters remove.
+            var undo = new GH_UndoRecord("MCP: Set Value", new GH_GenericObjectAction(obj));
+            var wired = obj is IGH_Component c ? c.Params.Input : obj is IGH_Param self ? new List<IGH_Param> { self } : new List<IGH_Param>();
+            foreach (var p in wired)
+                undo.AddAction(new GH_WireAction(p));
+            doc.UndoUtil.RecordEvent(undo);
 
             // Check if this is a parameter modifier request
             if (IsParameterModifiersRequest(obj, valueStr, input.TargetParameterName))
@@ -351,14 +358,15 @@ namespace Bedrock.McpServer.Tools
             {
                 try
                 {
-                    // A generic, Number, Integer, Text or Boolean param keeps the value as its
-                    // persistent data, so the solution below collects it; other params get it as
-                    // volatile data at path {0}, index 0.
+                    // A generic, Number, Integer, Text or Boolean param, or any other param with
+                    // persistent data, keeps the value as its persistent data, so the solution below
+                    // collects it; other params get it as volatile data at path {0}, index 0.
                     if (param is GH_PersistentParam<IGH_Goo> generic) generic.SetPersistentData(new GH_String(valueStr));
                     else if (param is GH_PersistentParam<GH_Number> number) number.SetPersistentData(valueStr);
                     else if (param is GH_PersistentParam<GH_Integer> integer) integer.SetPersistentData(valueStr);
                     else if (param is GH_PersistentParam<GH_String> text) text.SetPersistentData(valueStr);
                     else if (param is GH_PersistentParam<GH_Boolean> boolean) boolean.SetPersistentData(valueStr);
+                    else if (param.GetType().GetMethod("SetPersistentData", new[] { typeof(object[]) }) is MethodInfo setter) setter.Invoke(param, new object[] { new object[] { valueStr } });
                     else { param.ClearData(); param.AddVolatileData(new Grasshopper.Kernel.Data.GH_Path(0), 0, new GH_String(valueStr)); }
                     param.Attributes?.ExpireLayout();
                     param.ExpireSolution(true);
@@ -458,6 +466,11 @@ namespace Bedrock.McpServer.Tools
                     else
                     {
                         BedrockLog.Debug("SetValuesTool: Could not load VariantParameter type — dynamic inputs cannot be created for expression variables.");
+                        // The removed inputs are put back and the expression is left unset.
+                        foreach (var param in toRemove)
+                            server.RegisterInputParam(param);
+                        server.OnParametersChanged();
+                        return McpToolHelper.Error("Could not load the expression's variable parameter type; the expression was not set.");
                     }
                 }
 
