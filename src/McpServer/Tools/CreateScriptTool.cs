@@ -260,14 +260,14 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
     }
 
     /// <summary>
-    /// Any language other than exactly "C#" gets the Python-style guide, so the string must match
-    /// the value stored by GetScriptLanguage.
+    /// Any language other than "C#" (in any case, as ResolveScriptComponentGuid reads it) gets the
+    /// Python-style guide.
     /// </summary>
     private static string BuildScriptVariableGuide(IGH_Component comp, string language)
     {
         var lines = new List<string>();
 
-        if (language == "C#")
+        if (string.Equals(language, "C#", StringComparison.OrdinalIgnoreCase))
         {
             lines.Add("// === C# Script Variable Guide ===");
             if (comp.Params.Input.Count > 0)
@@ -327,7 +327,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
 
         // Try resolving by name first
         var proxy = Instances.ComponentServer.FindObjectByName(
-            language == "Python" ? "Python" : "C# Script", true, true);
+            string.Equals(language, "Python", StringComparison.OrdinalIgnoreCase) ? "Python" : "C# Script", true, true);
 
         // Fallback to GUID-based lookup
         if (proxy == null)
@@ -339,7 +339,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
             // These are tried in order and the first one the component server can emit is used;
             // the first entry of each list is the same GUID that ResolveScriptComponentGuid
             // returns.
-            var fallbackGuids = language == "Python"
+            var fallbackGuids = string.Equals(language, "Python", StringComparison.OrdinalIgnoreCase)
                 ? new[] { "719467e6-7cf5-4848-99b0-c5dd57e5442c", "410755b1-224a-4c1e-a407-bf32fb45ea7e" }
                 : new[] { "975e0a2a-6c2f-4f12-8f0a-fa0d88dc2b13", "c388b643-1846-4500-9c52-42ba5cf23f21" };
 
