@@ -86,13 +86,6 @@ namespace Grasshopper.Kernel.Undo
         private readonly GH_Document _doc;
         public GH_UndoUtil(GH_Document doc) { _doc = doc; }
         public void RecordEvent(GH_UndoRecord record) => _doc.UndoServer.PushUndoRecord(record);
-        /// <summary>Opens an undo record by name alone: it holds no actions, so undoing it changes nothing.</summary>
-        public Guid RecordEvent(string name)
-        {
-            var record = new GH_UndoRecord(name);
-            _doc.UndoServer.PushUndoRecord(record);
-            return record.Guid;
-        }
     }
 }
 
@@ -186,52 +179,5 @@ namespace Grasshopper.Kernel.Undo.Actions
         private void Swap() { var d = _param.WireDisplay; _param.WireDisplay = _display; _display = d; }
         protected override void Internal_Undo(GH_Document doc) => Swap();
         protected override void Internal_Redo(GH_Document doc) => Swap();
-    }
-
-    /// <summary>Records the whole document (objects, params, wires, states); undo and redo swap it with the current one.</summary>
-    public partial class GH_DocumentStateAction : GH_UndoAction
-    {
-        private List<IGH_DocumentObject> _objects;
-        private Dictionary<IGH_Param, List<IGH_Param>> _wires;
-        private Dictionary<IGH_DocumentObject, (GH_Chunk state, PointF pivot, List<IGH_Param> inputs, List<IGH_Param> outputs)> _states;
-        public GH_DocumentStateAction(GH_Document doc) { Capture(doc); }
-        public override bool ExpiresSolution => true;
-        private void Capture(GH_Document doc)
-        {
-            _objects = doc.Objects.ToList();
-            _wires = _objects.SelectMany(GH_Document.ParamsOf).ToDictionary(p => p, p => p.Sources.ToList());
-            _states = _objects.ToDictionary(o => o, o =>
-            {
-                var c = new GH_Chunk("state"); o.Write(c);
-                var comp = o as IGH_Component;
-                return (c, o.Attributes?.Pivot ?? PointF.Empty, comp?.Params.Input.ToList(), comp?.Params.Output.ToList());
-            });
-        }
-        private void Swap(GH_Document doc)
-        {
-            var objects = _objects; var wires = _wires; var states = _states;
-            Capture(doc);
-            doc.RemoveObjects(doc.Objects.Where(o => !objects.Contains(o)).ToList(), false);
-            for (int i = 0; i < objects.Count; i++) if (!doc.Objects.Contains(objects[i])) doc.AddObject(objects[i], false, i);
-            foreach (var kv in states)
-            {
-                if (kv.Key is IGH_Component comp && kv.Value.inputs != null)
-                {
-                    comp.Params.Input.Clear(); comp.Params.Input.AddRange(kv.Value.inputs);
-                    comp.Params.Output.Clear(); comp.Params.Output.AddRange(kv.Value.outputs);
-                    comp.Params.OnParametersChanged();
-                }
-                kv.Key.Read(kv.Value.state);
-                if (kv.Key.Attributes != null) kv.Key.Attributes.Pivot = kv.Value.pivot;
-            }
-            foreach (var kv in wires)
-            {
-                kv.Key.RemoveAllSources();
-                foreach (var s in kv.Value) kv.Key.AddSource(s);
-            }
-            foreach (var o in objects) (o as IGH_ActiveObject)?.ClearData();
-        }
-        protected override void Internal_Undo(GH_Document doc) => Swap(doc);
-        protected override void Internal_Redo(GH_Document doc) => Swap(doc);
     }
 }
