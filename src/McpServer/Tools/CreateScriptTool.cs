@@ -7,6 +7,7 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 
 namespace Bedrock.McpServer.Tools;
 
@@ -135,7 +136,9 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
 
         // ── Record undo ───────────────────────────────────────────
 
-        doc.UndoUtil.RecordEvent("MCP: Create/Update Script");
+        // A new component's record removes it again; an updated one's puts back its former state.
+        doc.UndoUtil.RecordEvent(new GH_UndoRecord("MCP: Create/Update Script",
+            isNew ? new GH_AddObjectAction(targetObj) : (IGH_UndoAction)new GH_GenericObjectAction(targetObj)));
 
         // ── Apply properties ──────────────────────────────────────
 
@@ -257,14 +260,14 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
     }
 
     /// <summary>
-    /// Any language other than exactly "C#" gets the Python-style guide, so the string must match
-    /// the value stored by GetScriptLanguage.
+    /// Any language other than "C#" (in any case, as ResolveScriptComponentGuid reads it) gets the
+    /// Python-style guide.
     /// </summary>
     private static string BuildScriptVariableGuide(IGH_Component comp, string language)
     {
         var lines = new List<string>();
 
-        if (language == "C#")
+        if (string.Equals(language, "C#", StringComparison.OrdinalIgnoreCase))
         {
             lines.Add("// === C# Script Variable Guide ===");
             if (comp.Params.Input.Count > 0)
@@ -324,7 +327,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
 
         // Try resolving by name first
         var proxy = Instances.ComponentServer.FindObjectByName(
-            language == "Python" ? "Python" : "C# Script", true, true);
+            string.Equals(language, "Python", StringComparison.OrdinalIgnoreCase) ? "Python" : "C# Script", true, true);
 
         // Fallback to GUID-based lookup
         if (proxy == null)
@@ -336,7 +339,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
             // These are tried in order and the first one the component server can emit is used;
             // the first entry of each list is the same GUID that ResolveScriptComponentGuid
             // returns.
-            var fallbackGuids = language == "Python"
+            var fallbackGuids = string.Equals(language, "Python", StringComparison.OrdinalIgnoreCase)
                 ? new[] { "719467e6-7cf5-4848-99b0-c5dd57e5442c", "410755b1-224a-4c1e-a407-bf32fb45ea7e" }
                 : new[] { "975e0a2a-6c2f-4f12-8f0a-fa0d88dc2b13", "c388b643-1846-4500-9c52-42ba5cf23f21" };
 
@@ -443,9 +446,12 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
         List<string> typeHintWarnings)
     {
         // Definitions are matched to existing parameters by position, not by name; entries beyond
-        // the current count become new parameters.
+        // the current count become new parameters. Output definitions start after a reserved 'out'
+        // sink at index 0, as the tool's description says.
         var pm = comp.Params;
         var existingParams = isInput ? pm.Input : pm.Output;
+        var first = !isInput && existingParams.Count > 0 &&
+            string.Equals(existingParams[0].NickName ?? existingParams[0].Name, "out", StringComparison.OrdinalIgnoreCase) ? 1 : 0;
 
         for (int i = 0; i < paramDefs.Count; i++)
         {
@@ -455,10 +461,10 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
             if (string.IsNullOrEmpty(def.Name))
                 continue;
 
-            if (i < existingParams.Count)
+            if (first + i < existingParams.Count)
             {
                 // ── Update existing parameter ──────────────
-                var param = existingParams[i];
+                var param = existingParams[first + i];
                 param.NickName = def.Name;
                 param.Name = def.Name;
 
