@@ -231,20 +231,25 @@ namespace Bedrock.Tests
             {
                 var doc = NewDoc();
                 var s = Place(doc, 1001, 1);
+                // A slider without a step: its 100 positions share the span 0..10.
+                var z = Place(doc, 1001, 1);
+                Feed(doc, z, 2, 10.0); Feed(doc, z, 3, 0.0); Feed(doc, z, 4, 5.0);
                 var p = Place(doc, 1006, 2);
-                Wire(s, p, 0);
+                Wire(s, p, 0); Wire(z, p, 0);
                 var q = Place(doc, 1007, 1);
                 Wire(s, q, 0); Wire(p, q, 1);
+                var qz = Place(doc, 1007, 1);
+                Wire(z, qz, 0); Wire(p, qz, 1);
                 doc.NewSolution(false);
-                var first = Assert.Single(Out(q));
-                var slider = ((Eto.Forms.Container)Shown("Grove").Content).Children.OfType<Eto.Forms.Slider>().Single();
-                slider.Value = 80;
-                var now = ((Eto.Forms.Container)Shown("Grove").Content).Children.OfType<Eto.Forms.Slider>().Single().Value;
-                return (first, Assert.Single(Out(q)), now);
+                var first = (Assert.Single(Out(q)), Assert.Single(Out(qz)));
+                List<Eto.Forms.Slider> Sliders() => ((Eto.Forms.Container)Shown("Grove").Content).Children.OfType<Eto.Forms.Slider>().ToList();
+                Sliders()[0].Value = 80;
+                Sliders()[1].Value = 80;
+                return (first, (Assert.Single(Out(q)), Assert.Single(Out(qz))), Sliders().Select(x => x.Value).ToList());
             });
-            Assert.Equal(50.0, before);
-            Assert.Equal(80.0, after);
-            Assert.Equal(80, shown);
+            Assert.Equal((50.0, 5.0), ((double)before.Item1, (double)before.Item2));
+            Assert.Equal((80.0, 8.0), ((double)after.Item1, (double)after.Item2));
+            Assert.Equal(new[] { 80, 80 }, shown);
         }
 
         [Fact]

@@ -205,7 +205,8 @@ public class EtoRenderer
         // is larger than the span.
         range = Math.Max(1, range);
 
-        double min = el.Min, step = el.Step;
+        // Without a positive step the 100 positions share the span, so each is (Max - Min) / 100.
+        double min = el.Min, step = el.Step > 0 ? el.Step : (el.Max - el.Min) / range;
         int Position(double value) => step > 0 ? (int)Math.Round((value - min) / step) : range / 2;
         var slider = new Slider
         {
@@ -221,7 +222,7 @@ public class EtoRenderer
 
         var label = new Label { Text = $"{el.Label}: {el.Value:F2}" };
 
-        // The lambda captures min and step, copied from the element when it was rendered. Each
+        // The lambda captures min and step, fixed when the slider was rendered. Each
         // event therefore reports min + position * step. With Min 2, Step 0.5 and the slider at 6,
         // that gives 2 + 6 * 0.5 = 5.0.
         slider.ValueChanged += (s, e) =>
