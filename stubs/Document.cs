@@ -345,6 +345,7 @@ namespace Grasshopper.Kernel
         {
             if (!_docs.Remove(doc)) return;
             if (Instances.ActiveCanvas?.Document == doc) Instances.ActiveCanvas.Document = null;
+            doc.ChangeContext(GH_DocumentContext.Close);
             DocumentRemoved?.Invoke(this, doc);
         }
         /// <summary>Removes a document, asking first when it holds unsaved changes; false when the user cancels.</summary>

@@ -165,7 +165,13 @@ namespace Grasshopper.GUI.Canvas
         public GH_Document Document
         {
             get => _document;
-            set { _document = value; Refresh(); }
+            set
+            {
+                var old = _document;
+                _document = value;
+                if (old != value) { old?.ChangeContext(GH_DocumentContext.Unloaded); value?.ChangeContext(GH_DocumentContext.Loaded); }
+                Refresh();
+            }
         }
         public Graphics Graphics { get; private set; }
         public List<GH_Widget> Widgets { get; } = new List<GH_Widget>();

@@ -1,6 +1,6 @@
 // Stand-in for the host (Grasshopper and RhinoCommon parts): what the Grove UI builder calls —
-// more param overloads, tree branch counts, false-colour mesh drawing and
-// Rhino's panel registry, which shows a registered panel as an Eto form.
+// more param overloads, tree branch counts, document context changes (a document shown, put away or
+// closed), false-colour mesh drawing and Rhino's panel registry, which shows a registered panel as an Eto form.
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
@@ -11,6 +11,22 @@ namespace Grasshopper.Kernel
     {
         public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Interval @default) => AddP<Param_Interval, GH_Interval>(name, nickname, description, access, new object[] { @default });
         public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d @default) => AddP<Param_Point, GH_Point>(name, nickname, description, access, new object[] { @default });
+    }
+
+    public enum GH_DocumentContext { None, Loaded, Unloaded, Open, Close, Lock, Unlock }
+
+    public abstract partial class GH_DocumentObject
+    {
+        public virtual void DocumentContextChanged(GH_Document document, GH_DocumentContext context) { }
+    }
+
+    public partial class GH_Document
+    {
+        /// <summary>Tells every object that the document was shown on the canvas, put away or closed.</summary>
+        internal void ChangeContext(GH_DocumentContext context)
+        {
+            foreach (var obj in m_objects.OfType<GH_DocumentObject>().ToList()) obj.DocumentContextChanged(this, context);
+        }
     }
 }
 

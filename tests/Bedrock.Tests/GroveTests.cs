@@ -205,7 +205,7 @@ namespace Bedrock.Tests
         [Fact]
         public void E8_HudDrawsTheElementsInTheViewport()
         {
-            var drawn = _host.Ui(() =>
+            var (drawn, away, back, closed) = _host.Ui(() =>
             {
                 var doc = NewDoc();
                 var l = Place(doc, 1002, 1);
@@ -216,12 +216,23 @@ namespace Bedrock.Tests
                 var hud = Place(doc, 1006, 3);
                 Wire(l, hud, 0); Wire(b, hud, 0); Wire(d, hud, 0); Feed(doc, hud, 2, new Rectangle3d(Plane.WorldXY, 200, 102));
                 doc.NewSolution(false);
-                var drawnNow = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.LastPipeline.Drawn.ToList();
-                doc.RemoveObject(hud, false);
-                return drawnNow;
+                var views = Rhino.RhinoDoc.ActiveDoc.Views;
+                List<string> Redrawn() { views.Redraw(); return views.ActiveView.LastPipeline.Drawn.ToList(); }
+                var drawnNow = Redrawn();
+                // The document is put away (another one shown), shown again, then closed.
+                NewDoc();
+                var awayNow = Redrawn();
+                BedrockHost.Host.Editor.Canvas.Document = doc;
+                var backNow = Redrawn();
+                Instances.DocumentServer.RemoveDocument(doc);
+                return (drawnNow, awayNow, backNow, Redrawn());
             });
             // The divider's line spans the Boundary input (less the spacing) in the bottom of three tiles.
             Assert.Equal(new[] { "Text2d: Hello", "MeshFalseColors: 4 vertices, colour FFD3D3D3", "MeshFalseColors: 4 vertices, colour FF0078D4", "Line: 6,19,0,194,19,0" }, drawn);
+            // The overlay stops while its document is away or closed, and comes back with it.
+            Assert.DoesNotContain(drawn[0], away);
+            Assert.Equal(drawn, back);
+            Assert.DoesNotContain(drawn[0], closed);
         }
 
         [Fact]

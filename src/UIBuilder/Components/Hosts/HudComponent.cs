@@ -114,6 +114,20 @@ namespace Bedrock.UIBuilder.Components.Hosts
             }
         }
 
+        /// <summary>
+        /// Turns the overlay off while the document is put away or closed; when the document is shown
+        /// again, a new solve turns it back on as the inputs say.
+        /// </summary>
+        public override void DocumentContextChanged(GH_Document document, GH_DocumentContext context)
+        {
+            base.DocumentContextChanged(document, context);
+            if (_conduit == null) return;
+            if (context == GH_DocumentContext.Unloaded || context == GH_DocumentContext.Close)
+                _conduit.Enabled = false;
+            else if (context == GH_DocumentContext.Loaded)
+                ExpireSolution(true);
+        }
+
         public override GH_Exposure Exposure => GH_Exposure.hidden;
         public override Guid ComponentGuid => new("A1B2C3D4-1006-4000-8000-000000000003");
         protected override System.Drawing.Bitmap Icon => null;
