@@ -65,6 +65,8 @@ namespace Rhino.Display
     {
         public string Name { get; set; } = "Perspective";
         public Size Size { get; set; } = new Size(800, 600);
+        /// <summary>The view looks straight down on world XY at one unit a pixel, its bottom-left corner on the origin.</summary>
+        public Point2d WorldToClient(Point3d worldPoint) => new Point2d(worldPoint.X, Size.Height - worldPoint.Y);
     }
 
     public partial class DrawEventArgs : EventArgs
@@ -108,7 +110,7 @@ namespace Rhino.Display
         public RhinoViewport Viewport { get; }
         public List<string> Drawn { get; } = new List<string>();
         private void Record(string kind, string detail) => Drawn.Add(kind + ": " + detail);
-        public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified, int height) => Record("Text2d", text);
+        public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified, int height) => Record("Text2d", $"{text} at {screenCoordinate}");
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) => Record("MeshShaded", $"{mesh.Vertices.Count} vertices");
         public void DrawPoint(Point3d point, Color color) => Record("Point", point.ToString());
         public void DrawLine(Line line, Color color, int thickness) => Record("Line", line.ToString());

@@ -227,8 +227,9 @@ namespace Bedrock.Tests
                 Instances.DocumentServer.RemoveDocument(doc);
                 return (drawnNow, awayNow, backNow, Redrawn());
             });
-            // The divider's line spans the Boundary input (less the spacing) in the bottom of three tiles.
-            Assert.Equal(new[] { "Text2d: Hello", "MeshFalseColors: 4 vertices, colour FFD3D3D3", "MeshFalseColors: 4 vertices, colour FF0078D4", "Line: 6,19,0,194,19,0" }, drawn);
+            // The divider's line spans the Boundary input (less the spacing) in the bottom of three tiles;
+            // the text sits on the top tile's corner (6,70), taken to the 600-pixel-high viewport's screen.
+            Assert.Equal(new[] { "Text2d: Hello at 6,530", "MeshFalseColors: 4 vertices, colour FFD3D3D3", "MeshFalseColors: 4 vertices, colour FF0078D4", "Line: 6,19,0,194,19,0" }, drawn);
             // The overlay stops while its document is away or closed, and comes back with it.
             Assert.DoesNotContain(drawn[0], away);
             Assert.Equal(drawn, back);

@@ -57,9 +57,9 @@ public static class HudRenderer
         Rectangle3d bounds = el.Bounds;
         Point3d anchor = bounds.Corner(0);
 
-        // The X and Y of the bounds corner are passed straight in as screen coordinates; the plane
-        // and scale are not applied.
-        pipeline.Draw2dText(drawText, theme.Font.Color, new Point2d(anchor.X, anchor.Y), false, (int)theme.Font.Size);
+        // The bounds corner is in world units, as the charts are; the viewport takes it to the
+        // screen coordinates that 2D text is drawn at.
+        pipeline.Draw2dText(drawText, theme.Font.Color, pipeline.Viewport.WorldToClient(anchor), false, (int)theme.Font.Size);
     }
 
     private static void DrawBarChart(BarChartElement el, DisplayPipeline pipeline, Plane plane, double unitPerPx, GroveTheme theme)
@@ -277,6 +277,6 @@ public static class HudRenderer
     private static void DrawInputLabel(DisplayPipeline pipeline, Plane plane, double unitPerPx, GroveTheme theme, string text, Rectangle3d bounds)
     {
         Point3d anchor = bounds.Corner(0);
-        pipeline.Draw2dText(text, theme.Font.Color, new Point2d(anchor.X, anchor.Y), false, (int)theme.Font.Size);
+        pipeline.Draw2dText(text, theme.Font.Color, pipeline.Viewport.WorldToClient(anchor), false, (int)theme.Font.Size);
     }
 }
