@@ -157,7 +157,9 @@ public class EtoRenderer
                 : Orientation.Vertical,
             Panel1 = el.First is not null ? Render(el.First) : new Panel(),
             Panel2 = el.Second is not null ? Render(el.Second) : new Panel(),
-            Position = (int)(el.Ratio * 500)
+            // With no fixed panel, the relative position is the ratio of the splitter's own size.
+            FixedPanel = SplitterFixedPanel.None,
+            RelativePosition = el.Ratio
         };
     }
 
@@ -514,7 +516,8 @@ public class EtoRenderer
                 // edge.
                 int barHeight = (int)((allValues[i] - minVal) / range * rect.Height);
                 var c = colors[i % colors.Count];
-                g.FillRectangle(new SolidBrush(ToEtoColor(c)),
+                using var brush = new SolidBrush(ToEtoColor(c));
+                g.FillRectangle(brush,
                     (float)(i * barWidth), rect.Height - barHeight,
                     (float)barWidth - 2, barHeight);
             }
@@ -554,6 +557,7 @@ public class EtoRenderer
                 double xStep = (double)rect.Width / (values.Count - 1);
                 var colors = PaletteGenerator.Generate(_theme.Palette, el.Series.BranchCount);
                 var c = colors[seriesIdx % colors.Count];
+                using var pen = new Pen(ToEtoColor(c), (float)_theme.Curve.Thickness);
 
                 for (int i = 0; i < values.Count - 1; i++)
                 {
@@ -561,7 +565,7 @@ public class EtoRenderer
                     float y1 = rect.Height - (float)((values[i] - minV) / range * rect.Height);
                     float x2 = (float)((i + 1) * xStep);
                     float y2 = rect.Height - (float)((values[i + 1] - minV) / range * rect.Height);
-                    g.DrawLine(new Pen(ToEtoColor(c), (float)_theme.Curve.Thickness), x1, y1, x2, y2);
+                    g.DrawLine(pen, x1, y1, x2, y2);
                 }
 
                 seriesIdx++;
@@ -596,7 +600,7 @@ public class EtoRenderer
                 // Each slice's angle is its share of 360 degrees. Values of 1, 1 and 2 give 90, 90
                 // and 180 degrees.
                 float sweep = (float)(Math.Abs(el.Values[i]) / total * 360);
-                var path = new GraphicsPath();
+                using var path = new GraphicsPath();
 
                 // A positive InnerRadius draws a ring. The outer arc is traced forward and the
                 // inner arc backward, which closes the band between them. InnerRadius is a
@@ -620,7 +624,8 @@ public class EtoRenderer
                 }
 
                 path.CloseFigure();
-                g.FillPath(new SolidBrush(ToEtoColor(colors[i % colors.Count])), path);
+                using var brush = new SolidBrush(ToEtoColor(colors[i % colors.Count]));
+                g.FillPath(brush, path);
                 startAngle += sweep;
             }
         };
@@ -664,7 +669,8 @@ public class EtoRenderer
                 float cx = (float)((el.X[i] - minX) / (maxX - minX) * drawable.Width);
                 float cy = drawable.Height - (float)((el.Y[i] - minY) / (maxY - minY) * drawable.Height);
                 float r = (float)(el.Size[i] / maxSize * 20);
-                g.FillEllipse(new SolidBrush(ToEtoColor(colors[i % colors.Count])),
+                using var brush = new SolidBrush(ToEtoColor(colors[i % colors.Count]));
+                g.FillEllipse(brush,
                     cx - r, cy - r, r * 2, r * 2);
             }
         };
@@ -710,10 +716,11 @@ public class EtoRenderer
         {
             var g = pe.Graphics;
             var c = ToEtoColor(_theme.Curve.Color);
+            using var pen = new Pen(c, (float)el.Thickness);
             if (el.Orientation == DividerOrientation.Horizontal)
-                g.DrawLine(new Pen(c, (float)el.Thickness), 0, drawable.Height / 2, drawable.Width, drawable.Height / 2);
+                g.DrawLine(pen, 0, drawable.Height / 2, drawable.Width, drawable.Height / 2);
             else
-                g.DrawLine(new Pen(c, (float)el.Thickness), drawable.Width / 2, 0, drawable.Width / 2, drawable.Height);
+                g.DrawLine(pen, drawable.Width / 2, 0, drawable.Width / 2, drawable.Height);
         };
         return drawable;
     }

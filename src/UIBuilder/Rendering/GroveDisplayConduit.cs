@@ -22,9 +22,9 @@ public class GroveDisplayConduit : DisplayConduit
         base.CalculateBoundingBox(e);
 
 
-        // Corners 0 and 2 are opposite corners of the rectangle, so this box covers the whole
+        // The rectangle's own box holds all four corners, in any plane, so it covers the whole
         // boundary and keeps the overlay from being clipped.
-        var bb = new BoundingBox(Boundary.Corner(0), Boundary.Corner(2));
+        var bb = Boundary.BoundingBox;
         e.IncludeBoundingBox(bb);
     }
 
