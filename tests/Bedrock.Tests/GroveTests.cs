@@ -205,7 +205,7 @@ namespace Bedrock.Tests
         [Fact]
         public void E8_HudDrawsTheElementsInTheViewport()
         {
-            var drawn = _host.Ui(() =>
+            var (drawn, away, back, closed) = _host.Ui(() =>
             {
                 var doc = NewDoc();
                 var l = Place(doc, 1002, 1);
@@ -216,12 +216,24 @@ namespace Bedrock.Tests
                 var hud = Place(doc, 1006, 3);
                 Wire(l, hud, 0); Wire(b, hud, 0); Wire(d, hud, 0); Feed(doc, hud, 2, new Rectangle3d(Plane.WorldXY, 200, 102));
                 doc.NewSolution(false);
-                var drawnNow = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.LastPipeline.Drawn.ToList();
-                doc.RemoveObject(hud, false);
-                return drawnNow;
+                var views = Rhino.RhinoDoc.ActiveDoc.Views;
+                List<string> Redrawn() { views.Redraw(); return views.ActiveView.LastPipeline.Drawn.ToList(); }
+                var drawnNow = Redrawn();
+                // The document is put away (another one shown), shown again, then closed.
+                NewDoc();
+                var awayNow = Redrawn();
+                BedrockHost.Host.Editor.Canvas.Document = doc;
+                var backNow = Redrawn();
+                Instances.DocumentServer.RemoveDocument(doc);
+                return (drawnNow, awayNow, backNow, Redrawn());
             });
-            // The divider's line spans the Boundary input (less the spacing) in the bottom of three tiles.
-            Assert.Equal(new[] { "Text2d: Hello", "MeshFalseColors: 4 vertices, colour FFD3D3D3", "MeshFalseColors: 4 vertices, colour FF0078D4", "Line: 6,19,0,194,19,0" }, drawn);
+            // The divider's line spans the Boundary input (less the spacing) in the bottom of three tiles;
+            // the text sits on the top tile's corner (6,70), taken to the 600-pixel-high viewport's screen.
+            Assert.Equal(new[] { "Text2d: Hello at 6,530", "MeshFalseColors: 4 vertices, colour FFD3D3D3", "MeshFalseColors: 4 vertices, colour FF0078D4", "Line: 6,19,0,194,19,0" }, drawn);
+            // The overlay stops while its document is away or closed, and comes back with it.
+            Assert.DoesNotContain(drawn[0], away);
+            Assert.Equal(drawn, back);
+            Assert.DoesNotContain(drawn[0], closed);
         }
 
         [Fact]
@@ -231,20 +243,25 @@ namespace Bedrock.Tests
             {
                 var doc = NewDoc();
                 var s = Place(doc, 1001, 1);
+                // A slider without a step: its 100 positions share the span 0..10.
+                var z = Place(doc, 1001, 1);
+                Feed(doc, z, 2, 10.0); Feed(doc, z, 3, 0.0); Feed(doc, z, 4, 5.0);
                 var p = Place(doc, 1006, 2);
-                Wire(s, p, 0);
+                Wire(s, p, 0); Wire(z, p, 0);
                 var q = Place(doc, 1007, 1);
                 Wire(s, q, 0); Wire(p, q, 1);
+                var qz = Place(doc, 1007, 1);
+                Wire(z, qz, 0); Wire(p, qz, 1);
                 doc.NewSolution(false);
-                var first = Assert.Single(Out(q));
-                var slider = ((Eto.Forms.Container)Shown("Grove").Content).Children.OfType<Eto.Forms.Slider>().Single();
-                slider.Value = 80;
-                var now = ((Eto.Forms.Container)Shown("Grove").Content).Children.OfType<Eto.Forms.Slider>().Single().Value;
-                return (first, Assert.Single(Out(q)), now);
+                var first = (Assert.Single(Out(q)), Assert.Single(Out(qz)));
+                List<Eto.Forms.Slider> Sliders() => ((Eto.Forms.Container)Shown("Grove").Content).Children.OfType<Eto.Forms.Slider>().ToList();
+                Sliders()[0].Value = 80;
+                Sliders()[1].Value = 80;
+                return (first, (Assert.Single(Out(q)), Assert.Single(Out(qz))), Sliders().Select(x => x.Value).ToList());
             });
-            Assert.Equal(50.0, before);
-            Assert.Equal(80.0, after);
-            Assert.Equal(80, shown);
+            Assert.Equal((50.0, 5.0), ((double)before.Item1, (double)before.Item2));
+            Assert.Equal((80.0, 8.0), ((double)after.Item1, (double)after.Item2));
+            Assert.Equal(new[] { 80, 80 }, shown);
         }
 
         [Fact]
