@@ -292,8 +292,10 @@ namespace Bedrock.Autocomplete
                     DO UPDATE SET count = count + 1";
                 cmd.Parameters.AddWithValue("@from", fromTypeId);
                 cmd.Parameters.AddWithValue("@to", toTypeId);
-                cmd.Parameters.AddWithValue("@fp", (object?)fromPort ?? DBNull.Value);
-                cmd.Parameters.AddWithValue("@tp", (object?)toPort ?? DBNull.Value);
+                // A missing port is stored as "", since NULLs never clash in the key and would
+                // insert a new row each time.
+                cmd.Parameters.AddWithValue("@fp", fromPort ?? "");
+                cmd.Parameters.AddWithValue("@tp", toPort ?? "");
                 cmd.ExecuteNonQuery();
             });
         }
@@ -312,6 +314,29 @@ namespace Bedrock.Autocomplete
                 cmd.CommandText = "SELECT 1 FROM definition_node WHERE file_path = @path LIMIT 1";
                 cmd.Parameters.AddWithValue("@path", filePath);
                 return cmd.ExecuteScalar() != null;
+            }
+            catch { return false; }
+        }
+
+        /// <summary>
+        /// True when one of the instances is recorded already, e.g. placed and wired while its
+        /// document was still unsaved.
+        /// </summary>
+        public static bool AnyInstanceExists(IEnumerable<string> instanceGuids)
+        {
+            try
+            {
+                using var conn = new SqliteConnection(ConnectionString);
+                conn.Open();
+                using var cmd = conn.CreateCommand();
+                cmd.CommandText = "SELECT 1 FROM instance_node WHERE instance_guid = @guid LIMIT 1";
+                var guid = cmd.Parameters.Add("@guid", SqliteType.Text);
+                foreach (var instanceGuid in instanceGuids)
+                {
+                    guid.Value = instanceGuid;
+                    if (cmd.ExecuteScalar() != null) return true;
+                }
+                return false;
             }
             catch { return false; }
         }
@@ -359,7 +384,7 @@ namespace Bedrock.Autocomplete
                 using var cmd = conn.CreateCommand();
                 cmd.CommandText = sql;
                 cmd.Parameters.AddWithValue("@typeId", typeId);
-                cmd.Parameters.AddWithValue("@port", port);
+                cmd.Parameters.AddWithValue("@port", port ?? "");
                 cmd.Parameters.AddWithValue("@limit", limit);
 
                 using var reader = cmd.ExecuteReader();

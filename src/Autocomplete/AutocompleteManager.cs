@@ -116,7 +116,9 @@ namespace Bedrock.Autocomplete
             var filePath = doc.FilePath;
             if (string.IsNullOrEmpty(filePath)) return;
 
-            ThreadPool.QueueUserWorkItem(_ => IndexDocument(doc, filePath));
+            // Indexed here, before the document's first solution can end, so the solution scan
+            // finds the existing wires marked as known.
+            IndexDocument(doc, filePath);
         }
 
         private static void IndexDocument(GH_Document doc, string filePath)
@@ -124,8 +126,10 @@ namespace Bedrock.Autocomplete
             try
             {
                 // Checked before anything is written, because UpsertDefinition below makes the
-                // definition exist.
-                var isNew = !AutocompleteDatabase.DefinitionExists(filePath);
+                // definition exist. A file whose components were recorded while it was unsaved
+                // had its wires counted then, so it is not new either.
+                var isNew = !AutocompleteDatabase.DefinitionExists(filePath) &&
+                    !AutocompleteDatabase.AnyInstanceExists(doc.Objects.OfType<IGH_Component>().Select(c => c.InstanceGuid.ToString()));
 
                 // Existing wires are always marked as known, even for already indexed files, so
                 // the solution-end scan does not count them a second time.

@@ -114,6 +114,30 @@ namespace Bedrock.Tests
             Assert.Equal(new IGH_Param[] { output }, placed.Params.Input[0].Sources);
         }
 
+        [Fact]
+        public void AWireCountedWhileItsDocumentWasUnsavedIsNotCountedAgainWhenTheFileIsOpened()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".gh");
+            var (doc, pt, merge) = _host.Ui(() =>
+            {
+                var d = NewDocument();
+                return (d, Add(d, new Grasshopper.Kernel.Components.ConstructPointComponent(), 0, 0), Add(d, new GH_MergeComponent(), 200, 0));
+            });
+            string Label() => _host.Ui(() => Find(Canvas.BuildContextMenu(pt.Params.Output[0]).Items, "Autocomplete", "Merge (")?.Text);
+            var before = Label();
+            _host.Ui(() => { merge.Params.Input[0].AddSource(pt.Params.Output[0]); doc.NewSolution(false); });
+            var counted = Poll(Label, t => t != before);
+            _host.Ui(() =>
+            {
+                GH_DocumentIO.SaveQuiet(doc, path);
+                Instances.DocumentServer.RemoveDocument(doc);
+                Instances.DocumentServer.AddDocument(path, true).NewSolution(false);
+            });
+            File.Delete(path);
+            Assert.NotEqual(before, counted);
+            Assert.Equal(counted, Poll(Label, t => t != counted, 3));
+        }
+
         private static readonly Guid MissingGuid = new Guid("1f236b21-abc9-4888-b622-98afdf08d15f");
 
         /// <summary>Saves a document holding a component of a missing plug-in, wired in and out, and opens it as the user does.</summary>
