@@ -358,8 +358,8 @@ namespace Bedrock
                 CheckOnClick = true,
                 Checked = SnapConfig.GlobalToggle,
             };
-            // Only this toggle greys out the three snap options; at build time they stay enabled
-            // even if GlobalToggle is off, until the toggle is next clicked.
+            // This toggle greys out the three snap options while it is off; at build time they
+            // start greyed out when GlobalToggle is off.
             snapEnableItem.Click += SnapToggleClick;
             menuItems.Add(snapEnableItem);
             bedrockMenu.DropDownItems.Add(snapEnableItem);
@@ -372,6 +372,7 @@ namespace Bedrock
                 Text = "Snap to Edges",
                 CheckOnClick = true,
                 Checked = SnapConfig.SnapToEdges,
+                Enabled = SnapConfig.GlobalToggle,
             };
             snapEdges.Click += SnapEdgesClick;
             menuItems.Add(snapEdges);
@@ -382,6 +383,7 @@ namespace Bedrock
                 Text = "Snap to Centers",
                 CheckOnClick = true,
                 Checked = SnapConfig.SnapToCenters,
+                Enabled = SnapConfig.GlobalToggle,
             };
             snapCenters.Click += SnapCentersClick;
             menuItems.Add(snapCenters);
@@ -392,6 +394,7 @@ namespace Bedrock
                 Text = "Snap to Wires",
                 CheckOnClick = true,
                 Checked = SnapConfig.SnapToWires,
+                Enabled = SnapConfig.GlobalToggle,
             };
             snapWires.Click += SnapWiresClick;
             menuItems.Add(snapWires);

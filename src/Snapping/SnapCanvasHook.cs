@@ -32,7 +32,7 @@ internal static class SnapCanvasHook
             SnapWrapper.IsResizablePanel(attributes) && SnapWrapper.IsMouseDownOnBorders(attributes, mouseEvent))
         {
             canvas.ActiveObject = null;
-            canvas.ActiveInteraction = new SnapWrapper(canvas, mouseEvent, attributes) { Resizing = true };
+            canvas.ActiveInteraction = new SnapWrapper(canvas, mouseEvent, attributes, true);
         }
     }
 }

@@ -35,10 +35,12 @@ public class SnapWrapper : GH_AbstractInteraction
         
     public bool Resizing { get; set; }
 
-    public SnapWrapper(GH_Canvas canvas, GH_CanvasMouseEvent mouseEvent, IGH_ResponsiveObject target)
+    public SnapWrapper(GH_Canvas canvas, GH_CanvasMouseEvent mouseEvent, IGH_ResponsiveObject target, bool resizing = false)
         : base(canvas, mouseEvent, true)
     {
         _targetAttributes = target;
+        // Set before InitInteraction, which builds wire guides only when not resizing.
+        Resizing = resizing;
         // The object under the mouse-down point. If none is found, InitInteraction builds no
         // lists.
         _targetObject = canvas.Document?.FindAttribute(CanvasPointDown, true)?.GetTopLevel?.DocObject;
@@ -222,22 +224,26 @@ public class SnapWrapper : GH_AbstractInteraction
             return response;
         }
             
-        // A drag that continues keeps the wrapper alive, and other cases drop only the wrapper's
-        // own state.
+        // A drag that continues keeps the wrapper alive, and other cases tear the wrapper down,
+        // its overlay and auto-pan with it.
         if(!Resizing && _targetAttributes is IGH_MouseInteraction)
             return response;
             
-        base.Destroy();
+        Destroy();
 
         return response;
     }
         
     /// <summary>
     /// Replaces the event with one at the snapped position. Active guides are cleared first, so the
-    /// overlay shows only this move's matches.
+    /// overlay shows only this move's matches. Without a target object there is nothing to snap,
+    /// and the event is passed on as it is.
     /// </summary>
     private GH_CanvasMouseEvent SnapMouseEvent(GH_Canvas canvas, GH_CanvasMouseEvent e)
     {
+        if (_targetObject is null)
+            return e;
+
         _activeHorizontalGuides.Clear();
         _activeVerticalGuides.Clear();
             
