@@ -35,12 +35,16 @@ namespace Bedrock.Testing.Assertions
             }
         }
 
+        /// <summary>
+        /// Index 0 is the base's own input, so new inputs go after it.
+        /// </summary>
         public bool CanInsertParameter(GH_ParameterSide side, int index) =>
-            side == GH_ParameterSide.Input;
+            side == GH_ParameterSide.Input && index > 0;
 
         public bool CanRemoveParameter(GH_ParameterSide side, int index)
         {
-            if (side != GH_ParameterSide.Input)
+            // Input 0 is the base's own input and stays.
+            if (side != GH_ParameterSide.Input || index == 0)
                 return false;
 
             // Must keep minimum inputs: AllowSingleInput → 2 (1 assert + 1 tree),

@@ -38,6 +38,7 @@ namespace Bedrock.Testing.Assertions
                 if (!DA.GetDataTree(i, out tree))
                     return Fail(testName, sw, $"Cannot get data tree at input {CurrentIndex}.");
 
+                ExtraInfo = null;
                 bool currentRet = AssertOneTree(tree);
 
                 // Any mode passes on the first success; All mode fails on the first failure; other
