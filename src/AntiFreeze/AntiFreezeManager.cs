@@ -22,9 +22,8 @@ namespace Bedrock.AntiFreeze
             Instances.DocumentServer.DocumentAdded += OnDocumentAdded;
             Instances.DocumentServer.DocumentRemoved += OnDocumentRemoved;
 
-            var activeDoc = Instances.ActiveCanvas?.Document;
-            if (activeDoc != null)
-                Subscribe(activeDoc);
+            foreach (var doc in Instances.DocumentServer)
+                Subscribe(doc);
         }
 
         public static void Disable()

@@ -359,9 +359,8 @@ namespace Bedrock.ComponentSearch
         private static void JumpTo(IGH_DocumentObject obj)
         {
             var canvas = Instances.ActiveCanvas;
-            // Unlike the highlight helpers, this checks only the canvas and not its document
-            // before calling DeselectAll.
-            if (canvas == null || obj?.Attributes == null) return;
+            // Like the highlight helpers, this returns when the canvas has no document.
+            if (canvas?.Document == null || obj?.Attributes == null) return;
 
             // Select the target
             canvas.Document.DeselectAll();

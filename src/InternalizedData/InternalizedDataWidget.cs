@@ -87,6 +87,7 @@ public sealed class InternalizedDataWidget : GH_Widget
       }
       graphics.DrawImage(_icon, topRightX - iconW * 0.5f, bottomY - iconH * 0.5f, iconW, iconH);
       graphics.Clip = prevClip;
+      prevClip.Dispose();
       graphics.SmoothingMode = prevMode;
     }
   }

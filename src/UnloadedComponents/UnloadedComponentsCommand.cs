@@ -53,7 +53,8 @@ internal static class UnloadedComponentsCommand
     public static void JumpTo(IGH_DocumentObject obj)
     {
         var canvas = Instances.ActiveCanvas;
-        if (canvas == null || obj?.Attributes == null) return;
+        // An object of a document that the canvas does not show is left alone.
+        if (canvas?.Document == null || obj?.Attributes == null || obj.OnPingDocument() != canvas.Document) return;
 
         // Deselect everything, then select only the target.
         canvas.Document.DeselectAll();
