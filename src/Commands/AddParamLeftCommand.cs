@@ -62,20 +62,20 @@ namespace Bedrock.Commands
         {
             var existingSources = target.Sources.ToList();
 
-            string navBarName;
+            string nickName;
             if (existingSources.Count > 0)
             {
                 // The new param is named after its first upstream source, falling back to the
                 // target's own name when there are no sources.
-                navBarName = existingSources[0].NickName;
-                if (string.IsNullOrEmpty(navBarName))
-                    navBarName = existingSources[0].Name;
+                nickName = existingSources[0].NickName;
+                if (string.IsNullOrEmpty(nickName))
+                    nickName = existingSources[0].Name;
             }
             else
             {
-                navBarName = target.NickName;
-                if (string.IsNullOrEmpty(navBarName))
-                    navBarName = target.Name;
+                nickName = target.NickName;
+                if (string.IsNullOrEmpty(nickName))
+                    nickName = target.Name;
             }
 
             var newParam = ParamTypeHelper.CreateMatchingParam(existingSources.Count > 0 ? existingSources[0] : target);
@@ -102,7 +102,7 @@ namespace Bedrock.Commands
             // old sources.
             target.AddSource(newParam);
 
-            newParam.NickName = navBarName;
+            newParam.NickName = nickName;
 
             // The hidden state is copied from the owning object when there is one, else from the
             // param itself.

@@ -56,9 +56,9 @@ namespace Bedrock.Commands
             var recipients = target.Recipients.ToList();
 
             // Unlike the left-side insert, the name always comes from the output param itself.
-            var navBarName = target.NickName;
-            if (string.IsNullOrEmpty(navBarName))
-                navBarName = target.Name;
+            var nickName = target.NickName;
+            if (string.IsNullOrEmpty(nickName))
+                nickName = target.Name;
 
             var newParam = ParamTypeHelper.CreateMatchingParam(target);
             newParam.IconDisplayMode = GH_IconDisplayMode.icon;
@@ -84,7 +84,7 @@ namespace Bedrock.Commands
                 recipient.AddSource(newParam, index);
             }
 
-            newParam.NickName = navBarName;
+            newParam.NickName = nickName;
             var hideable = (target.Attributes.GetTopLevel.DocObject as IGH_PreviewObject) ?? (target as IGH_PreviewObject);
             if (hideable != null && newParam is IGH_PreviewObject newHideable)
                 newHideable.Hidden = hideable.Hidden;

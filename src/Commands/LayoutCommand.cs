@@ -410,16 +410,16 @@ namespace Bedrock.Commands
             bool leftToRight,
             bool topToBottom)
         {
-            // numLayers holds the highest column index, not the count.
-            int numLayers = layers.Length - 1;
+            // maxLayer holds the highest column index, not the count.
+            int maxLayer = layers.Length - 1;
             var root = new Dictionary<IGH_DocumentObject, IGH_DocumentObject>();
             var align = new Dictionary<IGH_DocumentObject, IGH_DocumentObject>();
 
             foreach (var layer in layers)
                 foreach (var obj in layer) { root[obj] = obj; align[obj] = obj; }
 
-            int startLayer = leftToRight ? 1 : numLayers - 1;
-            int endLayer = leftToRight ? numLayers : 0;
+            int startLayer = leftToRight ? 1 : maxLayer - 1;
+            int endLayer = leftToRight ? maxLayer : 0;
             int step = leftToRight ? 1 : -1;
 
             for (int l = startLayer; leftToRight ? l <= endLayer : l >= endLayer; l += step)
@@ -474,7 +474,7 @@ namespace Bedrock.Commands
 
             // Columns are packed from the top. A block member is placed no higher than its block's
             // first Y and never over the object above it.
-            for (int l = 0; l <= numLayers; l++)
+            for (int l = 0; l <= maxLayer; l++)
             {
                 var layer = layers[l];
                 float currentY = 0f;
@@ -495,7 +495,7 @@ namespace Bedrock.Commands
             }
 
             // Move objects toward their block's position as far as the next object in the layer allows
-            for (int l = 0; l <= numLayers; l++)
+            for (int l = 0; l <= maxLayer; l++)
             {
                 var layer = layers[l];
                 for (int i = 0; i < layer.Count; i++)
@@ -509,15 +509,15 @@ namespace Bedrock.Commands
                         // needed above the next object.
                         if (shiftAmount > y[obj])
                         {
-                            float maxLeftShift = float.MaxValue;
+                            float maxShift = float.MaxValue;
                             if (i + 1 < layer.Count)
                             {
                                 float nextObjY = y[layer[i + 1]];
                                 float requiredY = y[obj] + obj.Attributes.Bounds.Height + VerticalPadding;
-                                maxLeftShift = Math.Max(0f, nextObjY - requiredY);
+                                maxShift = Math.Max(0f, nextObjY - requiredY);
                             }
 
-                            float actualShift = Math.Min(shiftAmount - y[obj], maxLeftShift);
+                            float actualShift = Math.Min(shiftAmount - y[obj], maxShift);
                             if (actualShift > 0f)
                                 y[obj] += actualShift;
                         }

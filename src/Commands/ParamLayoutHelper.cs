@@ -48,14 +48,14 @@ namespace Bedrock.Commands
             foreach (var p in added)
             {
                 var pivot = p.Attributes.Pivot;
-                var pb2 = p.Attributes.Bounds;
+                var bounds = p.Attributes.Bounds;
                 float newX;
                 if (left)
                 {
                     // Puts the right edge of the widest param offset units left of the component's
                     // left edge, and lines up every param's left edge with the widest one's.
                     newX = pivot.X
-                         - (pb2.Left - pb.Left)
+                         - (bounds.Left - pb.Left)
                          - (pb.Right - pp.X)
                          + (-offset)
                          + cOff;
@@ -65,7 +65,7 @@ namespace Bedrock.Commands
                     // Mirror image of the left case: right edges line up with the widest param,
                     // and the column starts offset units right of the component.
                     newX = pivot.X
-                         - (pb2.Right - pb.Right)
+                         - (bounds.Right - pb.Right)
                          - (pb.Left - pp.X)
                          + offset
                          + cOff;

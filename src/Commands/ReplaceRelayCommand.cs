@@ -65,13 +65,13 @@ namespace Bedrock.Commands
                     newParam.AddSource(src);
                 }
 
-                foreach (var src in recipients)
+                foreach (var recipient in recipients)
                 {
                     // The recipient's wires are captured before the relay link is swapped for the
                     // new param, which takes the relay's place among the recipient's sources.
-                    undoRecord.AddAction(new GH_WireAction(src));
-                    src.AddSource(newParam, src.Sources.IndexOf(relay));
-                    src.RemoveSource(relay);
+                    undoRecord.AddAction(new GH_WireAction(recipient));
+                    recipient.AddSource(newParam, recipient.Sources.IndexOf(relay));
+                    recipient.RemoveSource(relay);
                 }
 
                 undoRecord.AddAction(new GH_RemoveObjectAction(relay));
