@@ -51,8 +51,8 @@ namespace Bedrock.Commands
 
             // The mean vertical centre is taken before anything moves, so the finished layout can
             // be shifted back to where the user had it.
-            float originalCenterY = (float)selected.Average(
-                o => (double)(o.Attributes.Bounds.Top + o.Attributes.Bounds.Height / 2));
+            float originalCenterY = selected.Average(
+                o => o.Attributes.Bounds.Top + o.Attributes.Bounds.Height / 2);
 
             var layerMap = TopologicalSort(selected, undoRecord);
             MedianCrossingMinimization(selected, layerMap, undoRecord);
@@ -356,7 +356,7 @@ namespace Bedrock.Commands
             }
 
             // Re-center: shift all positions so mean = original center
-            float meanY = (float)selected.Average(o => (double)finalY[o]);
+            float meanY = selected.Average(o => finalY[o]);
             float shift = originalCenterY - meanY;
             foreach (var obj in selected) finalY[obj] += shift;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Undo;
 using Grasshopper.Kernel.Undo.Actions;
-using IGH_Param = Grasshopper.Kernel.IGH_Param;
 
 namespace Bedrock.Commands
 {

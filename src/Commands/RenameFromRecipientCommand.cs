@@ -33,12 +33,12 @@ namespace Bedrock.Commands
 
                 // Old and new names are stored so undo can restore the previous nickname.
                 undoRecord.AddAction(new NameUndoAction(
-                    (IGH_DocumentObject)obj,
-                    ((IGH_DocumentObject)obj).NickName,
+                    obj,
+                    obj.NickName,
                     newName));
 
-                ((IGH_DocumentObject)obj).NickName = newName;
-                ((IGH_DocumentObject)obj).Attributes.ExpireLayout();
+                obj.NickName = newName;
+                obj.Attributes.ExpireLayout();
             }
 
             // The canvas is redrawn only when at least one param was renamed.

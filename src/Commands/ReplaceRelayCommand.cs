@@ -6,7 +6,6 @@ using Grasshopper.Kernel.Undo;
 using Grasshopper.Kernel.Undo.Actions;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
-using IGH_Param = Grasshopper.Kernel.IGH_Param;
 
 namespace Bedrock.Commands
 {
@@ -78,7 +77,7 @@ namespace Bedrock.Commands
                 // Removed only after every recipient has been rewired to the new param.
                 doc.RemoveObject(relay, false);
 
-                ((IGH_ActiveObject)newParam).Locked = relay.Locked;
+                newParam.Locked = relay.Locked;
                 newParam.Attributes.ExpireLayout();
                 newParam.Attributes.PerformLayout();
                 newParam.ExpirePreview(true);
