@@ -57,7 +57,7 @@ namespace Bedrock.Commands
                     newX = pivot.X
                          - (bounds.Left - pb.Left)
                          - (pb.Right - pp.X)
-                         + (-offset)
+                         - offset
                          + cOff;
                 }
                 else

@@ -8,10 +8,10 @@ namespace Bedrock.Commands
     /// </summary>
     internal sealed class QuickGroupSettingsForm : Form
     {
-        private readonly Button[] _colorButtons = new Button[5];
-        private readonly NumericUpDown[] _alphaInputs = new NumericUpDown[5];
-        private readonly TextBox[] _nameInputs = new TextBox[5];
-        private readonly Color[] _colors = new Color[5];
+        private readonly Button[] _colorButtons = new Button[GroupPresetConfig.SlotCount];
+        private readonly NumericUpDown[] _alphaInputs = new NumericUpDown[GroupPresetConfig.SlotCount];
+        private readonly TextBox[] _nameInputs = new TextBox[GroupPresetConfig.SlotCount];
+        private readonly Color[] _colors = new Color[GroupPresetConfig.SlotCount];
 
         public QuickGroupSettingsForm()
         {
@@ -59,7 +59,7 @@ namespace Bedrock.Commands
             Controls.AddRange(new Control[] { headerSlot, headerColor, headerAlpha, headerName });
             y += 32;
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < GroupPresetConfig.SlotCount; i++)
             {
                 // The loop index is copied so each event handler refers to its own slot.
                 var slot = i;
@@ -174,7 +174,7 @@ namespace Bedrock.Commands
 
         public void ApplySettings()
         {
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < GroupPresetConfig.SlotCount; i++)
             {
                 GroupPresetConfig.SetColor(i, _colors[i]);
                 GroupPresetConfig.SetName(i, _nameInputs[i].Text);
