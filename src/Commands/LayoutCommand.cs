@@ -83,8 +83,7 @@ namespace Bedrock.Commands
             // still reach zero.
             foreach (var obj in selected)
             {
-                int children = GetChildren(obj, selectedSet).Count;
-                inDegree[obj] = children;
+                inDegree[obj] = GetChildren(obj, selectedSet).Count;
             }
 
             var longestPath = new Dictionary<IGH_DocumentObject, int>();
@@ -606,8 +605,7 @@ namespace Bedrock.Commands
             HashSet<IGH_DocumentObject> selectedSet,
             GH_UndoRecord undoRecord)
         {
-            var portPivot = port.Attributes.Pivot;
-            float portCenterY = portPivot.Y;
+            float portCenterY = port.Attributes.Pivot.Y;
 
             foreach (var source in port.Sources)
             {

@@ -149,9 +149,7 @@ namespace Bedrock.Commands
             // Mixed targets all switch to icon because any text target makes the current mode read
             // as text.
             var newMode = currentMode == GH_IconDisplayMode.name ? GH_IconDisplayMode.icon : GH_IconDisplayMode.name;
-            string action = isParamToggle ? "Toggle Param Display" : "Toggle Component Display";
-
-            var record = new GH_UndoRecord(action);
+            var record = new GH_UndoRecord(isParamToggle ? "Toggle Param Display" : "Toggle Component Display");
             foreach (var obj in targets)
             {
                 // Each object's state goes into the one undo record before its mode changes.
