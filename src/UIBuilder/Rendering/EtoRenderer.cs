@@ -791,7 +791,7 @@ public class EtoRenderer
         switch (control)
         {
             case TextBox tb when value is string s: tb.Text = s; break;
-            case TextArea ta when value is string s2: ta.Text = s2; break;
+            case TextArea ta when value is string s: ta.Text = s; break;
             case CheckBox cb when value is bool b: cb.Checked = b; break;
             case DropDown dd when value is int idx: dd.SelectedIndex = idx; break;
             case NumericStepper ns when value is double dn: ns.Value = dn; break;

@@ -127,9 +127,9 @@ public static class Tiler
         var plane = new Plane(new Point3d(0, 0, 0), Vector3d.ZAxis);
 
         double currY = startY;
-        foreach (double rw in rowHeights)
+        foreach (double rh in rowHeights)
         {
-            double tileH = availableH * (rw / rhTotal);
+            double tileH = availableH * (rh / rhTotal);
             double currX = startX;
 
             foreach (double cw in colWidths)

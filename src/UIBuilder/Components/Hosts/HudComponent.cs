@@ -64,8 +64,8 @@ namespace Bedrock.UIBuilder.Components.Hosts
             var theme = GroveTheme.Default;
             if (themeInput is GroveTheme t)
                 theme = t;
-            else if (themeInput is Grasshopper.Kernel.Types.GH_ObjectWrapper wrapper && wrapper.Value is GroveTheme t2)
-                theme = t2;
+            else if (themeInput is Grasshopper.Kernel.Types.GH_ObjectWrapper wrapper && wrapper.Value is GroveTheme wrappedTheme)
+                theme = wrappedTheme;
 
             // Collect elements
             var elements = new List<IElement>();

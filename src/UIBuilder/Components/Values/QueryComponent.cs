@@ -61,9 +61,9 @@ public class QueryComponent : GH_Component
         // Generic inputs may arrive as the host itself or wrapped in GH_ObjectWrapper, so the
         // wrapper is removed first.
         object unwrappedHost = hostInput;
-        if (hostInput is Grasshopper.Kernel.Types.GH_ObjectWrapper wrapper2)
+        if (hostInput is Grasshopper.Kernel.Types.GH_ObjectWrapper hostWrapper)
         {
-            unwrappedHost = wrapper2.Value;
+            unwrappedHost = hostWrapper.Value;
         }
 
         if (unwrappedHost is Hosts.WindowComponent window)

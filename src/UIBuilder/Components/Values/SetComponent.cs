@@ -64,9 +64,9 @@ public class SetComponent : GH_Component
         Rendering.EtoRenderer renderer = null;
         // The host may arrive wrapped in GH_ObjectWrapper, as in QueryComponent.
         object unwrappedHost = hostInput;
-        if (hostInput is Grasshopper.Kernel.Types.GH_ObjectWrapper wrapper2)
+        if (hostInput is Grasshopper.Kernel.Types.GH_ObjectWrapper hostWrapper)
         {
-            unwrappedHost = wrapper2.Value;
+            unwrappedHost = hostWrapper.Value;
         }
 
         if (unwrappedHost is Hosts.WindowComponent window)
