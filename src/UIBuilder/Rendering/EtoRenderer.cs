@@ -557,7 +557,7 @@ public class EtoRenderer
                 double xStep = (double)rect.Width / (values.Count - 1);
                 var colors = PaletteGenerator.Generate(_theme.Palette, el.Series.BranchCount);
                 var c = colors[seriesIdx % colors.Count];
-                using var pen = new Pen(ToEtoColor(c), (float)_theme.Curve.Thickness);
+                using var pen = new Pen(ToEtoColor(c), _theme.Curve.Thickness);
 
                 for (int i = 0; i < values.Count - 1; i++)
                 {

@@ -24,8 +24,7 @@ public class GroveDisplayConduit : DisplayConduit
 
         // The rectangle's own box holds all four corners, in any plane, so it covers the whole
         // boundary and keeps the overlay from being clipped.
-        var bb = Boundary.BoundingBox;
-        e.IncludeBoundingBox(bb);
+        e.IncludeBoundingBox(Boundary.BoundingBox);
     }
 
     protected override void DrawForeground(DrawEventArgs e)

@@ -2,7 +2,6 @@ using System;
 using Bedrock.UIBuilder.Utils;
 using Grasshopper.Kernel;
 using Rhino;
-using Rhino.Geometry;
 
 namespace Bedrock.UIBuilder.Components.Tiling;
 
@@ -39,8 +38,7 @@ public class BoundsComponent : GH_Component
         var activeView = doc.Views.ActiveView;
         if (activeView == null) return;
 
-        Rectangle3d rect = ViewportMath.GetViewportBounds(activeView.ActiveViewport);
-        DA.SetData(0, rect);
+        DA.SetData(0, ViewportMath.GetViewportBounds(activeView.ActiveViewport));
     }
 
     public override GH_Exposure Exposure => GH_Exposure.hidden;
