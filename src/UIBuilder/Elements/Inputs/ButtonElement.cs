@@ -7,7 +7,7 @@ public class ButtonElement : ElementBase
 {
     #nullable disable
     /// <summary>
-    /// Interactive: the renderer writes Value on click. In Momentary mode Value is true for one
+    /// Interactive: the renderer writes Value on click. In Click mode Value is true for one
     /// recompute frame only, so consumers must act on that frame.
     /// </summary>
     public override bool IsInteractive => true;
@@ -25,7 +25,7 @@ public class ButtonElement : ElementBase
 
     /// <summary>
     /// Whether clicking stays active until clicked again (<see cref="ButtonMode.Toggle"/>)
-    /// or resets after one recompute frame (<see cref="ButtonMode.Momentary"/>).
+    /// or resets after one recompute frame (<see cref="ButtonMode.Click"/>).
     /// </summary>
     public ButtonMode Mode { get; set; }
 }
