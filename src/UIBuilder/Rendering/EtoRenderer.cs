@@ -557,7 +557,7 @@ public class EtoRenderer
                 double xStep = (double)rect.Width / (values.Count - 1);
                 var colors = PaletteGenerator.Generate(_theme.Palette, el.Series.BranchCount);
                 var c = colors[seriesIdx % colors.Count];
-                using var pen = new Pen(ToEtoColor(c), (float)_theme.Curve.Thickness);
+                using var pen = new Pen(ToEtoColor(c), _theme.Curve.Thickness);
 
                 for (int i = 0; i < values.Count - 1; i++)
                 {
@@ -791,7 +791,7 @@ public class EtoRenderer
         switch (control)
         {
             case TextBox tb when value is string s: tb.Text = s; break;
-            case TextArea ta when value is string s2: ta.Text = s2; break;
+            case TextArea ta when value is string s: ta.Text = s; break;
             case CheckBox cb when value is bool b: cb.Checked = b; break;
             case DropDown dd when value is int idx: dd.SelectedIndex = idx; break;
             case NumericStepper ns when value is double dn: ns.Value = dn; break;
