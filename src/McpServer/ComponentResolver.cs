@@ -9,7 +9,7 @@ namespace Bedrock.McpServer
     /// <summary>
     /// Resolve Grasshopper components by name against the
     /// <see cref="GH_ComponentServer"/> registry. Used by the MCP tools
-    /// (<c>list_components</c>, <c>set_canvas_layout</c>) so Claude can
+    /// (<c>find_component_type</c>, <c>edit_graph</c>, <c>edit_cluster</c>) so Claude can
     /// add components to the canvas without hard-coded GUID tables.
     /// </summary>
     internal static class ComponentResolver
