@@ -86,7 +86,7 @@ namespace Bedrock.McpServer.Resources
                 list.Add(proxy);
             }
 
-            var plugins = pluginComponents
+            return pluginComponents
                 .Select(kvp =>
                 {
                     // A proxy whose library is not listed among the server's libraries still
@@ -110,8 +110,6 @@ namespace Bedrock.McpServer.Resources
                 })
                 .OrderBy(p => p["name"]?.ToString())
                 .ToArray();
-
-            return plugins;
         }
 
         private static object BuildComponentEntry(GH_ComponentServer server, IGH_ObjectProxy proxy)
