@@ -80,6 +80,6 @@ internal class DeleteComponentsTool : McpToolBase<DeleteComponentsInput>
 
         // Errors are omitted (null) when there are none; 'deleted' counts the collected objects,
         // not the return values of RemoveObject.
-        return McpToolHelper.Json(new { deleted = deleted.Count, errors = errors.Count > 0 ? errors : (List<string>?)null });
+        return McpToolHelper.Json(new { deleted = deleted.Count, errors = errors.Count > 0 ? errors : null });
     }
 }

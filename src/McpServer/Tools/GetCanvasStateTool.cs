@@ -567,7 +567,7 @@ namespace Bedrock.McpServer.Tools
                     messages.Add(new { level = "warning", text = w });
 
             // Returns null instead of an empty list so that callers can leave the key out.
-            return messages.Count > 0 ? (object)messages : null;
+            return messages.Count > 0 ? messages : null;
         }
 
         private static bool HasErrors(IGH_ActiveObject obj)
