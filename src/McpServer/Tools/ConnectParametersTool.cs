@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using Bedrock.McpServer.Tools;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
@@ -170,10 +169,10 @@ internal class ConnectParametersTool : McpToolBase<ConnectionsInput>
         public string?    RequestedName;
     }
 
-    internal static ParamResolveResult ResolveOutputParam(IGH_DocumentObject obj, System.Text.Json.JsonElement paramRef)
+    internal static ParamResolveResult ResolveOutputParam(IGH_DocumentObject obj, JsonElement paramRef)
         => ResolveParam(obj, paramRef, isInput: false);
 
-    internal static ParamResolveResult ResolveInputParam(IGH_DocumentObject obj, System.Text.Json.JsonElement paramRef)
+    internal static ParamResolveResult ResolveInputParam(IGH_DocumentObject obj, JsonElement paramRef)
         => ResolveParam(obj, paramRef, isInput: true);
 
     /// <summary>
@@ -181,13 +180,13 @@ internal class ConnectParametersTool : McpToolBase<ConnectionsInput>
     /// ignoring case, fuzzy match, then the first param. Only the last two set a Warning. An index
     /// out of range stops there and returns no param, without trying names.
     /// </summary>
-    private static ParamResolveResult ResolveParam(IGH_DocumentObject obj, System.Text.Json.JsonElement paramEl, bool isInput)
+    private static ParamResolveResult ResolveParam(IGH_DocumentObject obj, JsonElement paramEl, bool isInput)
     {
         var result = new ParamResolveResult();
 
         // If paramEl is null/undefined, use the component itself if it's a Param, or default first param
-        if (paramEl.ValueKind == System.Text.Json.JsonValueKind.Undefined ||
-            paramEl.ValueKind == System.Text.Json.JsonValueKind.Null)
+        if (paramEl.ValueKind == JsonValueKind.Undefined ||
+            paramEl.ValueKind == JsonValueKind.Null)
         {
             // With no param given, a component yields its first input or output, and a standalone
             // param yields itself.
@@ -201,7 +200,7 @@ internal class ConnectParametersTool : McpToolBase<ConnectionsInput>
             var direction = isInput ? "input" : "output";
 
             // Integer index
-            if (paramEl.ValueKind == System.Text.Json.JsonValueKind.Number)
+            if (paramEl.ValueKind == JsonValueKind.Number)
             {
                 // GetInt32 throws on non-integer or oversized numbers; the caller's catch turns
                 // that into a per-entry error.

@@ -691,7 +691,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
     /// <summary>
     /// Maps a human-readable type hint to a CLR Type for type hint resolution.
     /// </summary>
-    private static System.Type? ResolveTypeFromHint(string? hint)
+    private static Type? ResolveTypeFromHint(string? hint)
     {
         if (string.IsNullOrEmpty(hint))
             return null;
@@ -713,8 +713,8 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
             "line" => typeof(Rhino.Geometry.Line),
             "surface" => typeof(Rhino.Geometry.Surface),
             "guid" => typeof(Guid),
-            "colour" or "color" => typeof(System.Drawing.Color),
-            _ => System.Type.GetType(hint, false, true),
+            "colour" or "color" => typeof(Color),
+            _ => Type.GetType(hint, false, true),
         };
     }
 

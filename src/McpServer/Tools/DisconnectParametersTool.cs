@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using Bedrock.McpServer.Tools;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Undo;

@@ -74,7 +74,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                 {
                     // An unparseable colour is ignored and the group keeps its current colour; the
                     // operation still counts as a change.
-                    try { group.Colour = System.Drawing.ColorTranslator.FromHtml(op.Colour); }
+                    try { group.Colour = ColorTranslator.FromHtml(op.Colour); }
                     catch { }
                 }
 
@@ -118,7 +118,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                     group.Description = op.Description;
                 if (!string.IsNullOrEmpty(op.Colour))
                 {
-                    try { group.Colour = System.Drawing.ColorTranslator.FromHtml(op.Colour); }
+                    try { group.Colour = ColorTranslator.FromHtml(op.Colour); }
                     catch { }
                 }
 

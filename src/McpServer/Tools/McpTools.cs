@@ -160,10 +160,10 @@ namespace Bedrock.McpServer.Tools
                 // Return each output slot with its current runtime values,
                 // so callers can retrieve computed values (e.g. XYZ origin) without
                 // routing through a slider just to read a panel-adjust output.
-                var outputSlots = new System.Collections.Generic.List<object>();
+                var outputSlots = new List<object>();
                 foreach (var output in component.Params.Output)
                 {
-                    var values = new System.Collections.Generic.List<string>();
+                    var values = new List<string>();
                     // Passing true to AllData skips null items, so the "null" text only appears if
                     // an item's ToString itself returns null.
                     foreach (var raw in output.VolatileData.AllData(true))
@@ -196,7 +196,7 @@ namespace Bedrock.McpServer.Tools
             // swatch, because those returned earlier.
             if (obj is IGH_Param param)
             {
-                var volatileValues = new System.Collections.Generic.List<string>();
+                var volatileValues = new List<string>();
                 foreach (var raw in param.VolatileData.AllData(true))
                 {
                     // This uses the same 20-item cap and marker as the component output slots.
@@ -371,7 +371,7 @@ namespace Bedrock.McpServer.Tools
                     string? json = r.Content.Count > 0 ? r.Content[0].Text : "{}";
                     // The single result is already JSON text. Parsing it back into a JsonElement
                     // embeds it as a nested object instead of an escaped string.
-                    successResults.Add(System.Text.Json.JsonSerializer.Deserialize<JsonElement>(json!));
+                    successResults.Add(JsonSerializer.Deserialize<JsonElement>(json!));
                 }
             }
 
