@@ -169,7 +169,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
         targetObj.ExpireSolution(false);
         // A solution is only run for active objects; exceptions from it are logged and swallowed
         // so that errors can still be read from the component's messages below.
-        if (targetObj is IGH_ActiveObject activeObj)
+        if (targetObj is IGH_ActiveObject)
         {
             try
             {
@@ -374,7 +374,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
                 {
                     if (obj.Attributes is { } attr)
                     {
-                        var b = obj.Attributes.Bounds;
+                        var b = attr.Bounds;
                         if (b.Right > maxRight) maxRight = b.Right;
                         sumY += b.Y + b.Height / 2;
                     }

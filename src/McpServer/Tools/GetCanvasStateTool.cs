@@ -89,13 +89,12 @@ namespace Bedrock.McpServer.Tools
             bool hasFieldsFilter = !isSummary && input.Fields != null && input.Fields.Count > 0;
             // Field limits and maxComponents do not count as filters. Only the options that narrow
             // which objects are chosen set the document's filtered flag.
-            bool hasFilters = (input.ComponentIds != null && input.ComponentIds.Count > 0)
+            bool filtered = (input.ComponentIds != null && input.ComponentIds.Count > 0)
                 || (input.Selection == true)
                 || !string.IsNullOrEmpty(input.Category)
                 || !string.IsNullOrEmpty(input.NameFilter)
                 || input.HasErrors == true
                 || input.Region != null;
-            bool filtered = hasFilters;
 
             var fieldFilter = hasFieldsFilter ? new HashSet<string>(input.Fields, StringComparer.OrdinalIgnoreCase) : null;
             // id and type are always written by SerializeComponent and SerializeParam whatever
@@ -354,11 +353,9 @@ namespace Bedrock.McpServer.Tools
             // Position is the top-left corner of the object's bounds. Without attributes it falls
             // back to (0,0).
             var bounds = obj.Attributes?.Bounds ?? RectangleF.Empty;
-            bool hasError = false;
 
             if (obj is IGH_Component comp)
             {
-                hasError = HasErrors(comp);
                 return new
                 {
                     id = comp.InstanceGuid,
@@ -369,13 +366,12 @@ namespace Bedrock.McpServer.Tools
                     position = new { x = bounds.X, y = bounds.Y },
                     inputCount = comp.Params.Input.Count,
                     outputCount = comp.Params.Output.Count,
-                    hasError = hasError
+                    hasError = HasErrors(comp)
                 };
             }
 
             if (obj is IGH_Param param)
             {
-                hasError = HasErrors(param);
                 return new
                 {
                     id = param.InstanceGuid,
@@ -384,7 +380,7 @@ namespace Bedrock.McpServer.Tools
                     nickName = param.NickName,
                     position = new { x = bounds.X, y = bounds.Y },
                     value = GetParamValue(param),
-                    hasError = hasError
+                    hasError = HasErrors(param)
                 };
             }
 

@@ -95,11 +95,10 @@ internal class LayoutGraphTool : McpToolBase<LayoutGraphInput>
             EnforceNonOverlap(layers);
         }
 
-        int movedCount = 0;
         // One undo record holds the old pivot of every moved object, so that one undo restores the
         // whole layout.
         var undo = new GH_UndoRecord("MCP: Layout Graph");
-        movedCount = ApplyPositions(layers, columnX, undo);
+        int movedCount = ApplyPositions(layers, columnX, undo);
         if (movedCount > 0)
             doc.UndoUtil.RecordEvent(undo);
 
