@@ -573,11 +573,11 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
                     {
                         foreach (var hint in hints)
                         {
-                            var nameProp = hint?.GetType().GetProperty("TypeName")
+                            var hintName = hint?.GetType().GetProperty("TypeName")
                                 ?.GetValue(hint)?.ToString();
-                            if (nameProp == null)
-                                nameProp = hint?.ToString();
-                            if (string.Equals(nameProp, typeHint, StringComparison.OrdinalIgnoreCase))
+                            if (hintName == null)
+                                hintName = hint?.ToString();
+                            if (string.Equals(hintName, typeHint, StringComparison.OrdinalIgnoreCase))
                             {
                                 typeHintProp.SetValue(param, hint);
                                 return true;
@@ -625,11 +625,11 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
                 {
                     // Name is preferred and TypeName is only used when Name is missing, which is
                     // the opposite order to the Hints fallback above.
-                    var nameProp = hint?.GetType().GetProperty("Name")?.GetValue(hint)?.ToString();
-                    if (nameProp == null)
-                        nameProp = hint?.GetType().GetProperty("TypeName")?.GetValue(hint)?.ToString();
+                    var hintName = hint?.GetType().GetProperty("Name")?.GetValue(hint)?.ToString();
+                    if (hintName == null)
+                        hintName = hint?.GetType().GetProperty("TypeName")?.GetValue(hint)?.ToString();
 
-                    if (string.Equals(nameProp, typeHint, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(hintName, typeHint, StringComparison.OrdinalIgnoreCase))
                     {
                         // The Select overload is looked up by the hint's runtime type, so a match
                         // is only selected if the collection accepts that exact type.

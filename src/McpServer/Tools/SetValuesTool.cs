@@ -929,12 +929,12 @@ namespace Bedrock.McpServer.Tools
 
             foreach (var p in component.Params.Input)
             {
-                var n1 = StripWhitespace(p.NickName);
-                var n2 = StripWhitespace(p.Name);
+                var strippedNick = StripWhitespace(p.NickName);
+                var strippedName = StripWhitespace(p.Name);
                 // Prefix matching returns the first param in order, so "A" can pick an input
                 // "Alpha" over an exact-looking output later in the list.
-                if ((!string.IsNullOrEmpty(n1) && n1.StartsWith(normalizedTarget, StringComparison.OrdinalIgnoreCase)) ||
-                    (!string.IsNullOrEmpty(n2) && n2.StartsWith(normalizedTarget, StringComparison.OrdinalIgnoreCase)))
+                if ((!string.IsNullOrEmpty(strippedNick) && strippedNick.StartsWith(normalizedTarget, StringComparison.OrdinalIgnoreCase)) ||
+                    (!string.IsNullOrEmpty(strippedName) && strippedName.StartsWith(normalizedTarget, StringComparison.OrdinalIgnoreCase)))
                 {
                     return p;
                 }
@@ -942,10 +942,10 @@ namespace Bedrock.McpServer.Tools
 
             foreach (var p in component.Params.Output)
             {
-                var n1 = StripWhitespace(p.NickName);
-                var n2 = StripWhitespace(p.Name);
-                if ((!string.IsNullOrEmpty(n1) && n1.StartsWith(normalizedTarget, StringComparison.OrdinalIgnoreCase)) ||
-                    (!string.IsNullOrEmpty(n2) && n2.StartsWith(normalizedTarget, StringComparison.OrdinalIgnoreCase)))
+                var strippedNick = StripWhitespace(p.NickName);
+                var strippedName = StripWhitespace(p.Name);
+                if ((!string.IsNullOrEmpty(strippedNick) && strippedNick.StartsWith(normalizedTarget, StringComparison.OrdinalIgnoreCase)) ||
+                    (!string.IsNullOrEmpty(strippedName) && strippedName.StartsWith(normalizedTarget, StringComparison.OrdinalIgnoreCase)))
                 {
                     return p;
                 }
