@@ -104,7 +104,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                 var group = FindGroup(doc, op.ComponentId);
                 if (group == null)
                 {
-                    errors.Add($"Group not found for 'update'");
+                    errors.Add("Group not found for 'update'");
                     // continue skips this operation only. No result entry is recorded for it.
                     continue;
                 }
@@ -133,7 +133,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                 var group = FindGroup(doc, op.ComponentId);
                 if (group == null)
                 {
-                    errors.Add($"Group not found for 'add'");
+                    errors.Add("Group not found for 'add'");
                     continue;
                 }
 
@@ -159,7 +159,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                 var group = FindGroup(doc, op.ComponentId);
                 if (group == null)
                 {
-                    errors.Add($"Group not found for 'remove'");
+                    errors.Add("Group not found for 'remove'");
                     continue;
                 }
 
@@ -183,7 +183,7 @@ internal class EditGroupsTool : McpToolBase<EditGroupsInput>
                 var group = FindGroup(doc, op.ComponentId);
                 if (group == null)
                 {
-                    errors.Add($"Group not found for 'delete'");
+                    errors.Add("Group not found for 'delete'");
                     continue;
                 }
 
