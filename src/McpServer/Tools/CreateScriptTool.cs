@@ -169,7 +169,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
         targetObj.ExpireSolution(false);
         // A solution is only run for active objects; exceptions from it are logged and swallowed
         // so that errors can still be read from the component's messages below.
-        if (targetObj is IGH_ActiveObject activeObj)
+        if (targetObj is IGH_ActiveObject)
         {
             try
             {
@@ -374,7 +374,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
                 {
                     if (obj.Attributes is { } attr)
                     {
-                        var b = obj.Attributes.Bounds;
+                        var b = attr.Bounds;
                         if (b.Right > maxRight) maxRight = b.Right;
                         sumY += b.Y + b.Height / 2;
                     }
@@ -573,11 +573,11 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
                     {
                         foreach (var hint in hints)
                         {
-                            var nameProp = hint?.GetType().GetProperty("TypeName")
+                            var hintName = hint?.GetType().GetProperty("TypeName")
                                 ?.GetValue(hint)?.ToString();
-                            if (nameProp == null)
-                                nameProp = hint?.ToString();
-                            if (string.Equals(nameProp, typeHint, StringComparison.OrdinalIgnoreCase))
+                            if (hintName == null)
+                                hintName = hint?.ToString();
+                            if (string.Equals(hintName, typeHint, StringComparison.OrdinalIgnoreCase))
                             {
                                 typeHintProp.SetValue(param, hint);
                                 return true;
@@ -625,11 +625,11 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
                 {
                     // Name is preferred and TypeName is only used when Name is missing, which is
                     // the opposite order to the Hints fallback above.
-                    var nameProp = hint?.GetType().GetProperty("Name")?.GetValue(hint)?.ToString();
-                    if (nameProp == null)
-                        nameProp = hint?.GetType().GetProperty("TypeName")?.GetValue(hint)?.ToString();
+                    var hintName = hint?.GetType().GetProperty("Name")?.GetValue(hint)?.ToString();
+                    if (hintName == null)
+                        hintName = hint?.GetType().GetProperty("TypeName")?.GetValue(hint)?.ToString();
 
-                    if (string.Equals(nameProp, typeHint, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(hintName, typeHint, StringComparison.OrdinalIgnoreCase))
                     {
                         // The Select overload is looked up by the hint's runtime type, so a match
                         // is only selected if the collection accepts that exact type.
@@ -691,7 +691,7 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
     /// <summary>
     /// Maps a human-readable type hint to a CLR Type for type hint resolution.
     /// </summary>
-    private static System.Type? ResolveTypeFromHint(string? hint)
+    private static Type? ResolveTypeFromHint(string? hint)
     {
         if (string.IsNullOrEmpty(hint))
             return null;
@@ -713,8 +713,8 @@ internal class CreateScriptTool : McpToolBase<CreateScriptInput>
             "line" => typeof(Rhino.Geometry.Line),
             "surface" => typeof(Rhino.Geometry.Surface),
             "guid" => typeof(Guid),
-            "colour" or "color" => typeof(System.Drawing.Color),
-            _ => System.Type.GetType(hint, false, true),
+            "colour" or "color" => typeof(Color),
+            _ => Type.GetType(hint, false, true),
         };
     }
 
