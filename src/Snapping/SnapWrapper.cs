@@ -88,10 +88,10 @@ public class SnapWrapper : GH_AbstractInteraction
             if ((isGroup && isGroupper && !group.ObjectsRecursive().Contains(_targetObject)) || (!isGroup && !isGroupper))
             {
                 if (SnapConfig.SnapToEdges)
-                    _edgesSnapList.AddGuidesFromBounds(docObject.Attributes.Bounds, 10, SnapConfig.EdgePen);
+                    _edgesSnapList.AddGuidesFromBounds(docObject.Attributes.Bounds, SnapConfig.EdgeThreshold, SnapConfig.EdgePen);
 
                 if (group is null && SnapConfig.SnapToCenters)
-                    _centerSnapList.AddPivotGuides(docObject.Attributes.Pivot, docObject.Attributes.Bounds, 5, SnapConfig.CenterPen);
+                    _centerSnapList.AddPivotGuides(docObject.Attributes.Pivot, docObject.Attributes.Bounds, SnapConfig.CenterThreshold, SnapConfig.CenterPen);
             }
         }
     }
@@ -106,7 +106,7 @@ public class SnapWrapper : GH_AbstractInteraction
             _centerSnapList.VerticalAnchors.Clear();
         }
 
-        _edgesSnapList.AddAnchorsFromBounds(_targetObject.Attributes.Bounds, 10, SnapConfig.EdgePen);
+        _edgesSnapList.AddAnchorsFromBounds(_targetObject.Attributes.Bounds, SnapConfig.EdgeThreshold, SnapConfig.EdgePen);
 
         var pivot = _targetObject.Attributes.Pivot;
 
@@ -116,7 +116,7 @@ public class SnapWrapper : GH_AbstractInteraction
             pivot = new PointF(_targetObject.Attributes.Bounds.Left + _targetObject.Attributes.Bounds.Width / 2, _targetObject.Attributes.Bounds.Top + _targetObject.Attributes.Bounds.Height / 2);
 
         if (_targetObject is not GH_Group)
-            _centerSnapList.AddPivotAnchors(pivot, 5, SnapConfig.CenterPen);
+            _centerSnapList.AddPivotAnchors(pivot, SnapConfig.CenterThreshold, SnapConfig.CenterPen);
     }
         
     /// <summary>
@@ -153,7 +153,7 @@ public class SnapWrapper : GH_AbstractInteraction
                 .Where(s => s.Attributes.HasOutputGrip && !s.Attributes.Selected)
                 .Select(s => s.Attributes.OutputGrip);
 
-            _wireSnapList.AddWireSnap(param.Attributes.InputGrip, inputGuides, 15, SnapConfig.WirePen, true);
+            _wireSnapList.AddWireSnap(param.Attributes.InputGrip, inputGuides, SnapConfig.WireThreshold, SnapConfig.WirePen, true);
         }
 
         if (!copyMode && param.Attributes.HasOutputGrip && param.Recipients.Count > 0)
@@ -163,7 +163,7 @@ public class SnapWrapper : GH_AbstractInteraction
                 .Where(r => r.Attributes.HasInputGrip && !r.Attributes.Selected && r.WireDisplay != GH_ParamWireDisplay.hidden)
                 .Select(r => r.Attributes.InputGrip);
 
-            _wireSnapList.AddWireSnap(param.Attributes.OutputGrip, outputGuides, 15, SnapConfig.WirePen, false);
+            _wireSnapList.AddWireSnap(param.Attributes.OutputGrip, outputGuides, SnapConfig.WireThreshold, SnapConfig.WirePen, false);
         }
     }
 
@@ -298,14 +298,14 @@ public class SnapWrapper : GH_AbstractInteraction
 
         if (SnapConfig.SnapToEdges)
         {
-            _edgesSnapList.FindHorizontalGuides(e.CanvasLocation, visibleCanvas, zoom, 600, delta, ref hResults, _dragCopy);
-            _edgesSnapList.FindVerticalGuides(e.CanvasLocation, visibleCanvas, zoom, 600, delta, ref vResults, _dragCopy);
+            _edgesSnapList.FindHorizontalGuides(e.CanvasLocation, visibleCanvas, zoom, SnapConfig.SnapRadius, delta, ref hResults, _dragCopy);
+            _edgesSnapList.FindVerticalGuides(e.CanvasLocation, visibleCanvas, zoom, SnapConfig.SnapRadius, delta, ref vResults, _dragCopy);
         }
 
         if (SnapConfig.SnapToCenters)
         {
-            _centerSnapList.FindHorizontalGuides(e.CanvasLocation, visibleCanvas, zoom, 600, delta, ref hResults, _dragCopy);
-            _centerSnapList.FindVerticalGuides(e.CanvasLocation, visibleCanvas, zoom, 600, delta, ref vResults, _dragCopy);
+            _centerSnapList.FindHorizontalGuides(e.CanvasLocation, visibleCanvas, zoom, SnapConfig.SnapRadius, delta, ref hResults, _dragCopy);
+            _centerSnapList.FindVerticalGuides(e.CanvasLocation, visibleCanvas, zoom, SnapConfig.SnapRadius, delta, ref vResults, _dragCopy);
         }
 
         if (SnapConfig.SnapToWires)
