@@ -55,7 +55,7 @@ namespace Bedrock
             ToolStripMenuItem addParamLeft = new ToolStripMenuItem
             {
                 Text = "Add Param Left",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["AddParamLeft"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.AddParamLeft],
                 ToolTipText = "Insert description parameters to the left of selected objects",
             };
             // Most canvas edits are scheduled through ScheduleSolution with a 1 ms delay so the
@@ -72,7 +72,7 @@ namespace Bedrock
             ToolStripMenuItem addParamRight = new ToolStripMenuItem
             {
                 Text = "Add Param Right",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["AddParamRight"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.AddParamRight],
                 ToolTipText = "Insert description parameters to the right of selected objects",
             };
             addParamRight.Click += (s, e) =>
@@ -86,7 +86,7 @@ namespace Bedrock
             ToolStripMenuItem duplicateItem = new ToolStripMenuItem
             {
                 Text = "Duplicate",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["DuplicateComponent"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.DuplicateComponent],
                 ToolTipText = "Duplicate selected components and groups below the originals",
             };
             // Duplicate runs straight away in the click handler instead of being scheduled, unlike
@@ -102,7 +102,7 @@ namespace Bedrock
             ToolStripMenuItem renameFromSource = new ToolStripMenuItem
             {
                 Text = "Rename From Source",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["RenameFromSource"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.RenameFromSource],
                 ToolTipText = "Set nickname of selected parameters to their first source's nickname",
             };
             renameFromSource.Click += (s, e) =>
@@ -116,7 +116,7 @@ namespace Bedrock
             ToolStripMenuItem renameFromRecipient = new ToolStripMenuItem
             {
                 Text = "Rename From Recipient",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["RenameFromRecipient"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.RenameFromRecipient],
                 ToolTipText = "Set nickname of selected parameters to their first recipient's nickname",
             };
             renameFromRecipient.Click += (s, e) =>
@@ -130,7 +130,7 @@ namespace Bedrock
             ToolStripMenuItem removeParam = new ToolStripMenuItem
             {
                 Text = "Remove Param",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["RemoveParam"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.RemoveParam],
                 ToolTipText = "Remove selected standalone parameters and reconnect wires through them",
             };
             removeParam.Click += (s, e) =>
@@ -144,7 +144,7 @@ namespace Bedrock
             ToolStripMenuItem layoutSelection = new ToolStripMenuItem
             {
                 Text = "Layout Selection",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["LayoutSelection"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.LayoutSelection],
                 ToolTipText = "Sort and align selected components by data-flow depth",
             };
             layoutSelection.Click += (s, e) =>
@@ -158,7 +158,7 @@ namespace Bedrock
             ToolStripMenuItem mergeInputs = new ToolStripMenuItem
             {
                 Text = "Merge Inputs",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["MergeInputs"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.MergeInputs],
                 ToolTipText = "Insert Merge components for every input with multiple sources",
             };
             mergeInputs.Click += (s, e) =>
@@ -213,7 +213,7 @@ namespace Bedrock
             ToolStripMenuItem replaceRelayItem = new ToolStripMenuItem
             {
                 Text = "Replace Relay → Param",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["ReplaceRelayWithParam"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.ReplaceRelayWithParam],
                 ToolTipText = "Replace selected relays with Param_GenericObject, preserving all connections",
             };
             // Like Duplicate, this runs at once rather than through ScheduleSolution.
@@ -231,7 +231,7 @@ namespace Bedrock
             ToolStripMenuItem toggleWireDisplayItem = new ToolStripMenuItem
             {
                 Text = "Toggle Wire Display",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["ToggleWireDisplay"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.ToggleWireDisplay],
                 ToolTipText = "Cycle wire display for selected components: Default → Faint → Hidden",
             };
             toggleWireDisplayItem.Click += (s, e) =>
@@ -248,7 +248,7 @@ namespace Bedrock
             ToolStripMenuItem cycleDataMappingItem = new ToolStripMenuItem
             {
                 Text = "Cycle Data Mapping",
-                ShortcutKeys = ShortcutRegistry.Shortcuts["CycleDataMapping"],
+                ShortcutKeys = ShortcutRegistry.Shortcuts[ShortcutRegistry.CycleDataMapping],
                 ToolTipText = "Cycle flatten/graft on selected parameter inputs: None → Flatten → Graft → None",
             };
             cycleDataMappingItem.Click += (s, e) =>
