@@ -81,11 +81,11 @@ public class SnapWrapper : GH_AbstractInteraction
             var group = docObject as GH_Group;
                 
             bool isGroup = group is not null;
-            bool isGroupper = _targetObject is GH_Group;
+            bool targetIsGroup = _targetObject is GH_Group;
                 
             // Groups snap only to groups that do not contain the target, and other objects only to
             // other non-groups.
-            if ((isGroup && isGroupper && !group.ObjectsRecursive().Contains(_targetObject)) || (!isGroup && !isGroupper))
+            if ((isGroup && targetIsGroup && !group.ObjectsRecursive().Contains(_targetObject)) || (!isGroup && !targetIsGroup))
             {
                 if (SnapConfig.SnapToEdges)
                     _edgesSnapList.AddGuidesFromBounds(docObject.Attributes.Bounds, SnapConfig.EdgeThreshold, SnapConfig.EdgePen);
@@ -288,10 +288,10 @@ public class SnapWrapper : GH_AbstractInteraction
         var copySnapX = delta.X;
         var copySnapY = delta.Y;
             
-        var id = new DuplicateKeyComparer<float>();
+        var comparer = new DuplicateKeyComparer<float>();
 
-        SortedList<float, KeyValuePair<SnapGuide, SnapGuide>> hResults = new(id);
-        SortedList<float, KeyValuePair<SnapGuide, SnapGuide>> vResults = new(id);
+        SortedList<float, KeyValuePair<SnapGuide, SnapGuide>> hResults = new(comparer);
+        SortedList<float, KeyValuePair<SnapGuide, SnapGuide>> vResults = new(comparer);
 
         float zoom = canvas.Viewport.Zoom;
         RectangleF visibleCanvas = canvas.Viewport.VisibleRegion;
@@ -347,14 +347,14 @@ public class SnapWrapper : GH_AbstractInteraction
         }
             
         // Example: last point (100,50) with snap Y +3 moves the event to (100+dx, 53).
-        var lastCanvasPoint = new PointF(_lastCanvasPoint.Value.X + copySnapX, _lastCanvasPoint.Value.Y + copySnapY);
+        var snappedPoint = new PointF(_lastCanvasPoint.Value.X + copySnapX, _lastCanvasPoint.Value.Y + copySnapY);
             
         // A copy drag keeps its base at the mouse-down point, so the point is not advanced.
         if(!_dragCopy)
-            _lastCanvasPoint = lastCanvasPoint;
+            _lastCanvasPoint = snappedPoint;
 
-        var screenPoint = Canvas.Viewport.ProjectPoint(lastCanvasPoint);
-        return new GH_CanvasMouseEvent(new Point((int) screenPoint.X, (int) screenPoint.Y), lastCanvasPoint, e.Button, e.Clicks, e.Delta);
+        var screenPoint = Canvas.Viewport.ProjectPoint(snappedPoint);
+        return new GH_CanvasMouseEvent(new Point((int) screenPoint.X, (int) screenPoint.Y), snappedPoint, e.Button, e.Clicks, e.Delta);
     }
         
         
