@@ -307,10 +307,10 @@ namespace Bedrock.ComponentSearch
 
                 // An object without attributes shows a position of (0, 0), taken from an empty
                 // rectangle.
-                var pivot = obj.Attributes?.Bounds ?? RectangleF.Empty;
+                var bounds = obj.Attributes?.Bounds ?? RectangleF.Empty;
                 // The position is the top-left corner of the object's bounds rounded to whole
                 // canvas units, not its pivot.
-                var pos = $"({pivot.X:0}, {pivot.Y:0})";
+                var pos = $"({bounds.X:0}, {bounds.Y:0})";
 
                 var item = new ListViewItem(new[] { displayName, pos })
                 {

@@ -81,8 +81,8 @@ namespace Bedrock.Testing.Assertions
         {
             // Name plus canvas position tells apart several instances of the same component, e.g.
             // "Panel @ (120, 340)".
-            var pivot = component.Attributes.Bounds;
-            return $"{component.Name} @ ({pivot.Left:F0}, {pivot.Top:F0})";
+            var bounds = component.Attributes.Bounds;
+            return $"{component.Name} @ ({bounds.Left:F0}, {bounds.Top:F0})";
         }
     }
 }
