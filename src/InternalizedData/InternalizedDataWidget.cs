@@ -66,8 +66,8 @@ public sealed class InternalizedDataWidget : GH_Widget
       // + 3 and Bottom + 21.
       var diameter = Math.Max(iconW, iconH) + VerticalOffset;
       var circleRadius = diameter * 0.5f;
-      var topRightX = devBounds.Right - (iconW * 0.5f) + circleRadius;
-      var bottomY = devBounds.Bottom + VerticalOffset + circleRadius;
+      var centreX = devBounds.Right - (iconW * 0.5f) + circleRadius;
+      var centreY = devBounds.Bottom + VerticalOffset + circleRadius;
 
       var graphics = canvas.Graphics;
       var prevMode = graphics.SmoothingMode;
@@ -77,15 +77,15 @@ public sealed class InternalizedDataWidget : GH_Widget
       graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
       using (var bg = new SolidBrush(Color.White))
-        graphics.FillEllipse(bg, topRightX - circleRadius, bottomY - circleRadius, diameter, diameter);
+        graphics.FillEllipse(bg, centreX - circleRadius, centreY - circleRadius, diameter, diameter);
 
       using (var clipPath = new System.Drawing.Drawing2D.GraphicsPath())
       {
-        clipPath.AddEllipse(topRightX - circleRadius, bottomY - circleRadius, diameter, diameter);
+        clipPath.AddEllipse(centreX - circleRadius, centreY - circleRadius, diameter, diameter);
         // Intersect with the disc so the icon is cropped to the white circle.
         graphics.SetClip(clipPath, System.Drawing.Drawing2D.CombineMode.Intersect);
       }
-      graphics.DrawImage(_icon, topRightX - iconW * 0.5f, bottomY - iconH * 0.5f, iconW, iconH);
+      graphics.DrawImage(_icon, centreX - iconW * 0.5f, centreY - iconH * 0.5f, iconW, iconH);
       graphics.Clip = prevClip;
       prevClip.Dispose();
       graphics.SmoothingMode = prevMode;
@@ -101,16 +101,16 @@ public sealed class InternalizedDataWidget : GH_Widget
         if (param.DataType == GH_ParamData.@local) return true;
       return false;
     }
-    if (obj is IGH_Param param2)
+    if (obj is IGH_Param standaloneParam)
     {
       // Sliders, toggles, panels, value lists and relays get no badge even when their data is
       // local.
-      if (param2 is Grasshopper.Kernel.Special.GH_NumberSlider) return false;
-      if (param2 is Grasshopper.Kernel.Special.GH_BooleanToggle) return false;
-      if (param2 is Grasshopper.Kernel.Special.GH_Panel) return false;
-      if (param2 is Grasshopper.Kernel.Special.GH_ValueList) return false;
-      if (param2 is Grasshopper.Kernel.Special.GH_Relay) return false;
-      return param2.DataType == GH_ParamData.@local;
+      if (standaloneParam is Grasshopper.Kernel.Special.GH_NumberSlider) return false;
+      if (standaloneParam is Grasshopper.Kernel.Special.GH_BooleanToggle) return false;
+      if (standaloneParam is Grasshopper.Kernel.Special.GH_Panel) return false;
+      if (standaloneParam is Grasshopper.Kernel.Special.GH_ValueList) return false;
+      if (standaloneParam is Grasshopper.Kernel.Special.GH_Relay) return false;
+      return standaloneParam.DataType == GH_ParamData.@local;
     }
     return false;
   }
