@@ -540,11 +540,11 @@ namespace Bedrock
             };
 
             // A disabled item used as a caption for the spinner below.
-            ToolStripMenuItem antiFreezeValueDisplay = new ToolStripMenuItem($"Timeout in seconds  (0 = off)")
+            ToolStripMenuItem antiFreezeCaption = new ToolStripMenuItem($"Timeout in seconds  (0 = off)")
             {
                 Enabled = false,
             };
-            antiFreezeMenu.DropDownItems.Add(antiFreezeValueDisplay);
+            antiFreezeMenu.DropDownItems.Add(antiFreezeCaption);
 
             // The spinner accepts 0 to 300 whole seconds; assigning a saved TimeoutSeconds outside
             // that range makes NumericUpDown throw while the menu is built.
