@@ -540,7 +540,7 @@ namespace Bedrock
             };
 
             // A disabled item used as a caption for the spinner below.
-            ToolStripMenuItem antiFreezeCaption = new ToolStripMenuItem($"Timeout in seconds  (0 = off)")
+            ToolStripMenuItem antiFreezeCaption = new ToolStripMenuItem("Timeout in seconds  (0 = off)")
             {
                 Enabled = false,
             };

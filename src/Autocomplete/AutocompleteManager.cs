@@ -194,7 +194,7 @@ namespace Bedrock.Autocomplete
             }
             catch (Exception ex)
             {
-                BedrockLog.Error($"Autocomplete indexing failed", ex);
+                BedrockLog.Error("Autocomplete indexing failed", ex);
             }
         }
 

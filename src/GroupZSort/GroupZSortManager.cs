@@ -140,7 +140,7 @@ public static class GroupZSortManager
           doc.AddObject(g, false, int.MaxValue);
       }
 
-      var canvas = Grasshopper.Instances.ActiveCanvas as System.Windows.Forms.Control;
+      var canvas = Grasshopper.Instances.ActiveCanvas;
       if (canvas is null) return;
       canvas.Refresh();
     }

@@ -53,7 +53,7 @@ namespace Bedrock.Testing.Assertions
             DA.GetDataTree(compInput, out tree);
             var components = new List<GH_Component>();
             if (tree != null)
-                foreach (var goo in (IEnumerable<IGH_Goo>)tree.AllData(false))
+                foreach (var goo in tree.AllData(false))
                     if (GooHelper.UnwrapGoo(goo) is GH_Component c) components.Add(c);
 
             // Also collects the objects wired directly into the input, skipping those already
