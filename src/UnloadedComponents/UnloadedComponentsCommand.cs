@@ -129,8 +129,7 @@ internal static class UnloadedComponentsCommand
         }
 
         // Remove from groups
-        var groups = doc.Objects.OfType<GH_Group>().ToList();
-        foreach (var group in groups)
+        foreach (var group in doc.Objects.OfType<GH_Group>().ToList())
         {
             // Group membership is stored by instance guid, so the object is removed from every
             // group that lists it, with the group's state recorded first.

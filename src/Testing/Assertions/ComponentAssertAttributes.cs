@@ -36,8 +36,7 @@ namespace Bedrock.Testing.Assertions
                 // else falls through to normal component behaviour.
                 if (GH_GraphicsUtil.Distance(e.CanvasLocation, grip) <= 10f)
                 {
-                    var linker = new ComponentInputLinker(sender, e, (ComponentAssertBase)Owner, grip);
-                    sender.ActiveInteraction = linker;
+                    sender.ActiveInteraction = new ComponentInputLinker(sender, e, (ComponentAssertBase)Owner, grip);
                     return GH_ObjectResponse.Handled;
                 }
             }
