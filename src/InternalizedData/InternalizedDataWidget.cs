@@ -17,7 +17,7 @@ public sealed class InternalizedDataWidget : GH_Widget
   {
     get
     {
-      var res = typeof(InternalizedDataWidget).Assembly.GetManifestResourceStream("Bedrock.Assets.Internalized_24.png")!;
+      var res = typeof(InternalizedDataWidget).Assembly.GetManifestResourceStream("Bedrock.Assets.Internalized_24.png");
       if (res is null) return null;
       return new Bitmap(res);
     }
@@ -44,7 +44,7 @@ public sealed class InternalizedDataWidget : GH_Widget
     // The icon is loaded once from the embedded resource and reused for every later render.
     if (_icon is null)
     {
-      var res = typeof(InternalizedDataWidget).Assembly.GetManifestResourceStream("Bedrock.Assets.Internalized_24.png")!;
+      var res = typeof(InternalizedDataWidget).Assembly.GetManifestResourceStream("Bedrock.Assets.Internalized_24.png");
       if (res is null) return;
       _icon = new Bitmap(res);
     }
@@ -60,8 +60,8 @@ public sealed class InternalizedDataWidget : GH_Widget
 
       if (!HasInternalizedData(obj)) continue;
 
-      var iconW = _icon!.Width;
-      var iconH = _icon!.Height;
+      var iconW = _icon.Width;
+      var iconH = _icon.Height;
       // For a 24x24 icon: diameter = 24 + 6 = 30 and radius = 15. The circle centre sits at Right
       // + 3 and Bottom + 21.
       var diameter = Math.Max(iconW, iconH) + VerticalOffset;
