@@ -81,17 +81,17 @@ public class SnapWrapper : GH_AbstractInteraction
             var group = docObject as GH_Group;
                 
             bool isGroup = group is not null;
-            bool isGroupper = _targetObject is GH_Group;
+            bool targetIsGroup = _targetObject is GH_Group;
                 
             // Groups snap only to groups that do not contain the target, and other objects only to
             // other non-groups.
-            if ((isGroup && isGroupper && !group.ObjectsRecursive().Contains(_targetObject)) || (!isGroup && !isGroupper))
+            if ((isGroup && targetIsGroup && !group.ObjectsRecursive().Contains(_targetObject)) || (!isGroup && !targetIsGroup))
             {
                 if (SnapConfig.SnapToEdges)
-                    _edgesSnapList.AddGuidesFromBounds(docObject.Attributes.Bounds, 10, SnapConfig.EdgePen);
+                    _edgesSnapList.AddGuidesFromBounds(docObject.Attributes.Bounds, SnapConfig.EdgeThreshold, SnapConfig.EdgePen);
 
                 if (group is null && SnapConfig.SnapToCenters)
-                    _centerSnapList.AddPivotGuides(docObject.Attributes.Pivot, docObject.Attributes.Bounds, 5, SnapConfig.CenterPen);
+                    _centerSnapList.AddPivotGuides(docObject.Attributes.Pivot, docObject.Attributes.Bounds, SnapConfig.CenterThreshold, SnapConfig.CenterPen);
             }
         }
     }
@@ -106,7 +106,7 @@ public class SnapWrapper : GH_AbstractInteraction
             _centerSnapList.VerticalAnchors.Clear();
         }
 
-        _edgesSnapList.AddAnchorsFromBounds(_targetObject.Attributes.Bounds, 10, SnapConfig.EdgePen);
+        _edgesSnapList.AddAnchorsFromBounds(_targetObject.Attributes.Bounds, SnapConfig.EdgeThreshold, SnapConfig.EdgePen);
 
         var pivot = _targetObject.Attributes.Pivot;
 
@@ -116,7 +116,7 @@ public class SnapWrapper : GH_AbstractInteraction
             pivot = new PointF(_targetObject.Attributes.Bounds.Left + _targetObject.Attributes.Bounds.Width / 2, _targetObject.Attributes.Bounds.Top + _targetObject.Attributes.Bounds.Height / 2);
 
         if (_targetObject is not GH_Group)
-            _centerSnapList.AddPivotAnchors(pivot, 5, SnapConfig.CenterPen);
+            _centerSnapList.AddPivotAnchors(pivot, SnapConfig.CenterThreshold, SnapConfig.CenterPen);
     }
         
     /// <summary>
@@ -153,7 +153,7 @@ public class SnapWrapper : GH_AbstractInteraction
                 .Where(s => s.Attributes.HasOutputGrip && !s.Attributes.Selected)
                 .Select(s => s.Attributes.OutputGrip);
 
-            _wireSnapList.AddWireSnap(param.Attributes.InputGrip, inputGuides, 15, SnapConfig.WirePen, true);
+            _wireSnapList.AddWireSnap(param.Attributes.InputGrip, inputGuides, SnapConfig.WireThreshold, SnapConfig.WirePen, true);
         }
 
         if (!copyMode && param.Attributes.HasOutputGrip && param.Recipients.Count > 0)
@@ -163,7 +163,7 @@ public class SnapWrapper : GH_AbstractInteraction
                 .Where(r => r.Attributes.HasInputGrip && !r.Attributes.Selected && r.WireDisplay != GH_ParamWireDisplay.hidden)
                 .Select(r => r.Attributes.InputGrip);
 
-            _wireSnapList.AddWireSnap(param.Attributes.OutputGrip, outputGuides, 15, SnapConfig.WirePen, false);
+            _wireSnapList.AddWireSnap(param.Attributes.OutputGrip, outputGuides, SnapConfig.WireThreshold, SnapConfig.WirePen, false);
         }
     }
 
@@ -288,24 +288,24 @@ public class SnapWrapper : GH_AbstractInteraction
         var copySnapX = delta.X;
         var copySnapY = delta.Y;
             
-        var id = new DuplicateKeyComparer<float>();
+        var comparer = new DuplicateKeyComparer<float>();
 
-        SortedList<float, KeyValuePair<SnapGuide, SnapGuide>> hResults = new(id);
-        SortedList<float, KeyValuePair<SnapGuide, SnapGuide>> vResults = new(id);
+        SortedList<float, KeyValuePair<SnapGuide, SnapGuide>> hResults = new(comparer);
+        SortedList<float, KeyValuePair<SnapGuide, SnapGuide>> vResults = new(comparer);
 
         float zoom = canvas.Viewport.Zoom;
         RectangleF visibleCanvas = canvas.Viewport.VisibleRegion;
 
         if (SnapConfig.SnapToEdges)
         {
-            _edgesSnapList.FindHorizontalGuides(e.CanvasLocation, visibleCanvas, zoom, 600, delta, ref hResults, _dragCopy);
-            _edgesSnapList.FindVerticalGuides(e.CanvasLocation, visibleCanvas, zoom, 600, delta, ref vResults, _dragCopy);
+            _edgesSnapList.FindHorizontalGuides(e.CanvasLocation, visibleCanvas, zoom, SnapConfig.SnapRadius, delta, ref hResults, _dragCopy);
+            _edgesSnapList.FindVerticalGuides(e.CanvasLocation, visibleCanvas, zoom, SnapConfig.SnapRadius, delta, ref vResults, _dragCopy);
         }
 
         if (SnapConfig.SnapToCenters)
         {
-            _centerSnapList.FindHorizontalGuides(e.CanvasLocation, visibleCanvas, zoom, 600, delta, ref hResults, _dragCopy);
-            _centerSnapList.FindVerticalGuides(e.CanvasLocation, visibleCanvas, zoom, 600, delta, ref vResults, _dragCopy);
+            _centerSnapList.FindHorizontalGuides(e.CanvasLocation, visibleCanvas, zoom, SnapConfig.SnapRadius, delta, ref hResults, _dragCopy);
+            _centerSnapList.FindVerticalGuides(e.CanvasLocation, visibleCanvas, zoom, SnapConfig.SnapRadius, delta, ref vResults, _dragCopy);
         }
 
         if (SnapConfig.SnapToWires)
@@ -347,14 +347,14 @@ public class SnapWrapper : GH_AbstractInteraction
         }
             
         // Example: last point (100,50) with snap Y +3 moves the event to (100+dx, 53).
-        var lastCanvasPoint = new PointF(_lastCanvasPoint.Value.X + copySnapX, _lastCanvasPoint.Value.Y + copySnapY);
+        var snappedPoint = new PointF(_lastCanvasPoint.Value.X + copySnapX, _lastCanvasPoint.Value.Y + copySnapY);
             
         // A copy drag keeps its base at the mouse-down point, so the point is not advanced.
         if(!_dragCopy)
-            _lastCanvasPoint = lastCanvasPoint;
+            _lastCanvasPoint = snappedPoint;
 
-        var screenPoint = Canvas.Viewport.ProjectPoint(lastCanvasPoint);
-        return new GH_CanvasMouseEvent(new Point((int) screenPoint.X, (int) screenPoint.Y), lastCanvasPoint, e.Button, e.Clicks, e.Delta);
+        var screenPoint = Canvas.Viewport.ProjectPoint(snappedPoint);
+        return new GH_CanvasMouseEvent(new Point((int) screenPoint.X, (int) screenPoint.Y), snappedPoint, e.Button, e.Clicks, e.Delta);
     }
         
         
